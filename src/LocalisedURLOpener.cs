@@ -1,0 +1,30 @@
+using UnityEngine;
+
+public class LocalisedURLOpener : MonoBehaviour
+{
+    public int CSVLineNo = 1;
+    public LocManager.Categories Category;
+    private string urlToOpen;
+    public string defaultUrlToOpen;
+    // Use this for initialization
+    void Start()
+    {
+        RefreshText();
+    }
+    public void RefreshText()
+    {
+        bool gahh;
+        float? gahh2;
+        // The default is used only when the lookup succeeds with an empty string; on failure
+        // urlToOpen keeps its previous value.
+        if (LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out gahh, out gahh2) && string.IsNullOrEmpty(urlToOpen))
+        {
+            urlToOpen = defaultUrlToOpen;
+        }
+    }
+
+    public void OpenURL()
+    {
+        Application.OpenURL(urlToOpen);
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class QuitButton : MonoBehaviour {
+
+	/// <summary>
+	/// Closes the application.
+	/// </summary>
+	public void Quit() {
+        Application.Quit();
+    }
+}
