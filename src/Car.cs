@@ -376,7 +376,7 @@ public class Car : MonoBehaviour
 
         if (!isObstacleCar)
         {
-            if (Global.CurrentLevelInfo.gameMode == GameMode.Race)
+            if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace)
             {
                 carAnimator.SetTrigger("Rollup");
                 carAnimator.speed = 1f + UnityEngine.Random.Range(-0.2f, 0.1f);
@@ -512,7 +512,7 @@ public class Car : MonoBehaviour
         chaseCam.gameObject.SetActive(false);
         GameObject preCam = null;
 
-        if (Global.CurrentLevelInfo.gameMode == GameMode.Race || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
+        if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
         {
             preCam = GameObject.Instantiate(Resources.Load("PreRace_CamAnim1") as GameObject) as GameObject;
         }
@@ -637,7 +637,7 @@ public class Car : MonoBehaviour
                     magnet.SetActive(true);
                 }
 
-                if (Global.CurrentLevelInfo.gameMode == GameMode.Race || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
+                if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
                 {
                     chaseCam.camAnim.SetTrigger("FinishMinigame");
                 }
@@ -663,7 +663,7 @@ public class Car : MonoBehaviour
                         multiplier = abilityStat;
                     }
 
-                    if (Global.CurrentLevelInfo.gameMode == GameMode.Race || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
+                    if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
                     {
                         AddBoostPadTime(GameLogic.instance.minigameRewardRaceMode * multiplier);
                     }
@@ -699,7 +699,7 @@ public class Car : MonoBehaviour
             {
                 if (!isObstacleCar)
                 {
-                    if (Global.CurrentLevelInfo.gameMode == GameMode.Race || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
+                    if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
                     {
                         AddBoostPadTime(GameLogic.instance.minigameRewardRaceMode);
                     }
@@ -878,7 +878,7 @@ public class Car : MonoBehaviour
 
             case CarState.Driving:
 
-                if (Global.CurrentLevelInfo.gameMode == GameMode.Race || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
+                if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
                 {
                     // Is player swiping during a shown directional FTUE?
                     bool shownDirFTUEblock = false;
@@ -1223,7 +1223,7 @@ public class Car : MonoBehaviour
 
         switch (Global.CurrentLevelInfo.gameMode)
         {
-            case GameMode.Race:
+            case GameMode.RegularRace:
                 switch (Global.CurrentLevelInfo.mileStone)
                 {
                     case MileStone.Default:

@@ -59,7 +59,7 @@ public class CarAI : MonoBehaviour
 			if (GameLogic.instance.IsReady() && Time.time > forcedDecisionTime)
 			{
 				// Random chance to switch track
-				if (Random.Range(0, maxChance) == 5 && car.CurrentDriftState() == DriftState.OnRoad) {
+				if (Random.Range(0, maxChance) == 5 && car.CurrentDriftState() == DriftState.None) {
 					// The odds are 1 in maxChance, since Random.Range(0, maxChance) with int
 					// arguments excludes maxChance; 5 only ever matches when maxChance is above 5.
 					ChangeLaneRandom(0f);

@@ -351,12 +351,12 @@ public static class Inventory
     }
 
 	/// <summary>
-	/// fuelSpend is a signed change that callers pass as a negative number to spend. Fuel 1 with -1
-	/// leaves 0. Fuel 0 with -1 fails and opens the OutOfEnergy panel.
+	/// fuelSpend is the positive amount to spend, a level's fuel cost. Fuel 1 with 1 leaves 0.
+	/// Fuel 0 with 1 fails and opens the OutOfEnergy panel.
 	/// </summary>
 	public static bool SpendFuel(int fuelSpend)
     {
-	    if (fuel + fuelSpend < 0)
+	    if (fuel - fuelSpend < 0)
         {
             // Trigger Swrve Event
             if (ALVOVIA.Platforms.SwrveManager.SwrveManager.instance)
@@ -377,7 +377,7 @@ public static class Inventory
             UpdateFuelTime();
         }
 
-	    fuel +=  fuelSpend;
+	    fuel -=  fuelSpend;
 	    SaveInventory();
 
         if (ALVOVIA.Platforms.SwrveManager.SwrveManager.instance != null)

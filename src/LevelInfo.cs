@@ -123,7 +123,7 @@ public class LevelInfo
         {
             // Cells holding "random" are rolled with the end-of-race zone; any other cell must
             // parse as an int.
-            GachaZone gachaZone = new GachaZone(GachaZoneType.EOR);
+            GachaZone gachaZone = new GachaZone(GachaZoneType.Level);
             if(data[19] == "random")
             {
                 gachaLugnuts = GenerateReward(gachaZone, GachaRewardType.Coin);
@@ -191,7 +191,7 @@ public class LevelInfo
     {
         name = "Default";
         difficulty = 0.5f;
-        gameMode = GameMode.Race;
+        gameMode = GameMode.RegularRace;
         mileStone = MileStone.Default;
         enviromentName = "Game";
     }

@@ -6,7 +6,6 @@ using System.Collections;
 #if UNITY_EDITOR
 using UnityEditor;
 #endif
-using SwrveUnity.Push;
 using ALVOVIA.Platforms.SwrveManager;
 using ALVOVIA.Platforms.SwrveManager.Analytics;
 

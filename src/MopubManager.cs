@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System;
-using ALVOVIA.Platforms;
+using SwrveManager = ALVOVIA.Platforms.SwrveManager;
 using Disney.MobileConnector.Ads;
 using UnityEngine;
 

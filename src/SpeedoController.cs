@@ -34,7 +34,7 @@ public class SpeedoController : MonoBehaviour
     void Start()
     {
         // Hidden outside Race mode. Update also returns early in other modes.
-        gameObject.SetActive(Global.CurrentLevelInfo.gameMode == GameMode.Race);
+        gameObject.SetActive(Global.CurrentLevelInfo.gameMode == GameMode.RegularRace);
         if (isMetric)
         {
             txtMeasureType.text = txtMetric;
@@ -47,7 +47,7 @@ public class SpeedoController : MonoBehaviour
 
     void Update()
     {
-        if (Global.CurrentLevelInfo.gameMode != GameMode.Race)
+        if (Global.CurrentLevelInfo.gameMode != GameMode.RegularRace)
         {
             return;
         }

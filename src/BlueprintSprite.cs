@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class BlueprintSprite
+{
+    public string carName;
+    public Sprite blueprintSprite;
+}

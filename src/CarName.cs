@@ -1,0 +1,13 @@
+public enum CarName
+{
+    Lightning,
+    Storm,
+    Cruz,
+    DJ,
+    Mater,
+    RivertScott,
+    Ramone,
+    Louise,
+    Broadside,
+    APB
+}

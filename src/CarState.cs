@@ -1,0 +1,5 @@
+public enum CarState
+{
+    Idle,
+    Driving
+}

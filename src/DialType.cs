@@ -1,0 +1,7 @@
+public enum DialType
+{
+    None,
+    Speed,
+    Accel,
+    Special
+}

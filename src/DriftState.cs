@@ -1,0 +1,7 @@
+public enum DriftState
+{
+    None,
+    DriftingLeft,
+    DriftingRight,
+    DrifingSlalom
+}

@@ -1,0 +1,8 @@
+public enum FTUETriggerType
+{
+    LeftRight,
+    Objective,
+    SmashCrates,
+    BoostSmash,
+    BoostSmashSpecial
+}

@@ -1,0 +1,9 @@
+public enum GachaRewardType
+{
+    Coin,
+    Gem,
+    MagnetBoost,
+    Blueprint,
+    PickupMultiplier,
+    Booster
+}

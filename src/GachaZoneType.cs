@@ -1,0 +1,8 @@
+public enum GachaZoneType
+{
+    Level,
+    Gems,
+    Store,
+    EOR,
+    Bundle
+}

@@ -1,0 +1,9 @@
+public enum GestureTypes
+{
+    None,
+    SwipeLeft,
+    SwipeRight,
+    SwipeUp,
+    SwipeDown,
+    Tap
+}

@@ -1,0 +1,6 @@
+public enum LaneState
+{
+    Default,
+    ChangingLeft,
+    ChangingRight
+}

@@ -1,0 +1,7 @@
+public enum LevelEndReason
+{
+    OutOfTime,
+    CompletedObjective,
+    WonBossRace,
+    LostBossRace
+}

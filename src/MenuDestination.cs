@@ -1,0 +1,7 @@
+public enum MenuDestination
+{
+    StartMenu,
+    Garage,
+    Map,
+    Upgrade
+}

@@ -1,0 +1,14 @@
+public enum MileStone
+{
+    Default,
+    ReachFinish,
+    CollectLugnuts,
+    JumpRamps,
+    DodgeCars,
+    CompleteDrifts,
+    SmashCrates,
+    Boosts,
+    DodgeObstacles,
+    CollectBoosts,
+    PerfectShifts
+}

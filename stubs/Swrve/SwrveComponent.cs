@@ -1,0 +1,23 @@
+// Stands in for the Swrve Unity SDK's SwrveComponent, the component that holds the SDK.
+using UnityEngine;
+
+public class SwrveComponent : MonoBehaviour
+{
+    public static SwrveComponent Instance;
+
+    public int AppId;
+    public string ApiKey;
+    public SwrveSDK SDK;
+
+    void Awake()
+    {
+        Instance = this;
+    }
+
+    public void Init(int appId, string apiKey, string userId, string appVersion)
+    {
+        AppId = appId;
+        ApiKey = apiKey;
+        SDK = new SwrveSDK(userId, appVersion);
+    }
+}
