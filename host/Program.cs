@@ -22,6 +22,7 @@ public static class Program
             Console.WriteLine("> " + line);
             if (!Command(line)) break;
         }
+        Engine.Broadcast("OnApplicationQuit");
         return 0;
     }
 

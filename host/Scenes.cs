@@ -18,7 +18,7 @@ public static partial class Scenes
         Text version = Add<Text>("VersionNumber", canvas.transform);
         version.gameObject.AddComponent<VersionNumber>();
 
-        GameObject ageGate = Node("AgeGate", canvas.transform);
+        GameObject ageGate = UI("AgeGate", canvas.transform);
         Slider slider = Add<Slider>("AgeSlider", ageGate.transform);
         slider.minValue = 0; slider.maxValue = 99; slider.wholeNumbers = true;
         AgeDisplay ageDisplay = Add<Text>("AgeLabel", ageGate.transform).gameObject.AddComponent<AgeDisplay>();
@@ -26,7 +26,7 @@ public static partial class Scenes
         Button confirm = Add<Button>("ConfirmAge", ageGate.transform);
         AgeButton ageButton = confirm.gameObject.AddComponent<AgeButton>();
         ageButton.ageSlider = slider;
-        ageButton.content = Node("ConfirmAgeContent", confirm.transform);
+        ageButton.content = UI("ConfirmAgeContent", confirm.transform);
 
         Button quit = Add<Button>("Quit", canvas.transform);
         quit.onClick.AddListener(quit.gameObject.AddComponent<QuitButton>().Quit);
@@ -38,6 +38,11 @@ public static partial class Scenes
         GameObject go = new GameObject(name);
         if (parent != null) go.transform.SetParent(parent, false);
         return go;
+    }
+
+    public static GameObject UI(string name, Transform parent)
+    {
+        return UIObjects.New(name, parent);
     }
 
     public static T Add<T>(string name, Transform parent) where T : Component

@@ -698,8 +698,8 @@ public class AssetBundleLoader : MonoBehaviour
                 {
                     for (int i = 0; i < nonTutorialData.Count; i++)
                     {
-                        int versionNumber = VersionStringToNumber(nonTutorialData[i].assetVersion);
-                        StartCoroutine(DownloadFile(nonTutorialData[i].fileName, versionNumber, nonTutorialData[i].url));
+                        int bundleVersionNumber = VersionStringToNumber(nonTutorialData[i].assetVersion);
+                        StartCoroutine(DownloadFile(nonTutorialData[i].fileName, bundleVersionNumber, nonTutorialData[i].url));
                     }
                 }
             }

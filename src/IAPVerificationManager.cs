@@ -37,13 +37,13 @@ public class IAPVerificationManager : MonoBehaviour
             if ((int)verificationResultLib["code"] == 0)
             {
                 //all good and we can call the parent reciever that we've succeeded!
-                IAP.OnVerificationComplete(true, string.Empty);
+                IAPManager.OnVerificationComplete(true, string.Empty);
             }
             else
             {
                 //we can call the parent receiver that we encountered an issue!  also will contain the message from the us.
                 //so we should be able to show something helpful, or log it!
-                IAP.OnVerificationComplete(false, (string)verificationResultLib["message"]);
+                IAPManager.OnVerificationComplete(false, (string)verificationResultLib["message"]);
             }
         }
         else
@@ -83,7 +83,7 @@ public class IAPVerificationManager : MonoBehaviour
                 theMessage = string.Empty;
             }
 
-            IAP.OnVerificationComplete(false, theMessage);
+            IAPManager.OnVerificationComplete(false, theMessage);
         }
     }
 }

@@ -112,6 +112,12 @@ namespace UnityEngine
                 for (int i = 0; i < a.Length; i++) copy.SetValue(Map(a.GetValue(i), map), i);
                 return copy;
             }
+            if (value is IDictionary dict && type.IsGenericType)
+            {
+                IDictionary copy = (IDictionary)Activator.CreateInstance(type);
+                foreach (DictionaryEntry e in dict) copy.Add(Map(e.Key, map), Map(e.Value, map));
+                return copy;
+            }
             if (value is IList list && type.IsGenericType)
             {
                 IList copy = (IList)Activator.CreateInstance(type);

@@ -269,6 +269,12 @@ namespace UnityEngine
             SceneManager.RaiseLoaded(activeScene);
         }
 
+        /// <summary>Sends an application message (OnApplicationQuit, OnApplicationPause, OnApplicationFocus) to every live script.</summary>
+        public static void Broadcast(string message, params object[] args)
+        {
+            foreach (MonoBehaviour m in Live()) if (!m.destroyed) m.CallMessage(message, args);
+        }
+
         /// <summary>Clears everything (tests start from an empty engine).</summary>
         public static void Reset()
         {

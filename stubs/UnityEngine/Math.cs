@@ -109,11 +109,41 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward) { return LookRotation(forward, Vector3.up); }
         public static Quaternion LookRotation(Vector3 forward, Vector3 up)
         {
-            Vector3 f = forward.normalized;
-            if (f == Vector3.zero) return identity;
-            float yaw = Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg;
-            float pitch = -Mathf.Asin(Mathf.Clamp(f.y, -1f, 1f)) * Mathf.Rad2Deg;
-            return Euler(pitch, yaw, 0f);
+            Vector3 z = forward.normalized;
+            if (z == Vector3.zero) return identity;
+            Vector3 x = Vector3.Cross(up, z).normalized;
+            if (x == Vector3.zero) x = Vector3.Cross(Mathf.Abs(z.y) < 0.9f ? Vector3.up : Vector3.right, z).normalized;
+            Vector3 y = Vector3.Cross(z, x);
+            // Rotation matrix columns x, y, z to a quaternion.
+            float trace = x.x + y.y + z.z;
+            if (trace > 0f)
+            {
+                float s = Mathf.Sqrt(trace + 1f) * 2f;
+                return new Quaternion((y.z - z.y) / s, (z.x - x.z) / s, (x.y - y.x) / s, 0.25f * s);
+            }
+            if (x.x > y.y && x.x > z.z)
+            {
+                float s = Mathf.Sqrt(1f + x.x - y.y - z.z) * 2f;
+                return new Quaternion(0.25f * s, (y.x + x.y) / s, (z.x + x.z) / s, (y.z - z.y) / s);
+            }
+            if (y.y > z.z)
+            {
+                float s = Mathf.Sqrt(1f + y.y - x.x - z.z) * 2f;
+                return new Quaternion((y.x + x.y) / s, 0.25f * s, (z.y + y.z) / s, (z.x - x.z) / s);
+            }
+            float t = Mathf.Sqrt(1f + z.z - x.x - y.y) * 2f;
+            return new Quaternion((z.x + x.z) / t, (z.y + y.z) / t, 0.25f * t, (x.y - y.x) / t);
+        }
+        public static Quaternion FromToRotation(Vector3 from, Vector3 to)
+        {
+            Vector3 axis = Vector3.Cross(from, to);
+            float angle = Vector3.Angle(from, to);
+            if (axis.sqrMagnitude < 1e-12f)
+            {
+                if (angle < 90f) return identity;
+                axis = Vector3.Cross(from, Mathf.Abs(from.x) < 0.9f ? Vector3.right : Vector3.up);
+            }
+            return AngleAxis(angle, axis);
         }
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return Slerp(a, b, t); }
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)

@@ -250,6 +250,10 @@ namespace UnityEngine
             return path.StartsWith("PFX") || path.Contains("Cam") || path.StartsWith("UI/");
         }
 
+        public static Object[] FindObjectsOfTypeAll(Type type)
+        {
+            return Engine.AllObjectsIncludingInactive().Where(type.IsInstanceOfType).ToArray();
+        }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
             return Engine.AllObjectsIncludingInactive().OfType<T>().ToArray();

@@ -1,0 +1,199 @@
+// Stand-in for the Unity engine: the UI components (UnityEngine.UI) and canvas groups, as state.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum HorizontalWrapMode { Wrap, Overflow }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1f;
+        public bool interactable = true;
+        public bool blocksRaycasts = true;
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class VertexHelper
+    {
+        readonly List<Vector3> positions = new List<Vector3>();
+        readonly List<Color> colors = new List<Color>();
+        readonly List<int> indices = new List<int>();
+        public int currentVertCount { get { return positions.Count; } }
+        public void Clear() { positions.Clear(); colors.Clear(); indices.Clear(); }
+        public void AddVert(Vector3 position, Color color) { positions.Add(position); colors.Add(color); }
+        public void AddTriangle(int a, int b, int c) { indices.Add(a); indices.Add(b); indices.Add(c); }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+
+    public class Graphic : MonoBehaviour
+    {
+        Color colorValue = Color.white;
+        public bool raycastTarget = true;
+        internal bool verticesDirty = true, materialDirty = true;
+
+        public virtual Color color { get { return colorValue; } set { if (colorValue != value) { colorValue = value; SetVerticesDirty(); } } }
+        public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
+
+        public virtual void SetVerticesDirty() { verticesDirty = true; }
+        public virtual void SetMaterialDirty() { materialDirty = true; }
+
+        // The engine's default mesh: one quad over the rect in the graphic's colour.
+        protected virtual void OnPopulateMesh(VertexHelper vh)
+        {
+            vh.Clear();
+            RectTransform rt = rectTransform;
+            Rect r = rt != null ? rt.rect : new Rect(0, 0, 0, 0);
+            vh.AddVert(new Vector3(r.xMin, r.yMin), color);
+            vh.AddVert(new Vector3(r.xMin, r.yMax), color);
+            vh.AddVert(new Vector3(r.xMax, r.yMax), color);
+            vh.AddVert(new Vector3(r.xMax, r.yMin), color);
+            vh.AddTriangle(0, 1, 2);
+            vh.AddTriangle(2, 3, 0);
+        }
+    }
+
+    public class MaskableGraphic : Graphic { }
+
+    public class Text : MaskableGraphic
+    {
+        string textValue = "";
+        public TextAnchor alignment = TextAnchor.UpperLeft;
+        public int fontSize = 14;
+        public HorizontalWrapMode horizontalOverflow = HorizontalWrapMode.Wrap;
+
+        public virtual string text
+        {
+            get { return textValue; }
+            set
+            {
+                string v = value ?? "";
+                if (textValue == v) return;
+                textValue = v;
+                SetVerticesDirty();
+            }
+        }
+    }
+
+    public class Image : MaskableGraphic
+    {
+        Sprite spriteValue, overrideSpriteValue;
+        float fillAmountValue = 1f;
+        public Sprite sprite { get { return spriteValue; } set { if (spriteValue != value) { spriteValue = value; SetVerticesDirty(); } } }
+        public Sprite overrideSprite
+        {
+            get { return overrideSpriteValue != null ? overrideSpriteValue : spriteValue; }
+            set { if (overrideSpriteValue != value) { overrideSpriteValue = value; SetVerticesDirty(); } }
+        }
+        public float fillAmount { get { return fillAmountValue; } set { float v = Mathf.Clamp01(value); if (fillAmountValue != v) { fillAmountValue = v; SetVerticesDirty(); } } }
+    }
+
+    public class RawImage : MaskableGraphic
+    {
+        Texture textureValue;
+        public Texture texture { get { return textureValue; } set { if (textureValue != value) { textureValue = value; SetVerticesDirty(); } } }
+    }
+
+    [Serializable]
+    public struct ColorBlock
+    {
+        public Color normalColor;
+        public Color pressedColor;
+        public static ColorBlock defaultColorBlock
+        {
+            get { return new ColorBlock { normalColor = Color.white, pressedColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 1f) }; }
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+
+    public class Selectable : MonoBehaviour
+    {
+        public bool interactable = true;
+        public ColorBlock colors = ColorBlock.defaultColorBlock;
+
+        // As the engine: a group above that is not interactable turns the selectable off too.
+        public virtual bool IsInteractable()
+        {
+            if (!interactable) return false;
+            for (Transform t = transform; t != null; t = t.parent)
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>())
+                    if (g.enabled && !g.interactable) return false;
+            return true;
+        }
+    }
+
+    public class Button : Selectable
+    {
+        [Serializable]
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick = new ButtonClickedEvent();
+    }
+
+    public class Slider : Selectable
+    {
+        [Serializable]
+        public class SliderEvent : UnityEvent<float> { }
+
+        float minValueField, maxValueField = 1f, valueField;
+        bool wholeNumbersField;
+        public SliderEvent onValueChanged = new SliderEvent();
+
+        public float minValue { get { return minValueField; } set { minValueField = value; Set(valueField); } }
+        public float maxValue { get { return maxValueField; } set { maxValueField = value; Set(valueField); } }
+        public bool wholeNumbers { get { return wholeNumbersField; } set { wholeNumbersField = value; Set(valueField); } }
+        public virtual float value { get { return wholeNumbersField ? Mathf.Round(valueField) : valueField; } set { Set(value); } }
+
+        void Set(float input)
+        {
+            float v = Mathf.Clamp(input, minValueField, maxValueField);
+            if (wholeNumbersField) v = Mathf.Round(v);
+            if (valueField == v) return;
+            valueField = v;
+            onValueChanged.Invoke(v);
+        }
+    }
+
+    [RequireComponent(typeof(RectTransform))]
+
+    public class ScrollRect : MonoBehaviour
+    {
+        public float verticalNormalizedPosition;
+    }
+
+    public class GraphicRaycaster : MonoBehaviour { }
+
+    // Helpers for whoever builds scenes and drives the finger.
+    public static class UIObjects
+    {
+        // A GameObject whose transform is a RectTransform, as the engine makes for UI objects.
+        public static GameObject New(string name, Transform parent, params Type[] components)
+        {
+            GameObject go = new GameObject(name);
+            RectTransform rt = Engine.ToRectTransform(go);
+            if (parent != null) rt.SetParent(parent, false);
+            foreach (Type t in components) go.AddComponent(t);
+            return go;
+        }
+
+        // The event system's click: it reaches a button that is active, enabled and interactable, under no
+        // switched-off raycaster and no group that lets rays through; then onClick runs.
+        public static bool Press(Button button)
+        {
+            if (button == null || !button.isActiveAndEnabled || !button.IsInteractable()) return false;
+            for (Transform t = button.transform; t != null; t = t.parent)
+            {
+                foreach (GraphicRaycaster r in t.GetComponents<GraphicRaycaster>()) if (!r.enabled) return false;
+                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>()) if (g.enabled && !g.blocksRaycasts) return false;
+            }
+            button.onClick.Invoke();
+            return true;
+        }
+    }
+}
