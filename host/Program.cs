@@ -92,7 +92,7 @@ public static class Program
     static IEnumerable<GameObject> Active()
     {
         return UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
-            .Concat(Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
+            .Concat(UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
             .Distinct().SelectMany(g => g.GetComponentsInChildren<Transform>()).Select(t => t.gameObject);
     }
 

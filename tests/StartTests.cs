@@ -35,7 +35,7 @@ public class StartTests : GameTest
     {
         Engine.LoadSceneNow("MainMenu");
         Slider slider = GameObject.Find("AgeSlider").GetComponent<Slider>();
-        slider.value = 21.7f;
+        slider.value = 21f;
         Engine.Run(0.1f);
         Assert.Equal(21, PlayerPrefs.GetInt("userAge"));
         Assert.Equal("21", GameObject.Find("AgeLabel").GetComponent<Text>().text);

@@ -68,6 +68,7 @@ public class SwrveSDK
 
     private void Append(Dictionary<string, object> line)
     {
+        Directory.CreateDirectory(Application.persistentDataPath);
         File.AppendAllText(Path.Combine(Application.persistentDataPath, EventsFileName), JsonSerializer.Serialize(line) + "\n");
     }
 

@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The HUD's boost button: its image fills with the car's boost meter.
+/// </summary>
+public class BoostButton : MonoBehaviour
+{
+    public Image fillImage;
+
+    /// <summary>
+    /// 0 is empty and 1 full; values outside that range are clamped.
+    /// </summary>
+    public void SetBoostValue(float newValue)
+    {
+        fillImage.fillAmount = Mathf.Clamp01(newValue);
+    }
+}
