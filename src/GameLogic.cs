@@ -288,12 +288,13 @@ public class GameLogic : MonoBehaviour
 
     /// <summary>
     /// Cars that have finished keep the order they finished in and are ahead of the cars still
-    /// racing, which are ordered by their progress along the track. A car that is finishing now
-    /// counts as still racing.
+    /// racing, which are ordered by their progress along the track; level cars keep their grid
+    /// order. A car that is finishing now counts as still racing.
     /// </summary>
     int Placing(Car car, bool finishing)
     {
         bool carDone = !finishing && HasFinished(car);
+        int carIndex = currentCars.IndexOf(car);
         int placing = 1;
 
         for (int i = 0; i < currentCars.Count; i++)
@@ -318,9 +319,15 @@ public class GameLogic : MonoBehaviour
             {
                 placing++;
             }
-            else if (!carDone && other.CurrentProgress() > car.CurrentProgress())
+            else if (!carDone)
             {
-                placing++;
+                float otherProgress = other.CurrentProgress();
+                float carProgress = car.CurrentProgress();
+
+                if (otherProgress > carProgress || (otherProgress == carProgress && i < carIndex))
+                {
+                    placing++;
+                }
             }
         }
 
