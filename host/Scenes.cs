@@ -13,6 +13,7 @@ public static partial class Scenes
         RegisterCars();
         RegisterMenu();
         RegisterRace();
+        RegisterGacha();
     }
 
     // Helpers for building scenes.

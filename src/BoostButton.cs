@@ -2,7 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The HUD's boost button: its image fills with the car's boost meter.
+/// The HUD's boost button: its image fills with the car's boost meter, and pressing it spends the
+/// meter on a boost.
 /// </summary>
 public class BoostButton : MonoBehaviour
 {
@@ -14,5 +15,10 @@ public class BoostButton : MonoBehaviour
     public void SetBoostValue(float newValue)
     {
         fillImage.fillAmount = Mathf.Clamp01(newValue);
+    }
+
+    public void Pressed()
+    {
+        Car.currentPlayer.ButtonTriggerBoost();
     }
 }

@@ -47,6 +47,16 @@ public class ChaseCam : MonoBehaviour
         instance = this;
     }
 
+    // The camera is switched off during the intro and after the finish; it comes back behind the
+    // car rather than sweeping in from where it was left.
+    void OnEnable()
+    {
+        if (owner != null)
+        {
+            SnapToOwner();
+        }
+    }
+
     public void SetOwner(Car newOwner)
     {
         owner = newOwner;

@@ -20,7 +20,7 @@ public class GameLogic : MonoBehaviour
     [Header("Cars")]
     [Tooltip("Car prefabs are loaded from this bundle and path prefix plus the vehicle table's car name")]
     public string carBundle = "cars";
-    public string carPathPrefix = "Cars/";
+    public string carPathPrefix = "";
     [Tooltip("How many rivals a regular race has")]
     public int rivalCount = 2;
     [Tooltip("Rows of the vehicle table the rivals of a regular race are drawn from")]
@@ -110,8 +110,8 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// A race scene can be reached from a paused race (retry, exit), so time and the mix are put
-    /// back to normal first. The cars are placed once the track has its start nodes.
+    /// A race can be retried from the pause screen, with time stopped and the pause mix on, so
+    /// both are put back first. The cars are placed once the track has its start nodes.
     /// </summary>
     IEnumerator Start()
     {
@@ -132,8 +132,8 @@ public class GameLogic : MonoBehaviour
     }
 
     /// <summary>
-    /// The player first, so that it takes the first start node, then the boss on a boss race or
-    /// the rivals on a regular race. Each car finds its own start node when it starts.
+    /// The player first, so that it is given the first start node, then the boss on a boss race
+    /// or the rivals on a regular race. Each car takes its start node when it starts.
     /// </summary>
     void SpawnCars()
     {
@@ -288,8 +288,8 @@ public class GameLogic : MonoBehaviour
 
     /// <summary>
     /// Cars that have finished keep the order they finished in and are ahead of the cars still
-    /// racing, which are ordered by their progress along the track; level cars keep their grid
-    /// order. A car that is finishing now counts as still racing.
+    /// racing, which are ordered by their progress along the track; cars level with each other keep
+    /// their grid order. A car that is finishing now counts as still racing.
     /// </summary>
     int Placing(Car car, bool finishing)
     {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The 3D garage behind the menus: which car is selected and the copy of it on show. It lives on
@@ -20,6 +21,8 @@ public class Garage : MonoBehaviour
     public GameObject garageObject;
     public GameObject startPanel;
     public GameObject garagePanel;
+    // The labels that show the selected car's name.
+    public Text[] carNameTexts;
 
     [Header("Audio")]
     // Played on the car when it is shown: this prefix plus the car's prefab name.
@@ -103,6 +106,10 @@ public class Garage : MonoBehaviour
         currentCar = Instantiate(prefab, carSpot);
         currentCar.transform.localPosition = Vector3.zero;
         currentCar.transform.localRotation = Quaternion.identity;
+        for (int i = 0; i < carNameTexts.Length; i++)
+        {
+            carNameTexts[i].text = cars[currentCarIndex].carVisibleName;
+        }
     }
 
     public void GarageSetCar(int carIndex)

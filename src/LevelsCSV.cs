@@ -43,7 +43,9 @@ public static class LevelsCSV
         }
 
         levels = new List<LevelInfo>();
-        foreach (string[] row in ReadRows(name))
+        // The level table comes from the "levels" content pack when it is loaded (ToggleOTALocalLevels
+        // switches between the pack's and the local one), else from Resources.
+        foreach (string[] row in ReadRows(name, true))
         {
             LevelInfo level = new LevelInfo(row);
             level.levelIndex = levels.Count;
@@ -91,10 +93,10 @@ public static class LevelsCSV
         return candidates[Random.Range(0, candidates.Count)];
     }
 
-    static List<string[]> ReadRows(string fileName)
+    static List<string[]> ReadRows(string fileName, bool fromPack = false)
     {
         List<string[]> rows = new List<string[]>();
-        TextAsset csv = Resources.Load(CSVFolderPath + fileName) as TextAsset;
+        TextAsset csv = (fromPack ? AssetBundleLoader.Instance.LoadAsset("levels", CSVFolderPath + fileName) : Resources.Load(CSVFolderPath + fileName)) as TextAsset;
         if (csv == null)
         {
             Debug.LogError("Can't load " + CSVFolderPath + fileName);

@@ -66,8 +66,9 @@ public class PregameBoostButtonLock : MonoBehaviour {
     /// </summary>
     public void Clicked () {
         
-        // The broke panel shows only when the player has none of this boost and fewer bolts than
-        // gemCost.
+        // A purchase (not a refund) shows the broke panel only when the player has none of this
+        // boost and fewer bolts than gemCost.
+        if (!active)
         switch (boostType) {
             case BoostType.Magnet:
                 brokePanel.SetActive(!(Inventory.MagnetBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));

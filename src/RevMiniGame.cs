@@ -27,7 +27,7 @@ public class RevMiniGame : MonoBehaviour
     [Tooltip("Rise of the needle per second while revving (full scale is 1)")]
     public float revRiseSpeed = 4.5f;
     [Tooltip("Fall of the needle per second off the throttle")]
-    public float revFallSpeed = 0.1f;
+    public float revFallSpeed = 0.06f;
     [Tooltip("How long a tap keeps the throttle open")]
     public float blipTime = 0.15f;
     public float trembleAmount = 0.01f;

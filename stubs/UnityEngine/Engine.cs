@@ -217,7 +217,7 @@ namespace UnityEngine
                 IEnumerator top = co.stack.Peek();
                 bool more;
                 try { more = top.MoveNext(); }
-                catch (Exception e) { Debug.LogException(e); more = false; co.stack.Clear(); }
+                catch (Exception e) { Debug.LogException(e); co.stack.Clear(); break; }
                 if (co.done) return;
                 if (!more) { co.stack.Pop(); continue; }
                 object y = top.Current;

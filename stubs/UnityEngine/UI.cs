@@ -65,6 +65,7 @@ namespace UnityEngine.UI
         string textValue = "";
         public TextAnchor alignment = TextAnchor.UpperLeft;
         public int fontSize = 14;
+        public Font font { get; set; }
         public HorizontalWrapMode horizontalOverflow = HorizontalWrapMode.Wrap;
 
         public virtual string text
@@ -157,6 +158,19 @@ namespace UnityEngine.UI
             if (valueField == v) return;
             valueField = v;
             onValueChanged.Invoke(v);
+        }
+
+        // The event system's drag (OnDrag): with no layout here a slider spans the screen's width, so a press that
+        // moves sets the value from the pointer's x. A press that does not move (a tap) leaves it.
+        bool pressed;
+        Vector3 pressPosition;
+        void Update()
+        {
+            if (!IsInteractable()) { pressed = false; return; }
+            if (Input.GetMouseButtonDown(0)) { pressed = true; pressPosition = Input.mousePosition; }
+            if (!pressed) return;
+            if (Input.mousePosition != pressPosition) Set(Mathf.Lerp(minValueField, maxValueField, Input.mousePosition.x / Screen.width));
+            if (!Input.GetMouseButton(0)) pressed = false;
         }
     }
 

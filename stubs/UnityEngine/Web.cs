@@ -20,6 +20,7 @@ namespace UnityEngine
         readonly string cachePath;
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
         volatile bool done;
+        readonly ManualResetEventSlim finished = new ManualResetEventSlim(false);
         byte[] data;
         string errorText;
         AssetBundle bundle;
@@ -76,9 +77,11 @@ namespace UnityEngine
                 File.WriteAllBytes(cachePath, body);
             }
             done = true;
+            finished.Set();
         }
 
-        public override bool keepWaiting { get { return !done; } }
+        // A frame spent waiting on a download lasts a device frame of real time, so the answer can arrive.
+        public override bool keepWaiting { get { if (!done) finished.Wait(TimeSpan.FromSeconds(Time.FrameTime)); return !done; } }
         public bool isDone { get { return done; } }
         public string error { get { return done ? errorText : null; } }
         public string text
