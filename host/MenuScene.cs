@@ -92,6 +92,7 @@ public static partial class Scenes
         Transform ageGate = ScreenOf(PanelID.AgeGate);
         Slider slider = Add<Slider>("AgeSlider", ageGate);
         slider.minValue = 0; slider.maxValue = 99; slider.wholeNumbers = true;
+        UI("AgeSliderHandle", slider.transform).AddComponent<Image>();
         Add<Text>("AgeLabel", ageGate).gameObject.AddComponent<AgeDisplay>().slider = slider;
         Button confirm = MenuButton("ConfirmAge", ageGate, menu.SetAge, 8);
         confirm.onClick.AddListener(() => ageGate.gameObject.SetActive(false));
@@ -317,6 +318,7 @@ public static partial class Scenes
         details.backButton = MenuButton("Back", preRace.transform, null, 7);
         details.backButton.onClick.AddListener(() => preRace.SetActive(false));
         details.backButton.onClick.AddListener(details.HideGarage);
+        details.backButton.onClick.AddListener(details.ShowSagamap);
         details.backButton.onClick.AddListener(details.Open);
         preRace.SetActive(false);
 

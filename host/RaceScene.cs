@@ -162,7 +162,7 @@ public static partial class Scenes
         w.controlPointVectors = new Vector3[0];
     }
 
-    /// <summary>A drift stretch over most of the kit, with three tap zones along it.</summary>
+    /// <summary>A drift stretch over most of the kit, with three tap zones along it and short gaps between them.</summary>
     static void RaceDriftStretch(ArtKit kit, DriftState direction)
     {
         GameObject stretch = Node("DriftStretch", kit.transform);
@@ -174,13 +174,13 @@ public static partial class Scenes
         trigger.driftState = direction;
 
         List<DriftZone> zones = new List<DriftZone>();
-        foreach (float z in new[] { 0.3f, 0.5f, 0.7f })
+        foreach (float z in new[] { 0.25f, 0.5f, 0.75f })
         {
             GameObject zoneObject = Node("DriftZone", kit.transform);
             BoxCollider zoneBox = zoneObject.AddComponent<BoxCollider>();
             zoneBox.isTrigger = true;
             zoneBox.center = new Vector3(0f, 1f, KitLength * z);
-            zoneBox.size = new Vector3(LaneWidth * 3.5f, 2f, KitLength * 0.12f);
+            zoneBox.size = new Vector3(LaneWidth * 3.5f, 2f, KitLength * 0.2f);
             DriftZone zone = zoneObject.AddComponent<DriftZone>();
             GameObject art = Node("ZoneArt", zoneObject.transform);
             art.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Particles/Additive"));

@@ -54,9 +54,18 @@ public static class LevelsCSV
         numberOfLevels = levels.Count;
     }
 
+    /// <summary>
+    /// A copy of the level, so what a caller changes on it (MenuLogic clears the current level's
+    /// index when the menu opens, the endless test renames its scene) stays out of the table.
+    /// </summary>
     public static LevelInfo GetLevelInfo(int levelIndex)
     {
-        return levels[levelIndex];
+        LevelInfo copy = new LevelInfo();
+        foreach (System.Reflection.FieldInfo field in typeof(LevelInfo).GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+        {
+            field.SetValue(copy, field.GetValue(levels[levelIndex]));
+        }
+        return copy;
     }
 
     /// <summary>

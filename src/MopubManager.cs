@@ -32,6 +32,7 @@ public class MopubManager : MonoBehaviour
 		else
 		{
 			instance = this;
+			DontDestroyOnLoad(gameObject);
 
 			// Seed ad units.
 			adUnits = new Dictionary<AdType, string>();
@@ -53,8 +54,7 @@ public class MopubManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Must run after Awake has filled adUnits. Every call adds another set of event handlers, so
-	/// call it once.
+	/// Must run after Awake has filled adUnits.
 	/// </summary>
 	public void Initialise()
 	{
@@ -65,6 +65,11 @@ public class MopubManager : MonoBehaviour
 		string[] adsArray = new List<string> (adUnits.Values).ToArray ();
 		MCAdsBinding.InitializeRewardedVideo(adsArray);
 
+		MCAdsManager.rewardedVideoAdDidLoadAdEvent -= RewardedVideoDidLoadAd;
+		MCAdsManager.rewardedVideoAdDidFailToLoadEvent -= RewardedVideoAdDidFailToLoad;
+		MCAdsManager.rewardedVideoAdDidAppearEvent -= RewardedVideoAdDidAppear;
+		MCAdsManager.rewardedVideoAdDidDisappearEvent -= RewardedVideoAdDidDisappear;
+		MCAdsManager.rewardedVideoAdShouldRewardEvent -= RewardedVideoAdShouldReward;
 		MCAdsManager.rewardedVideoAdDidLoadAdEvent += RewardedVideoDidLoadAd;
 		MCAdsManager.rewardedVideoAdDidFailToLoadEvent += RewardedVideoAdDidFailToLoad;
 		MCAdsManager.rewardedVideoAdDidAppearEvent += RewardedVideoAdDidAppear;

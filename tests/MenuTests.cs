@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -6,22 +7,33 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>From the title screen to the start of a race, in the host's MainMenu scene.</summary>
-public class MenuTests : GameTest
+public class MenuTests : GameTest, IDisposable
 {
     readonly List<string> scenesLoaded = new List<string>();
 
     public MenuTests()
     {
-        // What a previous run of the menu left in the statics.
+        ResetMenuStatics();
+        // The local level table, whatever an earlier run loaded.
+        LevelsCSV.ReadVehicles();
+        LevelsCSV.ReadLevels("Level_0", true);
+        SceneManager.sceneLoaded += (scene, mode) => scenesLoaded.Add(scene.name);
+    }
+
+    public new void Dispose()
+    {
+        ResetMenuStatics();
+        base.Dispose();
+    }
+
+    // What a run of the menu leaves in the statics.
+    static void ResetMenuStatics()
+    {
         Global.menuDestination = MenuDestination.StartMenu;
         Global.CurrentLevelInfo = new LevelInfo();
         Global.CurrentCarObject = null;
         Global.hasMagnet = Global.hasPickupMultiplier = Global.hasStartingBoost = false;
         InterumScene.sceneToLoad = null;
-        // The local level table, whatever an earlier run loaded.
-        LevelsCSV.ReadVehicles();
-        LevelsCSV.ReadLevels("Level_0", true);
-        SceneManager.sceneLoaded += (scene, mode) => scenesLoaded.Add(scene.name);
     }
 
     static void Load(params (string key, int value)[] prefs)
@@ -39,7 +51,7 @@ public class MenuTests : GameTest
 
     static string TextOf(string name) { return GameObject.Find(name).GetComponent<Text>().text; }
     static bool ScreenOn(PanelID id) { return PanelManager.Instance.panels[(int)id].gameObject.activeSelf; }
-    static LevelButton[] Levels() { return Object.FindObjectsOfType<LevelButton>().OrderBy(l => l.levelID).ToArray(); }
+    static LevelButton[] Levels() { return UnityEngine.Object.FindObjectsOfType<LevelButton>().OrderBy(l => l.levelID).ToArray(); }
 
     [Fact]
     public void TitleLeadsThroughTheAgeGateWhichSavesTheAge()
@@ -111,6 +123,27 @@ public class MenuTests : GameTest
         Assert.Contains("Reward1: 80", shown);
         Assert.Contains("Reward3: Reward Box", shown);
         Assert.Equal(3, Global.CurrentLevelInfo.levelIndex);
+    }
+
+    [Fact]
+    public void BackOnTheMapALevelKeepsItsNumberAndItsEnvironment()
+    {
+        LoadPastTutorial(("finishedLevel_0", 1));
+        Run("tap TapToPlay");
+        UIObjects.Press(Levels()[1].GetComponent<Button>());
+        Run("tap RaceNext\ntap StartRace");
+
+        // The race ends and the menu opens on the map, as HUDController leaves it.
+        Global.menuDestination = MenuDestination.Map;
+        Engine.LoadSceneNow("MainMenu");
+        Engine.Run(0.1f);
+        UIObjects.Press(Levels()[1].GetComponent<Button>());
+        Assert.Equal("2", TextOf("LevelNumber"));
+        Assert.Equal(1, Global.CurrentLevelInfo.levelIndex);
+
+        // The debug endless race names its own scene without renaming level 1's.
+        MenuLogic.instance.LoadEndlessTest();
+        Assert.Equal("Tutorial_01", LevelsCSV.GetLevelInfo(0).enviromentName);
     }
 
     [Fact]

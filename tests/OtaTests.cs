@@ -149,7 +149,6 @@ public class OtaTests : GameTest, IDisposable
         Loader.onNonTutorialAssetsLoaded += () => seen.Add("all packs; levels cached: " + Cached("levels"));
 
         Run("tap TapToPlay");
-        Console.WriteLine(Program.Show()); Console.WriteLine(string.Join("\n", log));
         Assert.Contains("DownloadRequiredTutorialText: The game needs to download its content before you play.", Program.Show());
         Assert.Equal(1, PlayerPrefs.GetInt("downloadPromptsSeen"));
         Run("tap Download");
@@ -181,7 +180,6 @@ public class OtaTests : GameTest, IDisposable
         NextRun();
         StartMenu();
         Run("tap TapToPlay");
-        Console.WriteLine(Program.Show()); Console.WriteLine(string.Join("\n", log));
         Assert.Contains("[Download]", Program.Show());
         Run("tap NotNow");
         Assert.Equal(2, PlayerPrefs.GetInt("downloadPromptsSeen"));
@@ -232,7 +230,6 @@ public class OtaTests : GameTest, IDisposable
         Serve();
         StartMenu();
         Run("tap TapToPlay");
-        Console.WriteLine(Program.Show()); Console.WriteLine(string.Join("\n", log));
         Assert.Contains("AppUpdateRequiredText: A new version of the game is out.", Program.Show());
         Run("tap Update");
         Assert.Contains("OpenURL: market://details?id=com.example.racer", log);

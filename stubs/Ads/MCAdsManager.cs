@@ -42,5 +42,14 @@ namespace Disney.MobileConnector.Ads
                 rewardedVideoAdDidDisappearEvent(adUnit);
             }
         }
+
+        internal static void RemoveAllListeners()
+        {
+            rewardedVideoAdDidLoadAdEvent = null;
+            rewardedVideoAdDidFailToLoadEvent = null;
+            rewardedVideoAdDidAppearEvent = null;
+            rewardedVideoAdDidDisappearEvent = null;
+            rewardedVideoAdShouldRewardEvent = null;
+        }
     }
 }

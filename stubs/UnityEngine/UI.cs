@@ -160,13 +160,16 @@ namespace UnityEngine.UI
             onValueChanged.Invoke(v);
         }
 
-        // The event system's drag (OnDrag): with no layout here a slider spans the screen's width, so a press that
-        // moves sets the value from the pointer's x. A press that does not move (a tap) leaves it.
+        // The event system's drag (OnDrag): it reaches a slider whose own graphics take rays; with no layout here a
+        // slider spans the screen's width, so a press that moves sets the value from the pointer's x. A press that
+        // does not move (a tap) leaves it.
         bool pressed;
         Vector3 pressPosition;
         void Update()
         {
-            if (!IsInteractable()) { pressed = false; return; }
+            bool hit = false;
+            foreach (Graphic g in GetComponentsInChildren<Graphic>()) hit |= g.enabled && g.raycastTarget;
+            if (!hit || !IsInteractable()) { pressed = false; return; }
             if (Input.GetMouseButtonDown(0)) { pressed = true; pressPosition = Input.mousePosition; }
             if (!pressed) return;
             if (Input.mousePosition != pressPosition) Set(Mathf.Lerp(minValueField, maxValueField, Input.mousePosition.x / Screen.width));
