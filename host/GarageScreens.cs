@@ -17,8 +17,8 @@ public static partial class Scenes
     };
 
     /// <summary>Builds the garage stage's effects, the upgrade screen (GarageUpgrades panel), the level-up (UnlockLvlUp)
-    /// and unlock (UnlockCar) screens, the unlock-for-gems button, the shop with its gacha offer, and the receipt checker, under the
-    /// MainMenu canvas.</summary>
+    /// and unlock (UnlockCar) screens, the unlock-for-gems button, the shop with its gacha offer and the receipt
+    /// checker, under the MainMenu canvas.</summary>
     public static void GarageScreens(MenuLogic menu, PanelManager panels, Transform canvas)
     {
         // The garage stage's effects: wakes with the stage when the garage is shown.

@@ -96,10 +96,13 @@ public static class Program
             .Distinct().SelectMany(g => g.GetComponentsInChildren<Transform>()).Select(t => t.gameObject);
     }
 
+    /// <summary>The active, interactable button of that name, or else the one whose label reads so.</summary>
     public static Button FindButton(string name)
     {
-        return Active().Select(g => g.GetComponent<Button>())
-            .FirstOrDefault(b => b != null && b.name == name && b.isActiveAndEnabled && b.interactable);
+        List<Button> buttons = Active().Select(g => g.GetComponent<Button>())
+            .Where(b => b != null && b.isActiveAndEnabled && b.interactable).ToList();
+        return buttons.FirstOrDefault(b => b.name == name)
+            ?? buttons.FirstOrDefault(b => b.GetComponentsInChildren<Text>().Any(t => t.text == name));
     }
 
     /// <summary>The scene, each active screen and every visible text and button.</summary>

@@ -1366,6 +1366,7 @@ public class HUDController : MonoBehaviour
         {
             PlayerPrefs.SetInt("finishedLevel_" + Global.CurrentLevelInfo.levelIndex, starsEarned);
         }
+        Inventory.SaveInventory();
 
         if (gotReward)
         {

@@ -260,7 +260,6 @@ public class GarageTests : GameTest
         ToGarage();
         Run("tap Shop\nwait 0.2");
         string shop = Program.Show();
-        Console.WriteLine("DEBUG " + CarsIAPManager.instance.bundles.Length + " " + (CarsIAPManager.instance.bundleToDisplay == null) + " fno=" + AssetBundleLoader.Instance.forceNoOTA + "\n" + shop);
         Assert.Contains("DealPrice: " + Scenes.BundlePrice, shop);
         Assert.Contains("DealName: " + LocManager.Instance.Get(CarsIAPManager.instance.bundleToDisplay.locDocIndex), shop);
 

@@ -72,6 +72,7 @@ public class OtaTests : GameTest, IDisposable
     void StartMenu()
     {
         Engine.LoadSceneNow("MainMenu");
+        Run("wait 0.1");
         RunUntil(() => Loader.jsonDownloaded && !Loader.bundleVersioncheckInProgress);
     }
 
@@ -217,8 +218,8 @@ public class OtaTests : GameTest, IDisposable
         Assert.Contains("OfflineTutorialText: No internet connection.", Program.Show());
 
         Serve();
-        Run("tap Retry\nwait 1");
-        Assert.False(Loader.displayNoInternetMessage);
+        Run("tap Retry");
+        RunUntil(() => !Loader.displayNoInternetMessage);
         Run("tap Retry\nwait 1");
         Assert.Contains("[Download]", Program.Show());
     }
@@ -268,7 +269,7 @@ public class OtaTests : GameTest, IDisposable
     {
         Serve();
         DownloadAll();
-        Scenes.OtaLevelsToggle(GameObject.Find("Canvas").transform);
+        Engine.Build(() => Scenes.OtaLevelsToggle(GameObject.Find("Canvas").transform));
         Assert.Contains("ToggleOTALevelsText: SWITCH TO LOCAL", Program.Show());
         Run("tap ToggleOTALevels");
         Assert.Equal("Level 1", LevelsCSV.GetLevelInfo(0).name);
@@ -306,6 +307,7 @@ public class OtaTests : GameTest, IDisposable
         AssetBundleLoader prefab = (Resources.Load("Prefabs/AssetBundleLoader") as GameObject).GetComponent<AssetBundleLoader>();
         prefab.forceNoOTA = true;
         Engine.LoadSceneNow("MainMenu");
+        Run("wait 0.5");
         Assert.False(Active("OtaLoadScreen"));
         Run("tap TapToPlay");
         Assert.Contains("Screens: AgeGate", Program.Show());

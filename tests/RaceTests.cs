@@ -16,6 +16,7 @@ public class RaceTests : GameTest
         UnityEngine.Random.InitState(7);
         LevelsCSV.ReadVehicles();
         LevelsCSV.ReadLevels("Level_0", true);
+        AdDataCSV.ReadData();
         LevelInfo info = LevelsCSV.GetLevelInfo(levelIndex);
         tune?.Invoke(info);
         Global.CurrentLevelInfo = info;
@@ -99,14 +100,12 @@ public class RaceTests : GameTest
         Car rival = Rival();
         int rivalLane = rival.CurrentNode().lane;
         bool changedLane = false, boosted = false;
-        for (int i = 0; i < 30 * 25; i++)
+        StepUntil(() =>
         {
-            Engine.Step();
             changedLane |= rival.CurrentNode().lane != rivalLane;
             boosted |= rival.IsBoosting();
-        }
-        Assert.True(changedLane);
-        Assert.True(boosted);
+            return changedLane && boosted;
+        }, 25f);
     }
 
     [Fact]
@@ -204,15 +203,14 @@ public class RaceTests : GameTest
         Run("tap Claim\nwait 1");
         Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(MenuDestination.Map, Global.menuDestination);
+        Assert.Equal(coins + 240, Inventory.LugnutCount());
 
         // A replay to the same stars: the star tier is not paid again on the rewards screen.
         player = LoadRace(3, shortRace);
         coins = Inventory.LugnutCount();
         Launch();
         StepUntil(() => player.IsFinished());
-        Console.WriteLine("DBGF " + coins + " " + Inventory.LugnutCount() + " stars " + player.StarsEarned() + " " + PlayerPrefs.GetInt("finishedLevel_3") + Program.Show());
         Run("tap Continue");
-        Console.WriteLine("DBGF " + coins + " " + Inventory.LugnutCount() + " stars " + player.StarsEarned() + " " + PlayerPrefs.GetInt("finishedLevel_3") + Program.Show());
         Assert.Equal(coins + 120, Inventory.LugnutCount());
         Assert.DoesNotContain("ClaimText: CLAIM REWARDS", Program.Show());
         Assert.Equal(2, PlayerPrefs.GetInt("finishedLevel_3"));

@@ -34,6 +34,7 @@ public class StartTests : GameTest
     public void AgeDisplaySavesTheSlidersWholeValue()
     {
         Engine.LoadSceneNow("MainMenu");
+        PanelManager.Instance.EnableOnlyScreen(PanelID.AgeGate);
         Slider slider = GameObject.Find("AgeSlider").GetComponent<Slider>();
         slider.value = 21f;
         Engine.Run(0.1f);

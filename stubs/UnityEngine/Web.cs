@@ -80,8 +80,17 @@ namespace UnityEngine
             finished.Set();
         }
 
-        // A frame spent waiting on a download lasts a device frame of real time, so the answer can arrive.
-        public override bool keepWaiting { get { if (!done) finished.Wait(TimeSpan.FromSeconds(Time.FrameTime)); return !done; } }
+        bool polled;
+        // Each later frame spent waiting on a download lasts a device frame of real time, so the answer can arrive.
+        public override bool keepWaiting
+        {
+            get
+            {
+                if (!done && polled) finished.Wait(TimeSpan.FromSeconds(Time.FrameTime));
+                polled = true;
+                return !done;
+            }
+        }
         public bool isDone { get { return done; } }
         public string error { get { return done ? errorText : null; } }
         public string text
