@@ -114,6 +114,7 @@ public static partial class Scenes
         Add<Text>("DebugStars", debug.transform).gameObject.AddComponent<StarCountText>();
         Button clearCache = Add<Button>("ClearOTACache", debug.transform);
         clearCache.onClick.AddListener(clearCache.gameObject.AddComponent<ClearOTACacheButton>().ClearOTACache);
+        OtaLevelsToggle(debug.transform);
 
         // Out of fuel: refill with gems.
         Transform outOfFuel = panels.panels[(int)PanelID.OutOfEnergy].transform;

@@ -10,9 +10,6 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    /// <summary>The race environments in the level table's order of first use.</summary>
-    static readonly string[] raceScenes = { "Tutorial_01", "Tutorial_02", "Game", "Thunder_Hollow", "Game_Endless" };
-
     // Track dimensions: kits run along +z, three lanes side by side.
     const float KitLength = 200f;
     const int NodesPerLane = 5;
@@ -20,10 +17,20 @@ public static partial class Scenes
 
     static void RegisterRace()
     {
+        string[][] levels = RaceLevelRows();
         RegisterRacePrefabs();
-        RegisterTrack();
-        for (int i = 0; i < raceScenes.Length; i++)
-            Engine.RegisterScene(raceScenes[i], 2 + i, RaceScene);
+        RegisterTrack(levels.Length);
+        // One scene for each environment (column 4), in the order the levels first use them.
+        string[] environments = levels.Select(row => row[4].Trim()).Distinct().ToArray();
+        for (int i = 0; i < environments.Length; i++)
+            Engine.RegisterScene(environments[i], 2 + i, RaceScene);
+    }
+
+    /// <summary>The level table's rows, without its header.</summary>
+    static string[][] RaceLevelRows()
+    {
+        TextAsset table = Resources.Load<TextAsset>("LevelsCSV/Level_0");
+        return table.text.Replace("\r", "").Split('\n').Where(l => l.Trim().Length > 0).Skip(1).Select(l => l.Split(',')).ToArray();
     }
 
     static void RegisterRacePrefabs()
@@ -62,7 +69,7 @@ public static partial class Scenes
     /// <summary>
     /// The kits (stretches of three-lane track) and, for each level and for endless, the set of kits it is built from.
     /// </summary>
-    static void RegisterTrack()
+    static void RegisterTrack(int levelCount)
     {
         ArtKit start = RaceKit("Kit_Start", k => { });
         ArtKit straight = RaceKit("Kit_Straight", k => { });
@@ -81,8 +88,6 @@ public static partial class Scenes
             new[] { straight, drift, straight, driftRight, straight },
             new[] { drift, straight, driftRight, straight },
         };
-        TextAsset table = Resources.Load<TextAsset>("LevelsCSV/Level_0");
-        int levelCount = table.text.Replace("\r", "").Split('\n').Count(l => l.Trim().Length > 0) - 1;
         for (int i = 0; i < levelCount; i++)
             RaceKitSet("OkitSets/Level_" + i, start, levelKits[Math.Min(i, levelKits.Length - 1)], null);
         RaceKitSet("OkitSets/Level_Endless", start, null, new[] { straight, drift, straight, driftRight });

@@ -178,7 +178,8 @@ public class RaceTests : GameTest
     [Fact]
     public void Finish_ResultsThenRewardsOnceThenTheSagaMapWithTheWalletRaised()
     {
-        // Timed out with two stars.
+        // A player past the tutorial, timed out with two stars.
+        PlayerPrefs.SetInt("playedTutorial", 6);
         Action<LevelInfo> shortRace = l => { l.finalRaceTime = 6; l.target1Star = 100; l.target2Star = 200; l.target3Star = 5000; };
         Car player = LoadRace(3, shortRace);
         int coins = Inventory.LugnutCount();
@@ -193,6 +194,7 @@ public class RaceTests : GameTest
         Assert.Equal(coins + 120, Inventory.LugnutCount());
 
         Run("tap Continue");
+        Assert.Null(GameObject.Find("Confetti"));
         shown = Program.Show();
         Assert.Contains("RewardText: 80", shown);
         Assert.Contains("RewardText: 120", shown);
@@ -204,6 +206,7 @@ public class RaceTests : GameTest
         Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal(MenuDestination.Map, Global.menuDestination);
         Assert.Equal(coins + 240, Inventory.LugnutCount());
+        Assert.Contains("SagaMap", Screens());
 
         // A replay to the same stars: the star tier is not paid again on the rewards screen.
         player = LoadRace(3, shortRace);
