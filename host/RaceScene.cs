@@ -246,8 +246,8 @@ public static partial class Scenes
 
     /// <summary>
     /// A race scene: the race's own objects (GameLogic, the track builder with its traffic, the waypoint master,
-    /// the boss tuning, the sky camera), the HUD with all its screens, the screen manager, the currency bar, and the
-    /// text and sound managers when the menu's are not kept.
+    /// the boss tuning, the sky camera), the HUD with all its screens, the screen manager, the currency bar, the text
+    /// manager, and a sound manager that removes itself when the menu's one has been kept.
     /// </summary>
     static void RaceScene()
     {
