@@ -14,6 +14,12 @@ public abstract class GameTest : IDisposable
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
         Engine.Reset();
         PlayerPrefs.Reload();
+        // A new run of the game starts with the statics' first values.
+        Global.menuDestination = MenuDestination.StartMenu;
+        Global.CurrentLevelInfo = new LevelInfo();
+        Global.CurrentCarObject = null;
+        Global.hasStartingBoost = Global.hasMagnet = Global.hasPickupMultiplier = false;
+        Global.lastLevelPlayed = -1;
         Scenes.RegisterAll();
     }
 

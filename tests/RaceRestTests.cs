@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The rest of the race: fails and revives, the boss race, endless, the tutorial levels, exits, track pieces.</summary>
+public class RaceRestTests : GameTest
+{
+    /// <summary>Loads a level's race scene as the menu leaves it; tune changes the level's row first.</summary>
+    static Car LoadRace(int levelIndex, Action<LevelInfo> tune = null)
+    {
+        UnityEngine.Random.InitState(7);
+        LevelsCSV.ReadVehicles();
+        LevelsCSV.ReadLevels("Level_0", true);
+        AdDataCSV.ReadData();
+        LevelInfo info = LevelsCSV.GetLevelInfo(levelIndex);
+        tune?.Invoke(info);
+        Global.CurrentLevelInfo = info;
+        Global.CurrentCarObject = null;
+        Inventory.LoadInventory();
+        Engine.LoadSceneNow(info.enviromentName);
+        Run("wait 0.5");
+        return Car.currentPlayer;
+    }
+
+    static void Launch()
+    {
+        Run("touch\nwait 2.2\ntouch\nwait 1.5");
+    }
+
+    static void StepUntil(Func<bool> done, float maxSeconds = 30f)
+    {
+        for (int i = 0; i < maxSeconds * 30 && !done(); i++) Engine.Step();
+        Assert.True(done(), Program.Show());
+    }
+
+    static bool Shows(string text) { return Program.Show().Contains(text); }
+
+    [Fact]
+    public void Explore()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        Inventory.AddLightningBolts(10, "test");
+        Car player = LoadRace(3, l => { l.finalRaceTime = 4; l.target1Star = 800; l.target2Star = 5000; l.target3Star = 9000; });
+        Launch();
+        StepUntil(() => Shows("[ReviveGems]"));
+        Console.WriteLine(Program.Show());
+        Run("tap ReviveGems\nwait 1");
+        Console.WriteLine(Program.Show());
+        Console.WriteLine("gems " + Inventory.LightningBoltCount());
+        StepUntil(() => player.IsFinished(), 20);
+        Run("wait 1");
+        Console.WriteLine(Program.Show());
+    }
+}
