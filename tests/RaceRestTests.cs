@@ -40,17 +40,15 @@ public class RaceRestTests : GameTest
     [Fact]
     public void Explore()
     {
-        PlayerPrefs.SetInt("playedTutorial", 6);
-        Inventory.AddLightningBolts(10, "test");
-        Car player = LoadRace(3, l => { l.finalRaceTime = 4; l.target1Star = 800; l.target2Star = 5000; l.target3Star = 9000; });
+        Car player = LoadRace(9);
         Launch();
-        StepUntil(() => Shows("[ReviveGems]"));
-        Console.WriteLine(Program.Show());
-        Run("tap ReviveGems\nwait 1");
-        Console.WriteLine(Program.Show());
-        Console.WriteLine("gems " + Inventory.LightningBoltCount());
-        StepUntil(() => player.IsFinished(), 20);
-        Run("wait 1");
+        for (int k = 0; k < 8; k++)
+        {
+            Run("wait 2");
+            ArtKitManager m = ArtKitManager.instance;
+            Console.WriteLine("z=" + player.transform.position.z + " enabled=" + string.Join(",", m.fullPool.Select((a, i) => a.gameObject.activeSelf ? i + ":" + a.transform.position.z : null).Where(x => x != null))
+              + " traffic=" + string.Join(",", UnityEngine.Object.FindObjectsOfType<Car>().Where(c => c.isObstacleCar).Select(c => c.CurrentNode()?.lane + "@" + c.transform.position.z)) + " fin=" + player.IsFinished());
+        }
         Console.WriteLine(Program.Show());
     }
 }

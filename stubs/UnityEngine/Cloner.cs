@@ -125,7 +125,7 @@ namespace UnityEngine
                 return copy;
             }
             if (type.IsValueType) return value;
-            if (type.IsSerializable || type.GetCustomAttribute<SerializableAttribute>() != null)
+            if (type.GetCustomAttribute<SerializableAttribute>() != null)
             {
                 if (type.Namespace != null && type.Namespace.StartsWith("System")) return value;
                 object copy = Activator.CreateInstance(type, true);
