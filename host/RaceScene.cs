@@ -447,6 +447,10 @@ public static partial class Scenes
         revivePanel.failButton = RaceButton("Decline", revive, () => hud.ShowFailedGamePanel(true));
         revivePanel.youreSoClosePopup = RacePrompt("SoClose", revive, "YOU'RE SO CLOSE!");
         revivePanel.ftueEORText = RacePrompt("ReviveHint", revive, "USE GEMS TO KEEP RACING");
+        // The older lugnut continue, kept in the scene switched off: the revive is paid in gems.
+        Button lugnutContinue = RaceButton("ContinueLugnuts", revive, hud.ContinueWithCurrency);
+        lugnutContinue.gameObject.SetActive(false);
+        lugnutContinue.gameObject.AddComponent<ContinueWithCurrencyButton>().buttonText = RaceLabel("ContinueLugnutsText", lugnutContinue.transform);
 
         hud.reviveFailPanel = RaceScreen("Failed", c, false);
         Transform failed = hud.reviveFailPanel.transform;
@@ -458,6 +462,11 @@ public static partial class Scenes
         RaceButton("FailedMap", failed, hud.ReturnToSagaMap);
         failPanel.nonTutorialElements = new[] { upgrades.gameObject };
         failRetry.gameObject.AddComponent<CanvasGroup>();
+        // Trying again costs the level's fuel: without it the garage is the way out.
+        RestartGamePausePanel failFuel = UI("FuelCheck", failed).AddComponent<RestartGamePausePanel>();
+        failFuel.refuelButton = failRetry;
+        failFuel.fuelButtonImage = failRetry.GetComponent<Image>();
+        RaceButton("FuelGarage", failed, hud.ReturnToGarageFromFuelScreen);
 
         // Blank holders for the gacha reward shown in place of the results (its scene is a prefab of its own).
         Blanks(hud, false);

@@ -714,17 +714,17 @@ public class Car : MonoBehaviour
             carAnimator.speed = 1f;
             ShowDust(true);
 
+            raceTime = Global.CurrentLevelInfo.finalRaceTime;
+
             if (Global.CurrentLevelInfo.difficulty != 0.5f)
             {
-                // Difficulty scales the race time around 0.5. For example, 1.0 gives a multiplier
+                // Difficulty scales this car's race time around 0.5. For example, 1.0 gives a multiplier
                 // of 0.75, so 60 s becomes 45. 0.0 gives 1.25. The result is truncated to whole
                 // seconds.
                 float multiplier = 1f + -((Global.CurrentLevelInfo.difficulty - 0.5f) * 0.5f);
-                Global.CurrentLevelInfo.finalRaceTime = (int)(Global.CurrentLevelInfo.finalRaceTime * multiplier);
-                Debug.Log("Difficulty change of race time to " + Global.CurrentLevelInfo.finalRaceTime);
+                raceTime = (int)(Global.CurrentLevelInfo.finalRaceTime * multiplier);
+                Debug.Log("Difficulty change of race time to " + raceTime);
             }
-
-            raceTime = Global.CurrentLevelInfo.finalRaceTime;
         }
 
         UpdateDrivingFX();

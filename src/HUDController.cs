@@ -1416,6 +1416,7 @@ public class HUDController : MonoBehaviour
     void ShowGachaSequence()
     {
         ShowUIMaster(false);
+        GachaHandler.onGachaComplete += FinishedGachaSequence;
         GameObject gachaObj = Instantiate(GachaHandler.GetGachaScene()) as GameObject;
         // The gacha scene is placed far above the race scene so the two do not overlap on screen
         // while the HUD camera is disabled.
@@ -1425,6 +1426,7 @@ public class HUDController : MonoBehaviour
 
     public void FinishedGachaSequence()
     {
+        GachaHandler.onGachaComplete -= FinishedGachaSequence;
         gameObject.SetActive(true);
         // Go back to main menu
         StartCoroutine(LoadScene("MainMenu", 0.6f));

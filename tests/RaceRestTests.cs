@@ -37,18 +37,465 @@ public class RaceRestTests : GameTest
 
     static bool Shows(string text) { return Program.Show().Contains(text); }
 
-    [Fact]
-    public void Explore()
+    static string Scene() { return UnityEngine.SceneManagement.SceneManager.GetActiveScene().name; }
+
+    /// <summary>The nearest traffic car ahead of the player.</summary>
+    static Car TrafficAhead(Car player, float minGap = 0f)
     {
+        return UnityEngine.Object.FindObjectsOfType<Car>()
+            .Where(c => c.isObstacleCar && c.transform.position.z > player.transform.position.z + minGap)
+            .OrderBy(c => c.transform.position.z).FirstOrDefault();
+    }
+
+    /// <summary>Swipes the player into the lane of a traffic car well ahead and drives on until it is hit.</summary>
+    static void DriveIntoTraffic(Car player)
+    {
+        Car traffic = null;
+        StepUntil(() => (traffic = TrafficAhead(player, 60f)) != null);
+        while (player.CurrentNode().lane != traffic.CurrentNode().lane)
+            Run(player.CurrentNode().lane < traffic.CurrentNode().lane ? "swipe right\nwait 0.3" : "swipe left\nwait 0.3");
+    }
+
+    // ---------------------------------------------------------------- jobs
+
+    [Fact]
+    public void FailAndRevive_OutOfTimeOffersARevive_GemsPayAndTheRaceGoesOnToTheResults()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        Car player = LoadRace(3, l => { l.finalRaceTime = 4; l.target1Star = 800; l.target2Star = 5000; l.target3Star = 9000; });
+        Inventory.AddLightningBolts(12, "test");
+        Launch();
+        StepUntil(() => Shows("[ReviveGems]"));
+        string shown = Program.Show();
+        Assert.Contains("OutOfTime: OUT OF TIME", shown);
+        Assert.Contains("ReviveCost: 5", shown);
+        Assert.Contains("[Decline]", shown);
+        Assert.False(GameLogic.instance.IsReady());
+
+        Run("tap ReviveGems\nwait 1");
+        Assert.Equal(7, Inventory.LightningBoltCount());
+        Assert.True(GameLogic.instance.IsReady());
+        Assert.False(player.IsFinished());
+        Assert.InRange(player.GetRaceTime(), 8.5f, 9.5f);
+        Assert.Contains("Timer: 0", Program.Show());
+        Assert.DoesNotContain("[ReviveGems]", Program.Show());
+
+        StepUntil(() => player.IsFinished(), 15);
+        Assert.Equal(1, player.StarsEarned());
+        Run("wait 0.5");
+        Assert.Contains("ResultsTitle: RACE COMPLETE", Program.Show());
+        Assert.Contains("Gems: 7", Program.Show());
+    }
+
+    [Fact]
+    public void FailAndRevive_ACrashEndsTheRoundThroughTheFuelWarning_ADeclineWithAStarGoesToTheResults()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        // The dodge-cars level has traffic; its first star is given at once.
+        Car player = LoadRace(7, l => l.target1Star = 0);
+        Launch();
+        DriveIntoTraffic(player);
+        StepUntil(() => !GameLogic.instance.IsReady(), 20);
+        Assert.Contains("ObstacleHit: CRASHED", Program.Show());
+        Assert.Equal("Hit another vehicle!", HUDController.instance.eorFailureText.text);
+        Assert.DoesNotContain("ReviveTitle", Program.Show());
+        Run("wait 1.6");
+        Assert.Contains("ReviveTitle: CONTINUE?", Program.Show());
+        Assert.Equal(1, player.StarsEarned());
+
+        Run("tap Decline\nwait 0.5");
+        Assert.Contains("ResultsTitle: RACE COMPLETE", Program.Show());
+        Assert.DoesNotContain("FailedTitle", Program.Show());
+        Assert.True(player.IsFinished());
+    }
+
+    [Fact]
+    public void BossRace_IntroCameraThenShiftsOnTheMeter_ManyPerfectShiftsWin()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        // A fully upgraded car against the boss.
+        PlayerPrefs.SetInt("Character_McQueen_level", 3);
+        PlayerPrefs.SetInt("Character_McQueen_level_speed", 5);
+        Car player = LoadRace(6);
+        Assert.NotNull(GameObject.Find("PreRace_BossIntroCam(Clone)"));
+        Car boss = GameLogic.instance.currentCars[1];
+        Assert.True(boss.isAI);
+        Launch();
+        Assert.DoesNotContain("Timer:", Program.Show());
+        Assert.True(BossMinigame.instance.HasStarted());
+
+        // First time, the prompt stops time with the meter on the shift point; the tap is a perfect shift.
+        Run("wait 0.6");
+        Assert.Contains("BossPrompt: TAP TO SHIFT", Program.Show());
+        Assert.Equal(0f, Time.timeScale);
+        Run("touch");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Contains("ObjectiveCount: 1", Program.Show());
+        // The boss boosts on its own every few seconds.
+        bool bossBoosted = false;
+        for (int k = 0; k < 40 && !player.IsFinished(); k++)
+        {
+            Run("wait 0.92\ntouch");
+            bossBoosted |= boss.IsBoosting() && Time.time > 8f;
+        }
+        Assert.True(bossBoosted);
+        Assert.True(player.IsFinished());
+        Assert.Equal(1, player.finalPlacing);
+        Assert.Equal(3, player.StarsEarned());
+        Assert.Equal(LevelEndReason.CompletedObjective, GameLogic.instance.lastLevelEndReason);
+        Run("wait 0.5");
+        Assert.Contains("ResultsTitle: RACE COMPLETE", Program.Show());
+        Assert.DoesNotContain("ShiftMeter", Program.Show());
+    }
+
+    [Fact]
+    public void BossRace_WithoutShiftsTheBossWinsAndTheRaceIsFailed()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        Car player = LoadRace(6);
+        // A tap before the prompt is due counts as having seen it.
+        Launch();
+        Run("touch");
+        Assert.Equal(1, player.BossFTUECount());
+        StepUntil(() => player.IsFinished(), 40);
+        Car boss = GameLogic.instance.currentCars[1];
+        Assert.Equal(1, boss.finalPlacing);
+        Assert.Equal(2, player.finalPlacing);
+        Assert.Equal(0, player.StarsEarned());
+        Run("wait 0.5");
+        Assert.Contains("FailedTitle: RACE FAILED", Program.Show());
+        Assert.Contains("[Upgrades]", Program.Show());
+    }
+
+    [Fact]
+    public void Endless_KitsStayAheadAndAreRecycled_TrafficIsDodgedByALaneChangeOrHit()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
         Car player = LoadRace(9);
         Launch();
-        for (int k = 0; k < 8; k++)
+        ArtKit[] pool = ArtKitManager.instance.fullPool;
+        ArtKit first = pool[1];
+        Vector3 firstAt = first.transform.position;
+
+        // A traffic car ahead in the player's lane: a swerve just behind it is a near miss, then it is passed.
+        Car traffic = null;
+        StepUntil(() => (traffic = TrafficAhead(player, 60f)) != null && traffic.CurrentNode().lane == 2);
+        StepUntil(() => traffic.transform.position.z - player.transform.position.z < 15f);
+        Run("swipe left");
+        StepUntil(() => player.transform.position.z > traffic.transform.position.z + 5f, 5);
+        Assert.True(GameLogic.instance.IsReady());
+        Assert.Contains("NearMiss: NEAR MISS", Program.Show());
+
+        // Far on, the kits behind are switched off and taken again for the track ahead.
+        StepUntil(() => player.transform.position.z > 2700f, 40);
+        Assert.True(pool.Count(k => k.gameObject.activeSelf) <= Global.kitDepth + 3);
+        Assert.True(pool.Where(k => k.gameObject.activeSelf).All(k => k.transform.position.z > player.transform.position.z - 450f));
+        Assert.True(first.transform.position.z > firstAt.z + 3000f);
+        Assert.True(first.gameObject.activeSelf);
+
+        // Staying in a traffic car's lane ends the run.
+        DriveIntoTraffic(player);
+        StepUntil(() => Shows("ReviveTitle: CONTINUE?"), 20);
+    }
+
+    [Fact]
+    public void Endless_TheDebugButtonRunsTheFirstLevelInTheEndlessScene()
+    {
+        Engine.LoadSceneNow("MainMenu");
+        Run("wait 1");
+        MenuLogic.instance.LoadEndlessTest();
+        Run("wait 3");
+        Assert.Equal("Game_Endless", Scene());
+        Assert.Equal(0, Global.CurrentLevelInfo.levelIndex);
+        Assert.NotNull(Car.currentPlayer);
+        Launch();
+        Assert.True(GameLogic.instance.IsReady());
+    }
+
+    [Fact]
+    public void Tutorial_Level0_PromptsSlowTimeAndTheAskedGestureResumes()
+    {
+        Car player = LoadRace(0);
+        Launch();
+        StepUntil(() => Shows("SwipePrompt: SWIPE LEFT OR RIGHT"));
+        Assert.Equal(0.05f, Time.timeScale);
+        Run("swipe right\nwait 0.2");
+        Assert.Equal(0.05f, Time.timeScale);
+        Assert.Contains("SwipePrompt:", Program.Show());
+        Run("swipe left");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(LaneState.ChangingLeft, player.laneState);
+        Assert.DoesNotContain("SwipePrompt:", Program.Show());
+
+        StepUntil(() => Shows("ObjectivePrompt: REACH THE TARGETS FOR STARS"));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Contains("Target1: 1000", Program.Show());
+        Run("touch");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.DoesNotContain("ObjectivePrompt:", Program.Show());
+
+        StepUntil(() => Shows("SwipePrompt2: SWIPE TO CHANGE LANE"));
+        int lane = player.CurrentNode().lane;
+        Run("swipe left\nwait 0.2");
+        Assert.Equal(0.05f, Time.timeScale);
+        Run("swipe right");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal(lane + 1, player.CurrentNode().lane);
+
+        // A ramp on the first levels stops time and asks for the jump.
+        player.SetJumping(10f, 1.5f);
+        Assert.Contains("JumpPrompt: SWIPE UP ON THE RAMP", Program.Show());
+        Assert.Equal(0f, Time.timeScale);
+        Run("swipe up");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.DoesNotContain("JumpPrompt:", Program.Show());
+    }
+
+    [Fact]
+    public void Exits_FailedPanelToTheUpgradesScreen()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+        Launch();
+        StepUntil(() => Shows("[Decline]"));
+        Run("tap Decline");
+        string shown = Program.Show();
+        Assert.Contains("FailedTitle: RACE FAILED", shown);
+        Assert.Contains("[TryAgain]", shown);
+        Run("tap Upgrades\nwait 1.5");
+        Assert.Equal("MainMenu", Scene());
+        Assert.Equal(MenuDestination.Upgrade, Global.menuDestination);
+        Assert.Contains("GarageUpgrades", Program.Show().Split('\n').First(l => l.StartsWith("Screens:")));
+    }
+
+    [Fact]
+    public void Exits_WithoutFuelForARetryTheFailedPanelLeadsToTheGarage()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+        Inventory.SpendFuel(Inventory.FuelCount());
+        Launch();
+        StepUntil(() => Shows("[Decline]"));
+        Run("tap Decline");
+        Assert.Contains("[TryAgain] (off)", Program.Show());
+        Run("tap FuelGarage\nwait 1.5");
+        Assert.Equal("MainMenu", Scene());
+        Assert.Equal(MenuDestination.Garage, Global.menuDestination);
+    }
+
+    [Fact]
+    public void Exits_ThreeStarsOnALevelWithAGachaShowItOnceThenTheMenu()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        Car player = LoadRace(2);
+        Launch();
+        player.AddLuggnuts(60, "pickup");
+        StepUntil(() => Shows("[Continue]"), 10);
+        Run("tap Continue\ntap Claim\nwait 0.5");
+        Assert.NotNull(GachaHandler.instance);
+        Assert.False(HUDController.instance.gameObject.activeSelf);
+        Assert.Equal(1, PlayerPrefs.GetInt("Received_gachas_level_2"));
+        for (int i = 0; i < 12 && Scene() != "MainMenu"; i++) Run("touch\nwait 0.5");
+        Assert.Equal("MainMenu", Scene());
+        Assert.Equal(MenuDestination.Map, Global.menuDestination);
+
+        // The handler lets go of the race's HUD: a later gacha in the menu completes without it.
+        Assert.Null(GachaHandler.onGachaComplete);
+    }
+
+    [Fact]
+    public void Exits_ASmallMemoryDeviceClearsFarCarsWhenTheReviveOpens()
+    {
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        int memory = SystemInfo.systemMemorySize;
+        try
         {
-            Run("wait 2");
-            ArtKitManager m = ArtKitManager.instance;
-            Console.WriteLine("z=" + player.transform.position.z + " enabled=" + string.Join(",", m.fullPool.Select((a, i) => a.gameObject.activeSelf ? i + ":" + a.transform.position.z : null).Where(x => x != null))
-              + " traffic=" + string.Join(",", UnityEngine.Object.FindObjectsOfType<Car>().Where(c => c.isObstacleCar).Select(c => c.CurrentNode()?.lane + "@" + c.transform.position.z)) + " fin=" + player.IsFinished());
+            foreach (int deviceMemory in new[] { 4096, 1024 })
+            {
+                SystemInfo.systemMemorySize = deviceMemory;
+                LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+                GameLogic.instance.cleanupDistance = 0.5f;
+                Launch();
+                StepUntil(() => Shows("ReviveTitle"));
+                Assert.Equal(deviceMemory < 1500 ? 1 : 2, GameLogic.instance.currentCars.Count);
+            }
         }
-        Console.WriteLine(Program.Show());
+        finally { SystemInfo.systemMemorySize = memory; }
+    }
+
+    [Fact]
+    public void TrackPieces_CarCallsChangeSpeedScoreWalletAndHUD()
+    {
+        Car player = LoadRace(3);
+        Launch();
+        int coins = Inventory.LugnutCount();
+        player.AddLuggnuts(5, "pickup");
+        Assert.Equal(coins + 5, Inventory.LugnutCount());
+        Assert.Equal(5, player.LugnutsCollected());
+        Assert.Contains(HUDController.instance.silverLugnut.parent.Cast<Transform>(), t => t.name.StartsWith("SilverLugnut") && t.gameObject.activeSelf);
+
+        float time = player.GetRaceTime();
+        player.AddRaceTime(5f);
+        Assert.Equal(time + 5f, player.GetRaceTime(), 2);
+
+        float speed = player.CurrentSpeed();
+        player.AddBoostPadTime(2f);
+        Run("wait 1");
+        Assert.True(player.IsBoosting());
+        Assert.True(player.CurrentSpeed() > speed + 10f);
+        Run("wait 2");
+
+        int lane = player.CurrentNode().lane;
+        speed = player.CurrentSpeed();
+        player.HitObstacle(true, 0.5f, 1, Direction.Left);
+        Assert.Equal(speed * 0.5f, player.CurrentSpeed(), 1);
+        Assert.Equal(lane - 1, player.CurrentNode().lane);
+
+        // A shield turns the next hit into a spell of invincibility.
+        Run("wait 1");
+        player.SetShield(true);
+        Assert.True(player.HasShield());
+        player.HitObstacle(true, 0.5f, 1, Direction.Default);
+        Assert.True(player.IsInvincible());
+        speed = player.CurrentSpeed();
+        player.HitObstacle(true, 0.5f, 1, Direction.Default);
+        Assert.Equal(speed, player.CurrentSpeed(), 0);
+
+        // A ramp with an up swipe on it counts a jump boost on the jump level, and throws the car forward.
+        player = LoadRace(8);
+        Launch();
+        player.SetJumping(12f, 1.5f);
+        Assert.True(player.IsJumping());
+        Assert.True(player.carAnimator.GetBool("RampTakeOff"));
+        Run("swipe up");
+        Assert.Contains("ObjectiveCount: 1", Program.Show());
+        Assert.True(player.CurrentSpeed() > player.maxSpeed * 1.4f);
+
+        // Crates count on the smash level.
+        player = LoadRace(5);
+        Launch();
+        player.SmashCrate();
+        player.SmashCrate();
+        Assert.Contains("ObjectiveCount: 2", Program.Show());
+    }
+
+    // ---------------------------------------------------------------- rules
+
+    [Fact]
+    public void Revive_CostsClimbTheLadder_FreeOnTheFirstLevel_ShortOfGemsOnlyDeclineIsLeft()
+    {
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        LoadRace(3);
+        Inventory.AddLightningBolts(40, "test");
+        Launch();
+        HUDController hud = HUDController.instance;
+        foreach (string cost in new[] { "5", "10", "20", "20" })
+        {
+            hud.ShowRevivePanel(true);
+            Assert.Contains("ReviveCost: " + cost, Program.Show());
+            hud.ShowRevivePanel(false);
+        }
+        // 12 gems: the first offer is paid, the second is out of reach.
+        LoadRace(3);
+        Inventory.AddLightningBolts(12, "test");
+        Launch();
+        HUDController.instance.ShowRevivePanel(true);
+        Run("tap ReviveGems");
+        Assert.Equal(7, Inventory.LightningBoltCount());
+        HUDController.instance.ShowRevivePanel(true);
+        Assert.DoesNotContain("[ReviveGems]", Program.Show());
+        Assert.DoesNotContain("ReviveHint", Program.Show());
+        Assert.Contains("[Decline]", Program.Show());
+
+        LoadRace(0);
+        Launch();
+        HUDController.instance.ShowRevivePanel(true);
+        Assert.Contains("ReviveCost: 0", Program.Show());
+        Assert.DoesNotContain("[Decline]", Program.Show());
+        Run("tap ReviveGems");
+        Assert.Equal(7, Inventory.LightningBoltCount());
+        Assert.True(GameLogic.instance.IsReady());
+    }
+
+    [Fact]
+    public void Revive_FirstEverFailIsFree_ContinueWithLugnutsFollowsTheWallet()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        Car player = LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+        Launch();
+        StepUntil(() => Shows("ReviveTitle"));
+        Assert.Contains("FailedPrompt: REVIVE FOR FREE", Program.Show());
+        Assert.Contains("[Decline] (off)", Program.Show());
+
+        GameObject lugnutContinue = HUDController.instance.revivePanel.transform.Find("ContinueLugnuts").gameObject;
+        Inventory.lugnuts = 0;
+        lugnutContinue.SetActive(true);
+        Assert.Contains("ContinueLugnutsText: EARN LUGNUTS TO CONTINUE", Program.Show());
+        lugnutContinue.SetActive(false);
+        Inventory.AddLugnuts(5, "test");
+        lugnutContinue.SetActive(true);
+        Assert.Contains("ContinueLugnutsText: USE 1 LUGNUTS TO CONTINUE", Program.Show());
+
+        Run("tap ReviveFree");
+        Assert.True(GameLogic.instance.IsReady());
+        Assert.Equal(0, Inventory.LightningBoltCount());
+    }
+
+    [Fact]
+    public void Revive_DeclinedWithoutAStarEndsOnTheFailPanel_TheTutorialHidesItsUpgradesButton()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        PlayerPrefs.SetInt("hasFailedBefore", 1);
+        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+        Launch();
+        StepUntil(() => Shows("[Decline]"));
+        Run("tap Decline");
+        Assert.Contains("FailedTitle: RACE FAILED", Program.Show());
+        Assert.Contains("[Upgrades]", Program.Show());
+        Assert.DoesNotContain("ReviveTitle", Program.Show());
+        Assert.DoesNotContain("ResultsTitle", Program.Show());
+
+        PlayerPrefs.SetInt("playedTutorial", 0);
+        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+        Launch();
+        StepUntil(() => Shows("[Decline]"));
+        Run("tap Decline");
+        Assert.Contains("FailedTitle: RACE FAILED", Program.Show());
+        Assert.DoesNotContain("[Upgrades]", Program.Show());
+    }
+
+    [Fact]
+    public void BossRace_OnlyATapNearTheShiftPointIsPerfect()
+    {
+        Car player = LoadRace(6);
+        Launch();
+        Run("touch");
+        BossMinigame boss = BossMinigame.instance;
+        float tolerance = GameLogic.instance.bossModeTapTolerance;
+        float shiftTime = boss.gearTime * boss.shiftPoint;
+        Run("wait " + (shiftTime - boss.gearTime * tolerance * 2f).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\ntouch");
+        Assert.Contains("ObjectiveCount: 0", Program.Show());
+        Run("wait " + (shiftTime - 0.07f).ToString(System.Globalization.CultureInfo.InvariantCulture) + "\ntouch");
+        Assert.Contains("ObjectiveCount: 1", Program.Show());
+        Run("wait 2\ntouch");
+        Assert.Contains("ObjectiveCount: 1", Program.Show());
+    }
+
+    [Fact]
+    public void RaceTime_IsTheLevelsTimeScaledOnce_WhateverTheRivalsAndRetries()
+    {
+        Car player = LoadRace(3);
+        Launch();
+        // Level 4: 60 s at difficulty 0.4 gives 63 s.
+        Assert.InRange(player.GetRaceTime(), 60.9f, 61.5f);
+        Run("tap PauseButton\ntap Retry\nwait 1");
+        Launch();
+        Assert.InRange(Car.currentPlayer.GetRaceTime(), 60.9f, 61.5f);
+        Assert.Equal(60, Global.CurrentLevelInfo.finalRaceTime);
     }
 }

@@ -13,8 +13,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        // The memory this machine gives the process, in megabytes.
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
+        // The memory this machine gives the process, in megabytes; whoever drives the engine may set another device's.
+        public static int systemMemorySize { get; set; } = (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
     }
 
     public static class QualitySettings
