@@ -350,10 +350,7 @@ public static partial class Scenes
         LevelButton level = prefab.AddComponent<LevelButton>();
         level.label = Add<Text>("Level", prefab.transform);
         level.lockedIcon = UI("Locked", prefab.transform);
-        level.starIcons = new GameObject[3];
-        for (int i = 0; i < 3; i++) level.starIcons[i] = UI("Star" + (i + 1), prefab.transform);
         level.starGate = UI("StarGate", prefab.transform);
-        level.starGateLabel = Add<Text>("StarsNeeded", level.starGate.transform);
         level.unlockParticles = UI("UnlockParticles", prefab.transform);
         level.unlockParticles.AddComponent<ParticleSystem>();
         level.unlockParticles.SetActive(false);

@@ -267,7 +267,6 @@ public static partial class Scenes
         RaceWaypointLists(startLine);
 
         GameLogic logic = Add<GameLogic>("GameLogic", null);
-        logic.carPathPrefix = "";
         // One rival: the grid's front row has two places (the track builder keeps the first start node).
         logic.rivalCount = 1;
         Add<BossSettings>("BossSettings", null);

@@ -26,11 +26,6 @@ public static class AdDataCSV
         database = new Dictionary<MopubManager.AdType, AdData>();
 
         TextAsset csv = Resources.Load("AdDataCSV/AdData") as TextAsset;
-        if (csv == null)
-        {
-            Debug.LogError("Can't load AdDataCSV/AdData");
-            return;
-        }
 
         string[] rows = csv.text.Replace("\r\n", "\n").Split('\n');
         for (int i = 1; i < rows.Length; i++)
@@ -41,11 +36,6 @@ public static class AdDataCSV
             }
 
             string[] cols = rows[i].Split(',');
-            if (cols.Length != 7)
-            {
-                Debug.LogError("AdData row " + i + ": Incorrect number of columns (has " + cols.Length + ", expected 7)");
-                continue;
-            }
 
             AdData data = new AdData();
             data.payerType = (BundleCosts.PayerType)Enum.Parse(typeof(BundleCosts.PayerType), cols[1].Trim());

@@ -21,8 +21,6 @@ public class AudioManager : MonoBehaviour
     public string pauseSnapshot = "Snapshots/Pause";
 
     [Header("Voice-over")]
-    // The voice-over is recorded in these languages; any other language plays the first one.
-    public LocManager.Languages[] voLanguages = { LocManager.Languages.English, LocManager.Languages.Russian };
     public string voLanguageParameter = "Language";
     public string ftueVO = "DX/Gameplay/Positive";
     public string selectBoostVO = "DX/CarBoostSelect/BoostSelected";
@@ -133,15 +131,7 @@ public class AudioManager : MonoBehaviour
     /// </summary>
     public void LoadVO()
     {
-        LocManager.Languages language = LocManager.Instance.CurrentLanguage;
-        voLanguage = voLanguages[0];
-        for (int i = 0; i < voLanguages.Length; i++)
-        {
-            if (voLanguages[i] == language)
-            {
-                voLanguage = language;
-            }
-        }
+        voLanguage = LocManager.Instance.CurrentLanguage;
 
         if (!string.IsNullOrEmpty(currentVO))
         {

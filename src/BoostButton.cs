@@ -9,12 +9,9 @@ public class BoostButton : MonoBehaviour
 {
     public Image fillImage;
 
-    /// <summary>
-    /// 0 is empty and 1 full; values outside that range are clamped.
-    /// </summary>
     public void SetBoostValue(float newValue)
     {
-        fillImage.fillAmount = Mathf.Clamp01(newValue);
+        fillImage.fillAmount = newValue;
     }
 
     public void Pressed()

@@ -47,16 +47,6 @@ public class ChaseCam : MonoBehaviour
         instance = this;
     }
 
-    // The camera is switched off during the intro and after the finish; it comes back behind the
-    // car rather than sweeping in from where it was left.
-    void OnEnable()
-    {
-        if (owner != null)
-        {
-            SnapToOwner();
-        }
-    }
-
     public void SetOwner(Car newOwner)
     {
         owner = newOwner;
@@ -81,20 +71,17 @@ public class ChaseCam : MonoBehaviour
 
     public void TriggerJump()
     {
-        camAnim.SetTrigger("Jump");
         jumpStartTime = Time.time;
     }
 
     public void ChangeLaneLeft()
     {
-        camAnim.SetTrigger("LaneLeft");
         laneRoll = laneRollAngle;
         laneRollStartTime = Time.time;
     }
 
     public void ChangeLaneRight()
     {
-        camAnim.SetTrigger("LaneRight");
         laneRoll = -laneRollAngle;
         laneRollStartTime = Time.time;
     }
@@ -104,7 +91,6 @@ public class ChaseCam : MonoBehaviour
     /// </summary>
     public void SetDefault()
     {
-        camAnim.SetTrigger("Default");
         shakeEndTime = 0f;
         laneRoll = 0f;
         jumpStartTime = float.NegativeInfinity;

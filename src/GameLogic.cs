@@ -18,9 +18,8 @@ public class GameLogic : MonoBehaviour
     public static bool raceStartingFromRetryButton;
 
     [Header("Cars")]
-    [Tooltip("Car prefabs are loaded from this bundle and path prefix plus the vehicle table's car name")]
+    [Tooltip("Car prefabs are loaded from this bundle by the vehicle table's car name")]
     public string carBundle = "cars";
-    public string carPathPrefix = "";
     [Tooltip("How many rivals a regular race has")]
     public int rivalCount = 2;
     [Tooltip("Rows of the vehicle table the rivals of a regular race are drawn from")]
@@ -178,7 +177,7 @@ public class GameLogic : MonoBehaviour
 
     GameObject LoadCar(string carName)
     {
-        return AssetBundleLoader.Instance.LoadAsset(carBundle, carPathPrefix + carName) as GameObject;
+        return AssetBundleLoader.Instance.LoadAsset(carBundle, carName) as GameObject;
     }
 
     Car SpawnCar(GameObject prefab)

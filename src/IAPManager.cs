@@ -6,7 +6,6 @@ using UnityEngine;
 /// The game's side of in-app purchases: prices from the app store, purchases through it, and the
 /// receipt check. A purchase completes only when the store has been paid and the receipt check
 /// (IAPVerificationManager) then answers; a failure at either step goes to the failure callback.
-/// One purchase at a time.
 /// </summary>
 public static class IAPManager
 {
@@ -17,7 +16,6 @@ public static class IAPManager
 
     private static Dictionary<string, string> costTexts = new Dictionary<string, string>();
 
-    private static string pendingProductID;
     private static Action pendingSuccess;
     private static Action<string> pendingFailure;
     private static bool awaitingVerification;
@@ -42,11 +40,9 @@ public static class IAPManager
             costTexts[product.Key] = product.Value;
         }
 
-        // A listener may remove itself while the list is walked.
-        Action[] listeners = onProductListObtained.ToArray();
-        for (int i = 0; i < listeners.Length; i++)
+        foreach (Action listener in onProductListObtained)
         {
-            listeners[i]();
+            listener();
         }
     }
 
@@ -75,13 +71,6 @@ public static class IAPManager
 
     static void Buy(string productID, Action onSuccess, Action<string> onFail)
     {
-        if (pendingProductID != null)
-        {
-            onFail("A purchase of " + pendingProductID + " is still in progress");
-            return;
-        }
-
-        pendingProductID = productID;
         pendingSuccess = onSuccess;
         pendingFailure = onFail;
         awaitingVerification = false;
@@ -91,7 +80,6 @@ public static class IAPManager
 
     static void OnStorePaid(string receipt)
     {
-        Debug.Log("IAP: store paid for " + pendingProductID + ", waiting for the receipt check");
         awaitingVerification = true;
     }
 
@@ -129,7 +117,6 @@ public static class IAPManager
 
     static void ClearPending()
     {
-        pendingProductID = null;
         pendingSuccess = null;
         pendingFailure = null;
         awaitingVerification = false;

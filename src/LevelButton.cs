@@ -27,10 +27,7 @@ public class LevelButton : MonoBehaviour
 
     [Header("State")]
     public GameObject lockedIcon;
-    [Tooltip("One per star; as many are shown as the level's best result")]
-    public GameObject[] starIcons;
     public GameObject starGate;
-    public Text starGateLabel;
 
     [Header("Unlock")]
     public GameObject unlockParticles;
@@ -51,7 +48,6 @@ public class LevelButton : MonoBehaviour
     public void Init()
     {
         LevelInfo info = LevelsCSV.GetLevelInfo(levelID);
-        int stars = PlayerPrefs.GetInt("finishedLevel_" + levelID, 0);
         previousLevelFinished = levelID == 0 || PlayerPrefs.GetInt("finishedLevel_" + (levelID - 1), 0) > 0;
 
         if (info.requiredStars > 0)
@@ -65,12 +61,6 @@ public class LevelButton : MonoBehaviour
 
         locked = !previousLevelFinished || starGateType == StarGateType.Closed;
 
-        for (int i = 0; i < starIcons.Length; i++)
-        {
-            starIcons[i].SetActive(i < stars);
-        }
-
-        starGateLabel.text = info.requiredStars.ToString();
         image.color = defaultColour;
         button.enabled = true;
         ShowLockState();

@@ -45,11 +45,6 @@ public class ObstacleManager : MonoBehaviour
         instance = this;
     }
 
-    void OnDestroy()
-    {
-        instance = null;
-    }
-
     /// <summary>
     /// Starts placing traffic along the waypoints from startNode forward, on levels with traffic.
     /// </summary>

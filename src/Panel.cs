@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// One screen of the menu or the HUD. PanelManager turns it on with defaultOnTransition and off
-/// with defaultOffTransition.
+/// One screen of the menu or the HUD. PanelManager turns it on, and off with defaultOffTransition.
 /// </summary>
 public class Panel : MonoBehaviour
 {
@@ -12,8 +11,6 @@ public class Panel : MonoBehaviour
         Off
     }
 
-    [Header("Transitions")]
-    public TransitionType defaultOnTransition = TransitionType.On;
     public TransitionType defaultOffTransition = TransitionType.Off;
 
     public void Transition(TransitionType transition)

@@ -17,8 +17,7 @@ public class PanelManager : MonoBehaviour
 
     public void EnableScreen(PanelID id)
     {
-        Panel panel = panels[(int)id];
-        panel.Transition(panel.defaultOnTransition);
+        panels[(int)id].Transition(Panel.TransitionType.On);
     }
 
     public void DisableScreen(PanelID id)

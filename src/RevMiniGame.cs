@@ -4,9 +4,8 @@ using UnityEngine;
 /// <summary>
 /// The rev meter shown during the start countdown. Pressing (holding, or a tap that blips the
 /// throttle for a moment) revs the engine and the needle climbs; off the throttle it sinks back.
-/// The needle trembles while the engine runs. At the launch the needle should sit on the sweet
-/// spot: RevScore is its distance from it, so lower is better, and the car compares it with
-/// Global.revGameTolerance.
+/// At the launch the needle should sit on the sweet spot: RevScore is its distance from it, so
+/// lower is better, and the car compares it with Global.revGameTolerance.
 /// </summary>
 public class RevMiniGame : MonoBehaviour
 {
@@ -30,8 +29,6 @@ public class RevMiniGame : MonoBehaviour
     public float revFallSpeed = 0.06f;
     [Tooltip("How long a tap keeps the throttle open")]
     public float blipTime = 0.15f;
-    public float trembleAmount = 0.01f;
-    public float trembleSpeed = 25f;
 
     [Header("Sound")]
     public string accelMeterEvent = "SFX/Engine/RevMini/AccelMeter";
@@ -39,7 +36,6 @@ public class RevMiniGame : MonoBehaviour
     private float revLevel;
     private float lastPressTime;
     private bool running;
-    private float launchValue;
 
     void Awake()
     {
@@ -52,7 +48,6 @@ public class RevMiniGame : MonoBehaviour
         lastPressTime = float.NegativeInfinity;
         isRevving = false;
         running = false;
-        launchValue = 0f;
         UpdateNeedle(0f);
     }
 
@@ -69,7 +64,6 @@ public class RevMiniGame : MonoBehaviour
         }
         else
         {
-            launchValue = NeedleValue();
             running = false;
             isRevving = false;
         }
@@ -77,8 +71,7 @@ public class RevMiniGame : MonoBehaviour
 
     public float RevScore()
     {
-        float value = running ? NeedleValue() : launchValue;
-        return Mathf.Abs(value - sweetSpot);
+        return Mathf.Abs(revLevel - sweetSpot);
     }
 
     void Update()
@@ -105,12 +98,7 @@ public class RevMiniGame : MonoBehaviour
         }
 
         revLevel = Mathf.Clamp01(revLevel);
-        UpdateNeedle(NeedleValue());
-    }
-
-    float NeedleValue()
-    {
-        return Mathf.Clamp01(revLevel + trembleAmount * Mathf.Sin(Time.time * trembleSpeed));
+        UpdateNeedle(revLevel);
     }
 
     void UpdateNeedle(float value)

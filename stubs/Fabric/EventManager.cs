@@ -1,4 +1,4 @@
-// Stands in for the Fabric audio middleware's EventManager: it keeps which events play on which object and the parameters set, and plays nothing.
+// Stands in for the Fabric audio middleware's EventManager: it keeps which events play on which object, and plays nothing.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,7 +22,6 @@ namespace Fabric
 
         // An event posted without an object is kept against null.
         private HashSet<(string eventName, GameObject gameObject)> playing = new HashSet<(string, GameObject)>();
-        private Dictionary<(string eventName, string parameter, GameObject gameObject), float> parameters = new Dictionary<(string, string, GameObject), float>();
 
         public void PostEvent(string eventName)
         {
@@ -61,9 +60,9 @@ namespace Fabric
             }
         }
 
+        // Nothing plays, so a parameter changes nothing.
         public void SetParameter(string eventName, string parameterName, float value, GameObject parentGameObject)
         {
-            parameters[(eventName, parameterName, parentGameObject)] = value;
         }
 
         public bool IsEventActive(string eventName, GameObject parentGameObject)

@@ -22,7 +22,7 @@ public static class AppStore
         foreach (string id in productIDs)
         {
             string priceText;
-            if (id != null && products.TryGetValue(id, out priceText))
+            if (products.TryGetValue(id, out priceText))
             {
                 found[id] = priceText;
             }
@@ -36,7 +36,7 @@ public static class AppStore
     /// </summary>
     public static void Purchase(string productID, Action<string> onPaid, Action<string> onFailed)
     {
-        if (productID == null || !products.ContainsKey(productID))
+        if (!products.ContainsKey(productID))
         {
             onFailed("Unknown product: " + productID);
             return;

@@ -5,8 +5,6 @@ public class SwrveComponent : MonoBehaviour
 {
     public static SwrveComponent Instance;
 
-    public int AppId;
-    public string ApiKey;
     public SwrveSDK SDK;
 
     void Awake()
@@ -16,8 +14,6 @@ public class SwrveComponent : MonoBehaviour
 
     public void Init(int appId, string apiKey, string userId, string appVersion)
     {
-        AppId = appId;
-        ApiKey = apiKey;
         SDK = new SwrveSDK(userId, appVersion);
     }
 }

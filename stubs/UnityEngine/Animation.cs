@@ -20,15 +20,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters.bools[name] = value; }
         public bool GetBool(string name) { return parameters.bools.TryGetValue(name, out bool b) && b; }
         public void SetFloat(string name, float value) { parameters.floats[name] = value; }
-        public float GetFloat(string name) { return parameters.floats.TryGetValue(name, out float f) ? f : 0f; }
         public void Play(string stateName) { parameters.state = stateName; }
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(parameters.state); }
-    }
-
-    public struct AnimatorStateInfo
-    {
-        readonly string stateName;
-        internal AnimatorStateInfo(string name) { stateName = name; }
-        public bool IsName(string name) { return stateName == name; }
     }
 }

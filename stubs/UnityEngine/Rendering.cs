@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine: renderers, materials, shaders, textures, sprites, fonts, cameras, particle systems and gizmos, as state.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -47,7 +46,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.clear; }
         public void SetFloat(string name, float value) { floats[name] = value; }
-        public float GetFloat(string name) { return floats.TryGetValue(name, out float f) ? f : 0f; }
     }
 
     public class Texture : Object
@@ -66,14 +64,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         Sprite() { }
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
-        }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return new Sprite(); }
     }
 
     public class Font : Object { }
@@ -128,9 +120,9 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode;
     }
 
+    // Nothing is simulated here; the settings are kept as the engine keeps them.
     public class ParticleSystem : Component
     {
-        bool playing, alive;
         public bool loop = true;
         public Color startColor = Color.white;
         public bool enableEmission = true;
@@ -142,18 +134,9 @@ namespace UnityEngine
             public bool enabled { get { return system.enableEmission; } set { system.enableEmission = value; } }
         }
         public EmissionModule emission { get { return new EmissionModule(this); } }
-
-        public bool isPlaying { get { return playing; } }
-        // Live particles, or more to come; stopping lets the live ones run out, clearing removes them.
-        public bool IsAlive() { return alive || playing; }
-
-        IEnumerable<ParticleSystem> Systems(bool withChildren)
-        {
-            return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
-        }
-        public void Play(bool withChildren) { foreach (ParticleSystem s in Systems(withChildren)) { s.playing = true; s.alive = true; } }
-        public void Stop(bool withChildren) { foreach (ParticleSystem s in Systems(withChildren)) s.playing = false; }
-        public void Clear(bool withChildren) { foreach (ParticleSystem s in Systems(withChildren)) s.alive = false; }
+        public void Play(bool withChildren) { }
+        public void Stop(bool withChildren) { }
+        public void Clear(bool withChildren) { }
     }
 
     // Nothing is drawn here; the colour is kept as the engine keeps it.

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: the UI components (UnityEngine.UI) and canvas groups, as state.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -12,21 +11,15 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 }
 
 namespace UnityEngine.UI
 {
+    // Nothing is drawn here: no mesh is built.
     public class VertexHelper
     {
-        readonly List<Vector3> positions = new List<Vector3>();
-        readonly List<Color> colors = new List<Color>();
-        readonly List<int> indices = new List<int>();
-        public int currentVertCount { get { return positions.Count; } }
-        public void Clear() { positions.Clear(); colors.Clear(); indices.Clear(); }
-        public void AddVert(Vector3 position, Color color) { positions.Add(position); colors.Add(color); }
-        public void AddTriangle(int a, int b, int c) { indices.Add(a); indices.Add(b); indices.Add(c); }
+        public void Clear() { }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -35,27 +28,13 @@ namespace UnityEngine.UI
     {
         Color colorValue = Color.white;
         public bool raycastTarget = true;
-        internal bool verticesDirty = true, materialDirty = true;
 
         public virtual Color color { get { return colorValue; } set { if (colorValue != value) { colorValue = value; SetVerticesDirty(); } } }
         public RectTransform rectTransform { get { return GetComponent<RectTransform>(); } }
 
-        public virtual void SetVerticesDirty() { verticesDirty = true; }
-        public virtual void SetMaterialDirty() { materialDirty = true; }
-
-        // The engine's default mesh: one quad over the rect in the graphic's colour.
-        protected virtual void OnPopulateMesh(VertexHelper vh)
-        {
-            vh.Clear();
-            RectTransform rt = rectTransform;
-            Rect r = rt != null ? rt.rect : new Rect(0, 0, 0, 0);
-            vh.AddVert(new Vector3(r.xMin, r.yMin), color);
-            vh.AddVert(new Vector3(r.xMin, r.yMax), color);
-            vh.AddVert(new Vector3(r.xMax, r.yMax), color);
-            vh.AddVert(new Vector3(r.xMax, r.yMin), color);
-            vh.AddTriangle(0, 1, 2);
-            vh.AddTriangle(2, 3, 0);
-        }
+        public virtual void SetVerticesDirty() { }
+        public virtual void SetMaterialDirty() { }
+        protected virtual void OnPopulateMesh(VertexHelper vh) { }
     }
 
     public class MaskableGraphic : Graphic { }
@@ -139,12 +118,8 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        [Serializable]
-        public class SliderEvent : UnityEvent<float> { }
-
         float minValueField, maxValueField = 1f, valueField;
         bool wholeNumbersField;
-        public SliderEvent onValueChanged = new SliderEvent();
 
         public float minValue { get { return minValueField; } set { minValueField = value; Set(valueField); } }
         public float maxValue { get { return maxValueField; } set { maxValueField = value; Set(valueField); } }
@@ -155,9 +130,7 @@ namespace UnityEngine.UI
         {
             float v = Mathf.Clamp(input, minValueField, maxValueField);
             if (wholeNumbersField) v = Mathf.Round(v);
-            if (valueField == v) return;
             valueField = v;
-            onValueChanged.Invoke(v);
         }
 
         // The event system's drag (OnDrag): it reaches a slider whose own graphics take rays; with no layout here a
@@ -200,14 +173,13 @@ namespace UnityEngine.UI
         }
 
         // The event system's click: it reaches a button that is active, enabled and interactable, under no
-        // switched-off raycaster and no group that lets rays through; then onClick runs.
+        // switched-off raycaster; then onClick runs.
         public static bool Press(Button button)
         {
             if (button == null || !button.isActiveAndEnabled || !button.IsInteractable()) return false;
             for (Transform t = button.transform; t != null; t = t.parent)
             {
                 foreach (GraphicRaycaster r in t.GetComponents<GraphicRaycaster>()) if (!r.enabled) return false;
-                foreach (CanvasGroup g in t.GetComponents<CanvasGroup>()) if (g.enabled && !g.blocksRaycasts) return false;
             }
             button.onClick.Invoke();
             return true;
