@@ -23,6 +23,26 @@ public abstract class GameTest : IDisposable
         Scenes.RegisterAll();
     }
 
+    /// <summary>
+    /// Loads a level's race scene as the menu leaves it (tables read, level chosen, no car picked, so the first
+    /// car of the table races); tune changes the level's row first, to keep races short.
+    /// </summary>
+    protected static Car LoadRace(int levelIndex, Action<LevelInfo> tune = null)
+    {
+        UnityEngine.Random.InitState(7);
+        LevelsCSV.ReadVehicles();
+        LevelsCSV.ReadLevels("Level_0", true);
+        AdDataCSV.ReadData();
+        LevelInfo info = LevelsCSV.GetLevelInfo(levelIndex);
+        tune?.Invoke(info);
+        Global.CurrentLevelInfo = info;
+        Global.CurrentCarObject = null;
+        Inventory.LoadInventory();
+        Engine.LoadSceneNow(info.enviromentName);
+        Run("wait 0.5");
+        return Car.currentPlayer;
+    }
+
     protected static void Run(string commands)
     {
         foreach (string line in commands.Split('\n'))

@@ -7,23 +7,6 @@ using Xunit;
 /// <summary>The rest of the race: fails and revives, the boss race, endless, the tutorial levels, exits, track pieces.</summary>
 public class RaceRestTests : GameTest
 {
-    /// <summary>Loads a level's race scene as the menu leaves it; tune changes the level's row first.</summary>
-    static Car LoadRace(int levelIndex, Action<LevelInfo> tune = null)
-    {
-        UnityEngine.Random.InitState(7);
-        LevelsCSV.ReadVehicles();
-        LevelsCSV.ReadLevels("Level_0", true);
-        AdDataCSV.ReadData();
-        LevelInfo info = LevelsCSV.GetLevelInfo(levelIndex);
-        tune?.Invoke(info);
-        Global.CurrentLevelInfo = info;
-        Global.CurrentCarObject = null;
-        Inventory.LoadInventory();
-        Engine.LoadSceneNow(info.enviromentName);
-        Run("wait 0.5");
-        return Car.currentPlayer;
-    }
-
     static void Launch()
     {
         Run("touch\nwait 2.2\ntouch\nwait 1.5");

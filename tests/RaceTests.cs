@@ -7,26 +7,6 @@ using Xunit;
 /// <summary>A regular race in the start's race scene, from the grid to the results.</summary>
 public class RaceTests : GameTest
 {
-    /// <summary>
-    /// Loads a level's race scene as the menu leaves it (tables read, level chosen, no car picked, so the first
-    /// car of the table races); tune changes the level's row first, to keep races short.
-    /// </summary>
-    static Car LoadRace(int levelIndex, Action<LevelInfo> tune = null)
-    {
-        UnityEngine.Random.InitState(7);
-        LevelsCSV.ReadVehicles();
-        LevelsCSV.ReadLevels("Level_0", true);
-        AdDataCSV.ReadData();
-        LevelInfo info = LevelsCSV.GetLevelInfo(levelIndex);
-        tune?.Invoke(info);
-        Global.CurrentLevelInfo = info;
-        Global.CurrentCarObject = null;
-        Inventory.LoadInventory();
-        Engine.LoadSceneNow(info.enviromentName);
-        Run("wait 0.5");
-        return Car.currentPlayer;
-    }
-
     /// <summary>A tap skips the intro; a blip of the throttle late in the countdown puts the needle on the sweet spot.</summary>
     static void Launch(bool goodRev = true)
     {
