@@ -248,10 +248,8 @@ namespace UnityEngine
             return go;
         }
         internal static GameObject Prefab(string path) { return prefabs.TryGetValue(path, out GameObject p) ? p : null; }
-        internal static bool IsPrefabObject(GameObject go) { return go.isPrefab; }
         internal static int SceneIndex(string name) { return scenes.TryGetValue(name, out var s) ? s.index : -1; }
         internal static string SceneName(int index) { return scenes.FirstOrDefault(s => s.Value.index == index).Key; }
-        internal static int SceneCount { get { return scenes.Count; } }
         internal static void RequestLoad(string name)
         {
             if (!scenes.ContainsKey(name)) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }

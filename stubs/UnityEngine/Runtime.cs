@@ -331,7 +331,6 @@ namespace UnityEngine.SceneManagement
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static Scene GetActiveScene() { return Engine.activeScene; }
-        public static int sceneCountInBuildSettings { get { return Engine.SceneCount; } }
         public static void LoadScene(string name) { Engine.RequestLoad(name); }
         public static void LoadScene(int index) { Engine.RequestLoad(Engine.SceneName(index)); }
         internal static void RaiseUnloaded(Scene s) { sceneUnloaded?.Invoke(s); }
