@@ -120,6 +120,17 @@ public static class Program
             Button b = g.GetComponent<Button>();
             if (b != null && b.enabled) sb.AppendLine("  [" + g.name + "]" + (b.interactable ? "" : " (off)"));
         }
+        Car player = Car.currentPlayer;
+        if (player != null && GameLogic.instance != null && GameLogic.instance.IsReady())
+        {
+            // The nearest track pieces and cars ahead of the player, with their lane and distance.
+            var ahead = shown.Where(g => g.GetComponent<Collider>() is Collider c && c.enabled
+                    && (g.GetComponent<LugnutPickup>() || g.GetComponent<Crate>() || g.GetComponent<Ramp>() || g.GetComponent<Car>() is Car car && car != player))
+                .Select(g => (g, distance: g.transform.position.z - player.transform.position.z))
+                .Where(p => p.distance > 0f).OrderBy(p => p.distance).Take(4);
+            foreach (var (g, distance) in ahead)
+                sb.AppendLine("  Ahead: " + (g.GetComponent<Car>() is Car other ? (other.isObstacleCar ? "Traffic" : "Rival") : g.name) + " in lane " + (Mathf.RoundToInt(g.transform.position.x / Scenes.LaneWidth) + 2) + ", " + Mathf.RoundToInt(distance) + " m");
+        }
         return sb.ToString();
     }
 }

@@ -13,7 +13,7 @@ public static partial class Scenes
     // Track dimensions: kits run along +z, three lanes side by side.
     const float KitLength = 200f;
     const int NodesPerLane = 5;
-    const float LaneWidth = 4f;
+    public const float LaneWidth = 4f;
 
     static void RegisterRace()
     {
@@ -77,16 +77,26 @@ public static partial class Scenes
         ArtKit driftRight = RaceKit("Kit_DriftRight", k => RaceDriftStretch(k, DriftState.DriftingRight));
         ArtKit swipePrompt = RaceKit("Kit_FTUE_LeftRight", k => RaceFTUEZone(k, FTUETriggerType.LeftRight, 0.05f));
         ArtKit objectivePrompt = RaceKit("Kit_FTUE_Objective", k => RaceFTUEZone(k, FTUETriggerType.Objective, 0f));
-        ArtKit smashPrompt = RaceKit("Kit_FTUE_Smash", k => RaceFTUEZone(k, FTUETriggerType.SmashCrates, 0.05f));
+        ArtKit smashPrompt = RaceKit("Kit_FTUE_Smash", k => { RaceFTUEZone(k, FTUETriggerType.SmashCrates, 0.05f); RaceCrates(k, 130f); });
+        ArtKit lugnutsLeft = RaceKit("Kit_LugnutsLeft", k => RaceLugnuts(k, 1));
+        ArtKit lugnutsRight = RaceKit("Kit_LugnutsRight", k => RaceLugnuts(k, 3));
+        ArtKit crates = RaceKit("Kit_Crates", k => { RaceCrates(k, 70f); RaceCrates(k, 150f); });
+        ArtKit ramp = RaceKit("Kit_Ramp", RaceRamp);
 
-        // Each level runs its kits in a fixed order; the tutorial levels carry the prompts.
+        // Each level runs its kits in a fixed order; the tutorial levels carry the prompts, each once: level 1 ends 2000
+        // past its objective prompt, before its list comes round again.
+        ArtKit[] drifts = { drift, straight, driftRight, straight };
         ArtKit[][] levelKits =
         {
-            new[] { swipePrompt, straight, objectivePrompt, straight, swipePrompt, straight },
-            new[] { straight, drift, straight, swipePrompt, driftRight, straight },
-            new[] { straight, smashPrompt, drift, straight, driftRight },
+            new[] { swipePrompt, straight, swipePrompt, ramp, straight, ramp, objectivePrompt }.Concat(Enumerable.Repeat(straight, 12)).ToArray(),
             new[] { straight, drift, straight, driftRight, straight },
-            new[] { drift, straight, driftRight, straight },
+            new[] { straight, lugnutsLeft, smashPrompt, lugnutsRight, drift, lugnutsLeft, straight, lugnutsRight, driftRight, lugnutsLeft },
+            new[] { straight, drift, straight, driftRight, straight },
+            drifts,
+            new[] { crates, straight, crates, drift, crates, driftRight },
+            drifts,
+            drifts,
+            new[] { ramp, straight, ramp, drift, ramp, driftRight },
         };
         for (int i = 0; i < levelCount; i++)
             RaceKitSet("OkitSets/Level_" + i, start, levelKits[Math.Min(i, levelKits.Length - 1)], null);
@@ -210,6 +220,43 @@ public static partial class Scenes
         trigger.artContainer = Node("Art", zoneObject.transform);
         trigger.panelToShow = type;
         trigger.timeScale = timeScale;
+    }
+
+    /// <summary>A track piece in a lane (1 to 3 from the left) at z along the kit: a small trigger box.</summary>
+    static T RacePiece<T>(ArtKit kit, int lane, float z) where T : Component
+    {
+        GameObject piece = Node(typeof(T).Name, kit.transform);
+        piece.transform.localPosition = new Vector3((lane - 2) * LaneWidth, 1f, z);
+        BoxCollider box = piece.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(2f, 2f, 3f);
+        return piece.AddComponent<T>();
+    }
+
+    /// <summary>A line of lug nuts along one lane.</summary>
+    static void RaceLugnuts(ArtKit kit, int lane)
+    {
+        foreach (float z in new[] { 60f, 100f, 140f }) RacePiece<LugnutPickup>(kit, lane, z);
+    }
+
+    /// <summary>A row of crates across the road.</summary>
+    static void RaceCrates(ArtKit kit, float z)
+    {
+        for (int lane = 1; lane <= 3; lane++) RacePiece<Crate>(kit, lane, z);
+    }
+
+    /// <summary>A ramp across the road: ground rising in three steps to its lip, and a trigger at its foot.</summary>
+    static void RaceRamp(ArtKit kit)
+    {
+        for (int step = 1; step <= 3; step++)
+        {
+            GameObject block = Node("RampStep", kit.transform);
+            block.layer = Global.groundLayer;
+            BoxCollider box = block.AddComponent<BoxCollider>();
+            box.center = new Vector3(0f, step * 0.25f, 52.5f + step * 15f);
+            box.size = new Vector3(LaneWidth * 3.5f, step * 0.5f, 15f);
+        }
+        RacePiece<Ramp>(kit, 2, 57f).GetComponent<BoxCollider>().size = new Vector3(LaneWidth * 3.5f, 2f, 4f);
     }
 
     // ---------------------------------------------------------------- scene
@@ -363,8 +410,8 @@ public static partial class Scenes
         hud.ftueDrift = RacePrompt("DriftPrompt", ftueScreen, "TAP IN THE DRIFT ZONE");
         hud.ftueDriftAnimator = hud.ftueDrift.AddComponent<Animator>();
         hud.ftueDriftObjectToResetScale = hud.ftueDrift.transform;
-        hud.ftueDirectionsLeftRight = RacePrompt("SwipePrompt", ftueScreen, "SWIPE LEFT OR RIGHT");
-        hud.ftueDirectionsLeftRight2 = RacePrompt("SwipePrompt2", ftueScreen, "SWIPE TO CHANGE LANE");
+        hud.ftueDirectionsLeftRight = RacePrompt("SwipePrompt", ftueScreen, "SWIPE LEFT");
+        hud.ftueDirectionsLeftRight2 = RacePrompt("SwipePrompt2", ftueScreen, "SWIPE RIGHT");
         hud.ftueDirectionsUp = RacePrompt("SwipeUpPrompt", ftueScreen, "SWIPE UP");
         hud.ftueDirectionsDown = RacePrompt("SmashPrompt", ftueScreen, "SWIPE DOWN TO SMASH");
         hud.ftueDirectionsBoostSmash = RacePrompt("BoostSmashPrompt", ftueScreen, "BOOST TO SMASH");

@@ -39,6 +39,47 @@ public class RaceRestTests : GameTest
             Run(player.CurrentNode().lane < traffic.CurrentNode().lane ? "swipe right\nwait 0.3" : "swipe left\nwait 0.3");
     }
 
+    /// <summary>The lane and distance of the nearest of what `show` names ahead, if any.</summary>
+    static (int lane, int distance)? Ahead(string shown, string what)
+    {
+        string line = shown.Split('\n').FirstOrDefault(l => l.Contains("Ahead: " + what + " "));
+        if (line == null) return null;
+        string[] words = line.Split(" in lane ")[1].Split(", ");
+        return (int.Parse(words[0]), int.Parse(words[1].Split(' ')[0]));
+    }
+
+    static readonly (string prompt, string answer)[] PromptAnswers =
+    {
+        ("SwipePrompt:", "swipe left"), ("SwipePrompt2:", "swipe right"), ("JumpPrompt:", "swipe up"),
+        ("MidAirLeftPrompt:", "swipe left"), ("MidAirRightPrompt:", "swipe right"), ("SmashPrompt:", "swipe down"),
+        ("ObjectivePrompt:", "touch"), ("OneStarPrompt:", "touch"), ("DriftPrompt:", "touch"),
+    };
+
+    /// <summary>
+    /// Plays on as a typed player reading `show`: answers each prompt with its gesture, steers to the lane of the nearest
+    /// `target` ahead and types `near` as it comes close, and otherwise keeps out of a rival's way. Returns the prompts met.
+    /// </summary>
+    static System.Collections.Generic.List<string> PlayUntil(Func<bool> done, string target = null, string near = null, float maxSeconds = 60f)
+    {
+        Car player = Car.currentPlayer;
+        var prompts = new System.Collections.Generic.List<string>();
+        for (int i = 0; i < maxSeconds * 10 && !done(); i++)
+        {
+            string shown = Program.Show();
+            var answer = PromptAnswers.FirstOrDefault(p => shown.Contains(p.prompt));
+            int lane = player.CurrentNode().lane;
+            var piece = target == null ? null : Ahead(shown, target);
+            var rival = Ahead(shown, "Rival");
+            if (answer.prompt != null) { prompts.Add(answer.prompt); Run(answer.answer); }
+            else if (piece != null && piece.Value.lane != lane) Run(piece.Value.lane < lane ? "swipe left" : "swipe right");
+            else if (piece != null && near != null && piece.Value.distance < 15) Run(near);
+            else if (rival != null && rival.Value.lane == lane && rival.Value.distance < 30) Run(lane == 1 ? "swipe right" : "swipe left");
+            else Run("wait 0.1");
+        }
+        Assert.True(done(), Program.Show());
+        return prompts;
+    }
+
     // ---------------------------------------------------------------- jobs
 
     [Fact]
@@ -199,42 +240,35 @@ public class RaceRestTests : GameTest
     }
 
     [Fact]
-    public void Tutorial_Level0_PromptsSlowTimeAndTheAskedGestureResumes()
+    public void Tutorial_Level1_EachPromptOnceAnsweredByItsGesture_ThenTheFinishAndTheMenu()
     {
         Car player = LoadRace(0);
         Launch();
-        StepUntil(() => Shows("SwipePrompt: SWIPE LEFT OR RIGHT"));
-        Assert.Equal(0.05f, Time.timeScale);
+        StepUntil(() => Shows("SwipePrompt: SWIPE LEFT"));
         Run("swipe right\nwait 0.2");
         Assert.Equal(0.05f, Time.timeScale);
-        Assert.Contains("SwipePrompt:", Program.Show());
         Run("swipe left");
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(LaneState.ChangingLeft, player.laneState);
-        Assert.DoesNotContain("SwipePrompt:", Program.Show());
 
-        StepUntil(() => Shows("ObjectivePrompt: REACH THE TARGETS FOR STARS"));
-        Assert.Equal(0f, Time.timeScale);
-        Assert.Contains("Target1: 1000", Program.Show());
-        Run("touch");
-        Assert.Equal(1f, Time.timeScale);
-        Assert.DoesNotContain("ObjectivePrompt:", Program.Show());
-
-        StepUntil(() => Shows("SwipePrompt2: SWIPE TO CHANGE LANE"));
-        int lane = player.CurrentNode().lane;
+        StepUntil(() => Shows("SwipePrompt2: SWIPE RIGHT"));
         Run("swipe left\nwait 0.2");
         Assert.Equal(0.05f, Time.timeScale);
         Run("swipe right");
         Assert.Equal(1f, Time.timeScale);
-        Assert.Equal(lane + 1, player.CurrentNode().lane);
 
-        // A ramp on the first levels stops time and asks for the jump.
-        player.SetJumping(10f, 1.5f);
-        Assert.Contains("JumpPrompt: SWIPE UP ON THE RAMP", Program.Show());
-        Assert.Equal(0f, Time.timeScale);
-        Run("swipe up");
-        Assert.Equal(1f, Time.timeScale);
-        Assert.DoesNotContain("JumpPrompt:", Program.Show());
+        // The ramps stop time for the up swipe; the untimed level then ends 2000 past the objective prompt.
+        var prompts = PlayUntil(() => Shows("[Continue]"));
+        Assert.Equal(new[] { "JumpPrompt:", "JumpPrompt:" }, prompts.Where(p => p == "JumpPrompt:"));
+        Assert.Equal(1, prompts.Count(p => p == "ObjectivePrompt:"));
+        Assert.DoesNotContain("SwipePrompt:", prompts);
+        Assert.DoesNotContain("SwipePrompt2:", prompts);
+        Assert.Equal(4, HUDController.instance.shownDirFTUE);
+        Assert.Equal(3, player.StarsEarned());
+
+        Run("tap Continue\ntap Claim");
+        for (int i = 0; i < 10 && Scene() != "MainMenu"; i++) Run("touch\nwait 1");
+        Assert.Equal("MainMenu", Scene());
     }
 
     [Fact]
@@ -348,23 +382,65 @@ public class RaceRestTests : GameTest
         speed = player.CurrentSpeed();
         player.HitObstacle(true, 0.5f, 1, Direction.Default);
         Assert.Equal(speed, player.CurrentSpeed(), 0);
+    }
 
-        // A ramp with an up swipe on it counts a jump boost on the jump level, and throws the car forward.
-        player = LoadRace(8);
+    [Fact]
+    public void TrackPieces_LugnutsPickedUpInTheLanesShowNames_WinLevel3_TheDoubleCoinsOfferIsThePickups()
+    {
+        Car player = LoadRace(2);
+        int coins = Inventory.LugnutCount();
         Launch();
-        player.SetJumping(12f, 1.5f);
-        Assert.True(player.IsJumping());
-        Assert.True(player.carAnimator.GetBool("RampTakeOff"));
-        Run("swipe up");
-        Assert.Contains("ObjectiveCount: 1", Program.Show());
-        Assert.True(player.CurrentSpeed() > player.maxSpeed * 1.4f);
+        // Staying in the middle lane picks up nothing from the lines of lug nuts beside it.
+        StepUntil(() => Ahead(Program.Show(), "LugnutPickup")?.distance < 50);
+        Run("wait 1.5");
+        Assert.Equal(0, player.LugnutsCollected());
 
-        // Crates count on the smash level.
-        player = LoadRace(5);
+        var prompts = PlayUntil(() => player.IsFinished(), "LugnutPickup");
+        Assert.Contains("SmashPrompt:", prompts);
+        Assert.Equal(3, player.StarsEarned());
+        Assert.True(player.LugnutsCollected() >= 60);
+        StepUntil(() => Shows("[Continue]"));
+        Assert.Equal(player.LugnutsCollected(), HUDController.instance.extraRewardCoinDifference);
+        Assert.Equal(coins + player.LugnutsCollected(), Inventory.LugnutCount() - LevelsCSV.GetLevelInfo(2).reward3star);
+    }
+
+    [Fact]
+    public void TrackPieces_TheMagnetBoughtBeforeTheRacePicksUpFromTheNextLane()
+    {
+        Global.hasMagnet = true;
+        Car player = LoadRace(2);
         Launch();
-        player.SmashCrate();
-        player.SmashCrate();
-        Assert.Contains("ObjectiveCount: 2", Program.Show());
+        StepUntil(() => Ahead(Program.Show(), "LugnutPickup")?.distance < 50);
+        Run("wait 1.5");
+        Assert.Equal(15, player.LugnutsCollected());
+    }
+
+    [Fact]
+    public void TrackPieces_ACrateSmashedAfterADownSwipeCounts_OneMetWithoutSlowsTheCarAndDoesNot()
+    {
+        Car player = LoadRace(5, l => { l.target1Star = 1; l.target2Star = 2; l.target3Star = 3; });
+        Launch();
+        StepUntil(() => Ahead(Program.Show(), "Crate")?.distance < 10);
+        float speed = player.CurrentSpeed();
+        Run("wait 0.3");
+        Assert.True(player.CurrentSpeed() < speed * 0.6f);
+        Assert.Contains("ObjectiveCount: 0", Program.Show());
+
+        PlayUntil(() => player.IsFinished(), "Crate", "swipe down");
+        Assert.Equal(3, player.StarsEarned());
+    }
+
+    [Fact]
+    public void TrackPieces_AnUpSwipeOnARampIsAJumpBoost_AJumpWithoutIsNotCounted()
+    {
+        Car player = LoadRace(8, l => { l.target1Star = 1; l.target2Star = 2; l.target3Star = 2; });
+        Launch();
+        StepUntil(() => player.IsJumping());
+        StepUntil(() => !player.IsJumping());
+        Assert.Contains("ObjectiveCount: 0", Program.Show());
+
+        PlayUntil(() => player.IsFinished(), "Ramp", "wait 0.2\nswipe up");
+        Assert.Equal(3, player.StarsEarned());
     }
 
     // ---------------------------------------------------------------- rules
