@@ -123,7 +123,8 @@ public static class Program
         Car player = Car.currentPlayer;
         if (player != null && GameLogic.instance != null && GameLogic.instance.IsReady())
         {
-            // The nearest track pieces and cars ahead of the player, with their lane and distance.
+            // The player's lane, and the nearest track pieces and cars ahead of it with their lane and distance.
+            sb.AppendLine("  PlayerLane: " + player.CurrentNode().lane);
             var ahead = shown.Where(g => g.GetComponent<Collider>() is Collider c && c.enabled
                     && (g.GetComponent<LugnutPickup>() || g.GetComponent<Crate>() || g.GetComponent<Ramp>() || g.GetComponent<Car>() is Car car && car != player))
                 .Select(g => (g, distance: g.transform.position.z - player.transform.position.z))

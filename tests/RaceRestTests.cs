@@ -57,9 +57,9 @@ public class RaceRestTests : GameTest
 
     /// <summary>
     /// Plays on as a typed player reading `show`: answers each prompt with its gesture, steers to the lane of the nearest
-    /// `target` ahead and types `near` as it comes close, and otherwise keeps out of a rival's way. Returns the prompts met.
+    /// `target` ahead and types `near` once it is nearer than `nearDistance`, and otherwise keeps out of a rival's way. Returns the prompts met.
     /// </summary>
-    static System.Collections.Generic.List<string> PlayUntil(Func<bool> done, string target = null, string near = null, float maxSeconds = 60f)
+    static System.Collections.Generic.List<string> PlayUntil(Func<bool> done, string target = null, string near = null, int nearDistance = 40, float maxSeconds = 60f)
     {
         Car player = Car.currentPlayer;
         var prompts = new System.Collections.Generic.List<string>();
@@ -72,7 +72,7 @@ public class RaceRestTests : GameTest
             var rival = Ahead(shown, "Rival");
             if (answer.prompt != null) { prompts.Add(answer.prompt); Run(answer.answer); }
             else if (piece != null && piece.Value.lane != lane) Run(piece.Value.lane < lane ? "swipe left" : "swipe right");
-            else if (piece != null && near != null && piece.Value.distance < 15) Run(near);
+            else if (piece != null && near != null && piece.Value.distance < nearDistance) Run(near);
             else if (rival != null && rival.Value.lane == lane && rival.Value.distance < 30) Run(lane == 1 ? "swipe right" : "swipe left");
             else Run("wait 0.1");
         }
@@ -439,7 +439,7 @@ public class RaceRestTests : GameTest
         StepUntil(() => !player.IsJumping());
         Assert.Contains("ObjectiveCount: 0", Program.Show());
 
-        PlayUntil(() => player.IsFinished(), "Ramp", "wait 0.2\nswipe up");
+        PlayUntil(() => player.IsFinished(), "Ramp", "wait 0.2\nswipe up", 15);
         Assert.Equal(3, player.StarsEarned());
     }
 
