@@ -132,6 +132,10 @@ public static class Program
             foreach (var (g, distance) in ahead)
                 sb.AppendLine("  Ahead: " + (g.GetComponent<Car>() is Car other ? (other.isObstacleCar ? "Traffic" : "Rival") : g.name) + " in lane " + (Mathf.RoundToInt(g.transform.position.x / Scenes.LaneWidth) + 2) + ", " + Mathf.RoundToInt(distance) + " m");
         }
+        // How many notches each garage stats bar lights.
+        foreach (CarStats c in shown.Select(g => g.GetComponent<CarStats>()).Where(c => c != null))
+            sb.AppendLine("  " + c.name + ": speed " + c.speedNotches.Count(n => n.activeSelf) + ", accel " + c.accelNotches.Count(n => n.activeSelf)
+                + ", boost " + c.boostNotches.Count(n => n.activeSelf) + ", boost time " + c.boostTimeNotches.Count(n => n.activeSelf) + " notches lit");
         return sb.ToString();
     }
 }

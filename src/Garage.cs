@@ -110,6 +110,13 @@ public class Garage : MonoBehaviour
         {
             carNameTexts[i].text = cars[currentCarIndex].carVisibleName;
         }
+
+        // The stats bars show the car's stats at its saved star level and upgrade steps.
+        string levelKey = cars[currentCarIndex].carPrefabName + "_level";
+        int starLevel = PlayerPrefs.GetInt(levelKey, 1);
+        CarLevels levels = LevelsCSV.GetCarLevels(currentCarIndex);
+        MenuLogic.instance.carStats.ShowStats(levels.Accel(starLevel, PlayerPrefs.GetInt(levelKey + "_accel", 0)), levels.Speed(starLevel, PlayerPrefs.GetInt(levelKey + "_speed", 0)),
+            levels.Boost(starLevel, PlayerPrefs.GetInt(levelKey + "_boost", 0)), currentCar.GetComponent<Car>().boostTime);
     }
 
     public void GarageSetCar(int carIndex)

@@ -192,6 +192,16 @@ public class GarageTests : GameTest
     }
 
     [Fact]
+    public void GarageBarsLightTheShownCarsStats()
+    {
+        ToGarage();
+        Assert.Contains("CarStats: speed 10, accel 0, boost 10, boost time 5 notches lit", Program.Show());
+        Run(string.Concat(Enumerable.Repeat("tap GarageNext\n", 5)));
+        Assert.Contains("GarageCarName: River Scott", Program.Show());
+        Assert.Contains("CarStats: speed 10, accel 0, boost 2, boost time 5 notches lit", Program.Show());
+    }
+
+    [Fact]
     public void GachaBoughtWithGemsGrantsItsRollAndRevealsItOnTaps()
     {
         UnityEngine.Random.InitState(11);
