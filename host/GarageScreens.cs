@@ -278,22 +278,27 @@ public static partial class Scenes
         gacha.rewardSummary.SetActive(false);
         Add<Text>("RewardSummaryText", gacha.rewardSummary.transform).text = "REWARDS COLLECTED";
         Button close = Add<Button>("CloseGacha", gacha.rewardSummary.transform);
-        close.onClick.AddListener(SetInactive(root));
+        close.onClick.AddListener(SetInactive(root, nameof(End)));
 
         Engine.RegisterPrefab("Prefabs/GachaScene", root);
     }
 
-    /// <summary>A click bound to the object itself, as a scene binds GameObject.SetActive(false): a copy of the prefab
-    /// calls it on its own copy of the object.</summary>
-    static UnityEngine.Events.UnityAction SetInactive(GameObject target)
+    /// <summary>A click bound to the object itself, as a scene binds GameObject.SetActive(false) (or, with End, the box's
+    /// close ends it): a copy of the prefab calls it on its own copy of the object.</summary>
+    static UnityEngine.Events.UnityAction SetInactive(GameObject target, string method = nameof(Deactivate))
     {
         return (UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), target,
-            typeof(Scenes).GetMethod(nameof(Deactivate), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
+            typeof(Scenes).GetMethod(method, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static));
     }
 
     static void Deactivate(GameObject target)
     {
         target.SetActive(false);
+    }
+
+    static void End(GameObject target)
+    {
+        UnityEngine.Object.Destroy(target);
     }
 
     static Animator RewardPanel(string name, Transform parent)

@@ -37,7 +37,7 @@ public static class Program
             case "tap":
                 Button button = FindButton(arg);
                 if (button == null) { Console.WriteLine("No active, interactable button named '" + arg + "'."); return true; }
-                Input.Queue(() => { Input.MouseDown(centre); Input.MouseUp(centre); button.onClick.Invoke(); });
+                Input.Queue(() => { Input.MouseDown(centre); Input.MouseUp(centre); UIObjects.Press(button); });
                 Frames(2);
                 break;
             case "touch":

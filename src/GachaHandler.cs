@@ -92,6 +92,11 @@ public class GachaHandler : MonoBehaviour
 	void OnDestroy ()
 	{
 		instance = null;
+
+		if (MenuLogic.instance != null)
+		{
+			MenuLogic.instance.graphicRaycaster.enabled = true;
+		}
 	}
 
 	void Start()

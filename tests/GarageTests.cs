@@ -229,6 +229,15 @@ public class GarageTests : GameTest
         Assert.True(Find("RewardSummary") != null);
         Run("tap CloseGacha\nwait 0.1");
         Assert.Null(Find("GachaCanvas"));
+
+        // Closed, the box is gone: a second one is bought in the same visit, and the menu answers taps again.
+        int gems = Inventory.LightningBoltCount();
+        Run("tap BuyGacha\nwait 0.1");
+        Assert.Equal(gems - 20 + Global.CurrentLevelInfo.gachaLightning, Inventory.LightningBoltCount());
+        Assert.Contains("TapToOpenText", Program.Show());
+        for (int i = 0; i < 20 && Find("RewardSummary") == null; i++) Run("touch\nwait 0.6");
+        Run("tap CloseGacha\nwait 0.1\ntap CloseShop\ntap BackToMap\nwait 0.2");
+        Assert.True(PanelManager.Instance.panels[(int)PanelID.SagaMap].gameObject.activeSelf);
     }
 
     [Fact]
