@@ -459,6 +459,7 @@ public static partial class Scenes
         hud.eorObjectiveCompleteText = RaceLabel("ResultsObjective", results);
         hud.eorFailureText = RaceLabel("FailReason", results);
         hud.eorExtraRewardsAdButton = RaceButton("DoubleCoins", results, hud.DoubleCoinsAdFinishEOR).gameObject;
+        hud.eorExtraRewardsAdButton.GetComponent<Button>().onClick.AddListener(SetInactive(hud.eorExtraRewardsAdButton));
         hud.eorExtraRewardsAdButton.SetActive(false);
         hud.eorExtraRewardsCoinNumber = RaceLabel("DoubleCoinsAmount", hud.eorExtraRewardsAdButton.transform);
         hud.doubleCoinsPopup = RacePrompt("CoinsDoubled", results, "COINS DOUBLED");

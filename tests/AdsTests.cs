@@ -256,6 +256,7 @@ public class AdsTests : GameTest
 
         Run("tap DoubleCoins");
         Assert.Equal(coins + round * AdDataCSV.database[Bonus].adSpecificData / 100, Inventory.LugnutCount());
+        Assert.DoesNotContain("[DoubleCoins]", Program.Show());
         Assert.Contains("CoinsDoubled: COINS DOUBLED", Program.Show());
         Assert.Equal(1, PlayerPrefs.GetInt("POST_GAME_BONUS_CURRENCYtimesWatched"));
     }
