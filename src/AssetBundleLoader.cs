@@ -610,6 +610,7 @@ public class AssetBundleLoader : MonoBehaviour
                 {
                     Debug.LogError("Failed to download asset bundle! Starting asset bundle load again.");
                     RetryDownload();
+                    yield break;
                 }
                 else
                 {
@@ -629,8 +630,6 @@ public class AssetBundleLoader : MonoBehaviour
                 }
             }
 
-            // This also runs after the full restart above, because only the retry branch breaks
-            // out.
             downloadedBundles.Add(filename, wwwConnection.assetBundle);
 
             if (! isCached)

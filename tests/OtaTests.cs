@@ -254,7 +254,7 @@ public class OtaTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void ClearOTACacheEmptiesTheCache()
+    public void ClearOTACacheEmptiesTheCache_AnOfflineStartAfterItSaysNoInternet()
     {
         Serve();
         DownloadAll();
@@ -262,6 +262,15 @@ public class OtaTests : GameTest, IDisposable
         Resources.FindObjectsOfTypeAll<ClearOTACacheButton>()[0].ClearOTACache();
         Assert.False(Cached("design") || Cached("levels"));
         Assert.Equal("10", Design("OtherDesignOTA/FuelMax"));
+
+        // Offline, the packs fail their tries and the whole check starts over, with nothing read from a missing pack.
+        StopServer();
+        NextRun();
+        StartMenu();
+        RunUntil(() => log.Exists(l => l.Contains("Starting asset bundle load again")), 30);
+        Run("wait 1\ntap TapToPlay");
+        Assert.Contains("OfflineTutorialText: No internet connection.", Program.Show());
+        Assert.DoesNotContain(log, l => l.Contains("Exception"));
     }
 
     [Fact]
