@@ -18,13 +18,6 @@ public static partial class Scenes
     /// OutOfEnergy panel, the title splash and the wallet texts, under the MainMenu canvas.</summary>
     public static void OptionsScreens(MenuLogic menu, PanelManager panels, Transform canvas)
     {
-        // The fonts and text sizes LocManager hands the labels for each language.
-        LocManager loc = UnityEngine.Object.FindObjectOfType<LocManager>();
-        loc.RegularFont = new Font { name = "RegularFont" };
-        loc.ExtraSupportFont = new Font { name = "ExtraSupportFont" };
-        loc.LanguagesToUseDifferentSizes = new[] { LocManager.Languages.Germany, LocManager.Languages.Russian };
-        loc.LanguageSizePercentages = new[] { 80f, 85f };
-
         // Receives LocManager's language changes: it must be awake before any language is set.
         Node("LocNotifier", canvas).AddComponent<LocNotifier>();
 

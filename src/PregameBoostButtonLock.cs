@@ -68,17 +68,18 @@ public class PregameBoostButtonLock : MonoBehaviour {
         
         // A purchase (not a refund) shows the broke panel only when the player has none of this
         // boost and fewer bolts than gemCost.
-        if (!active)
-        switch (boostType) {
-            case BoostType.Magnet:
-                brokePanel.SetActive(!(Inventory.MagnetBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));
-                break;
-            case BoostType.PickupMultiplier:
-                brokePanel.SetActive(!(Inventory.MultiplierBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));
-                break;
-            case BoostType.FullBoost:
-                brokePanel.SetActive(!(Inventory.NOSBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));
-                break;
+        if (!active) {
+            switch (boostType) {
+                case BoostType.Magnet:
+                    brokePanel.SetActive(!(Inventory.MagnetBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));
+                    break;
+                case BoostType.PickupMultiplier:
+                    brokePanel.SetActive(!(Inventory.MultiplierBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));
+                    break;
+                case BoostType.FullBoost:
+                    brokePanel.SetActive(!(Inventory.NOSBoostCount() > 0 || !(Inventory.LightningBoltCount() < gemCost)));
+                    break;
+            }
         }
         if (brokePanel.activeInHierarchy) {
             return;

@@ -132,9 +132,6 @@ public class UILocTextLabel : UILabelBase
             {
                 LabelText.text = output;
             }
-            LabelText.font = gahh ? LocManager.Instance.ExtraSupportFont : LocManager.Instance.RegularFont;
-            LabelText.fontSize = gahh2.HasValue ? Mathf.RoundToInt(originalTextSize * gahh2.Value / 100f) : originalTextSize;
-            hasBeenResized = true;
 
         }
         else

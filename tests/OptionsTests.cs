@@ -205,26 +205,6 @@ public class OptionsTests : GameTest
     }
 
     [Fact]
-    public void LabelsTakeTheLanguagesFontAndSizeAndGoBack()
-    {
-        Start();
-        OpenOptions();
-        Text title = GameObject.Find("OptionsTitle").GetComponent<Text>();
-        int size = title.fontSize;
-        Assert.Same(LocManager.Instance.RegularFont, title.font);
-        Run("tap LanguageTab\ntap Language_Japanese");
-        Assert.Same(LocManager.Instance.ExtraSupportFont, title.font);
-        Run("tap Language_Germany");
-        Assert.Same(LocManager.Instance.RegularFont, title.font);
-        Assert.Equal(Mathf.RoundToInt(size * 0.8f), title.fontSize);
-        Run("tap Language_Russian");                           // 85% of the scene's size, not of the last one
-        Assert.Equal(Mathf.RoundToInt(size * 0.85f), title.fontSize);
-        Run("tap Language_English");
-        Assert.Same(LocManager.Instance.RegularFont, title.font);
-        Assert.Equal(size, title.fontSize);
-    }
-
-    [Fact]
     public void LocalisedLinkFollowsTheLanguageAndFallsBackToItsDefault()
     {
         Start();
