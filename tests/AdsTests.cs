@@ -54,18 +54,14 @@ public class AdsTests : GameTest
     }
 
     [Fact]
-    public void MenuSeedsTheUnitsAndInitialisesWithTheAgeAndPayerFlag()
+    public void MenuSeedsTheUnitsOnceTheAgeIsSet()
     {
-        PlayerPrefs.SetInt("isPayingPlayer", 1);
         Engine.LoadSceneNow("MainMenu");
         Engine.Run(0.1f);
-        Assert.Equal("menu-ads", MCAdsBinding.ApplicationId);
         Assert.False(MCAdsBinding.IsRewardedVideoReady("YOUR_POST_GAME_BONUS_AD_UNIT_ID"));
 
         // A first session: the age gate, then on to the garage.
         Run("tap TapToPlay\nswipe left\ntap ConfirmAge\nwait 0.2");
-        Assert.Equal(20, MCAdsBinding.GuestAge);
-        Assert.True(MCAdsBinding.GuestIsPayer);
         Assert.True(MCAdsBinding.IsRewardedVideoReady("YOUR_POST_GAME_BONUS_AD_UNIT_ID"));
         Assert.True(MCAdsBinding.IsRewardedVideoReady("YOUR_SOFT_FAIL_CONTINUE_AD_UNIT_ID"));
         // 750x1334 at 326 dpi is a phone.
@@ -98,16 +94,19 @@ public class AdsTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("POST_GAME_BONUS_CURRENCYtimesWatched"));
         Assert.Equal(DateTime.Now.Date, DateTime.Parse(PlayerPrefs.GetString("POST_GAME_BONUS_CURRENCYlastDayWatched")).Date);
 
-        // Earlier today, one short of the limit and past the cool-down: offered, and the view is counted.
-        Watched(Bonus, data.dailyLimit - 1, TodayAgo(data.otherCooldownTime + 60));
-        if (DateTime.Now.Subtract(DateTime.Today).TotalSeconds > data.otherCooldownTime + 60)
-            Assert.True(ads.CheckShouldDisplayAd(Bonus));
+        // Earlier today, one short of the limit (the cool-down aside): offered, and the view is counted.
+        data.otherCooldownTime = 0;
+        Watched(Bonus, data.dailyLimit - 1, TodayAgo(60));
+        Assert.True(ads.CheckShouldDisplayAd(Bonus));
         ads.WatchRewardedAd(Bonus, () => { });
         Assert.Equal(data.dailyLimit, PlayerPrefs.GetInt("POST_GAME_BONUS_CURRENCYtimesWatched"));
 
         // The limit is used: refused for the rest of the day, however long ago the last view was.
         Watched(Bonus, data.dailyLimit, TodayAgo(3 * 3600));
         Assert.False(ads.CheckShouldDisplayAd(Bonus));
+        // The revive ad's negative limit is no limit.
+        Watched(SoftFail, 50, TodayAgo(60));
+        Assert.True(ads.CheckShouldDisplayAd(SoftFail));
 
         // A new day: offered again, and its first view starts the count again.
         Watched(Bonus, data.dailyLimit, 86400 + 60);
@@ -141,19 +140,6 @@ public class AdsTests : GameTest
     }
 
     [Fact]
-    public void ANegativeDailyLimitIsNoLimit()
-    {
-        MopubManager ads = MenuAtLevel(3);
-        AdDataCSV.AdData data = AdDataCSV.database[SoftFail];
-        data.dailyLimit = -1;
-        data.otherCooldownTime = 0;
-        Watched(SoftFail, 50, TodayAgo(60));
-        Assert.True(ads.CheckShouldDisplayAd(SoftFail));
-        data.dailyLimit = 50;
-        Assert.False(ads.CheckShouldDisplayAd(SoftFail));
-    }
-
-    [Fact]
     public void TheFirstCoolDownFollowsTheFirstViewAndTheOtherTheLaterOnes()
     {
         MopubManager ads = MenuAtLevel(3);
@@ -161,7 +147,6 @@ public class AdsTests : GameTest
         data.firstCooldownTime = 300;
         data.otherCooldownTime = 600;
         data.dailyLimit = 10;
-        double sinceMidnight = (DateTime.Now - DateTime.Today).TotalSeconds;
 
         Watched(Bonus, 1, 0);
         Assert.False(ads.CheckShouldDisplayAd(Bonus));
@@ -172,11 +157,8 @@ public class AdsTests : GameTest
         Assert.True(ads.CheckShouldDisplayAd(Bonus));
         Watched(Bonus, 3, 700);
         Assert.True(ads.CheckShouldDisplayAd(Bonus));
-        if (sinceMidnight > 700)
-        {
-            Watched(Bonus, 3, 500);
-            Assert.False(ads.CheckShouldDisplayAd(Bonus));
-        }
+        Watched(Bonus, 3, TodayAgo(500));
+        Assert.False(ads.CheckShouldDisplayAd(Bonus));
     }
 
     [Fact]

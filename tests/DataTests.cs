@@ -30,20 +30,6 @@ public class DataTests : GameTest
     }
 
     [Fact]
-    public void RandomGachaCellsAreRolledWithinTheEndOfLevelRow()
-    {
-        for (int seed = 0; seed < 20; seed++)
-        {
-            Random.InitState(seed);
-            LevelsCSV.ReadLevels("Level_0", true);
-            LevelInfo level = LevelsCSV.GetLevelInfo(3);
-            Assert.Contains(level.gachaLugnuts, new[] { 50, 200 });
-            Assert.Contains(level.gachaLightning, new[] { 0, 5 });
-            Assert.InRange(level.gachaMagnets, 0, 1);
-        }
-    }
-
-    [Fact]
     public void WalletRefusesToSpendPastTheBalanceAndKeepsItsValuesAcrossAReload()
     {
         Inventory.LoadInventory();

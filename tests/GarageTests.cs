@@ -241,9 +241,18 @@ public class GarageTests : GameTest
     }
 
     [Fact]
-    public void GachaRollsStayWithinTheirZoneRow()
+    public void GachaRollsStayWithinTheirRow_TheStoresBoxOpensForNoGems()
     {
-        LevelsCSV.ReadVehicles();
+        ToGarage(gems: 100);
+        Run("tap Shop\nwait 0.2");
+        UnityEngine.Object.FindObjectOfType<GachaPurchase>().PurchaseFromStore();
+        Run("wait 0.1");
+        LevelInfo box = Global.CurrentLevelInfo;
+        Assert.Contains(box.gachaLugnuts, new[] { 100, 500 });
+        Assert.Equal(100 + box.gachaLightning, Inventory.LightningBoltCount());
+        Assert.Equal(box.gachaBlueprints, Inventory.BlueprintCount(box.gachaBlueprintOwner));
+        Assert.Contains("TapToOpenText", Program.Show());
+
         LevelInfo info = new LevelInfo { gachaBlueprintOwner = McQueen };
         for (int seed = 0; seed < 200; seed++)
         {
@@ -256,21 +265,13 @@ public class GarageTests : GameTest
             info.GenerateGacha(GachaZoneType.Store);
             Assert.Contains(info.gachaLugnuts, new[] { 100, 500 });
             Assert.Contains(info.gachaLightning, new[] { 2, 10 });
+            // A level's "random" cells, rolled as the level table loads.
+            LevelsCSV.ReadLevels("Level_0", true);
+            LevelInfo level = LevelsCSV.GetLevelInfo(3);
+            Assert.Contains(level.gachaLugnuts, new[] { 50, 200 });
+            Assert.Contains(level.gachaLightning, new[] { 0, 5 });
+            Assert.InRange(level.gachaMagnets, 0, 1);
         }
-    }
-
-    [Fact]
-    public void StoreGachaOpensForNoGemsWithTheStoreRow()
-    {
-        ToGarage(gems: 100);
-        Run("tap Shop\nwait 0.2");
-        UnityEngine.Object.FindObjectOfType<GachaPurchase>().PurchaseFromStore();
-        Run("wait 0.1");
-        LevelInfo box = Global.CurrentLevelInfo;
-        Assert.Contains(box.gachaLugnuts, new[] { 100, 500 });
-        Assert.Equal(100 + box.gachaLightning, Inventory.LightningBoltCount());
-        Assert.Equal(box.gachaBlueprints, Inventory.BlueprintCount(box.gachaBlueprintOwner));
-        Assert.Contains("TapToOpenText", Program.Show());
     }
 
     [Fact]

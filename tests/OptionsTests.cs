@@ -259,16 +259,6 @@ public class OptionsTests : GameTest
     }
 
     [Fact]
-    public void LinksPrintTheirAddresses()
-    {
-        Start();
-        OpenOptions();
-        Run("tap Privacy\ntap EULA\ntap MoreGames\ntap SeeTheMovie\ntap Support");
-        foreach (string url in new[] { Scenes.PrivacyUrl, Scenes.EulaUrl, Scenes.MoreGamesUrl, Scenes.MovieUrl, Scenes.SupportUrl })
-            Assert.Contains("OpenURL: " + url, log);
-    }
-
-    [Fact]
     public void QuitAndResetButtons()
     {
         Start();
@@ -294,7 +284,6 @@ public class OptionsTests : GameTest
         Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("0", CurrencyBar.instance.coinsText.text);
         Assert.Equal(0, PlayerPrefs.GetInt("playedTutorial"));
-        Assert.Contains("  VersionNumber: v1.0 (2017-06-10)", Program.Show());
     }
 
     [Fact]

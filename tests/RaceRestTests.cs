@@ -272,40 +272,6 @@ public class RaceRestTests : GameTest
     }
 
     [Fact]
-    public void Exits_FailedPanelToTheUpgradesScreen()
-    {
-        PlayerPrefs.SetInt("playedTutorial", 6);
-        PlayerPrefs.SetInt("hasFailedBefore", 1);
-        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
-        Launch();
-        StepUntil(() => Shows("[Decline]"));
-        Run("tap Decline");
-        string shown = Program.Show();
-        Assert.Contains("FailedTitle: RACE FAILED", shown);
-        Assert.Contains("[TryAgain]", shown);
-        Run("tap Upgrades\nwait 1.5");
-        Assert.Equal("MainMenu", Scene());
-        Assert.Equal(MenuDestination.Upgrade, Global.menuDestination);
-        Assert.Contains("GarageUpgrades", Program.Show().Split('\n').First(l => l.StartsWith("Screens:")));
-    }
-
-    [Fact]
-    public void Exits_WithoutFuelForARetryTheFailedPanelLeadsToTheGarage()
-    {
-        PlayerPrefs.SetInt("playedTutorial", 6);
-        PlayerPrefs.SetInt("hasFailedBefore", 1);
-        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
-        Inventory.SpendFuel(Inventory.FuelCount());
-        Launch();
-        StepUntil(() => Shows("[Decline]"));
-        Run("tap Decline");
-        Assert.Contains("[TryAgain] (off)", Program.Show());
-        Run("tap FuelGarage\nwait 1.5");
-        Assert.Equal("MainMenu", Scene());
-        Assert.Equal(MenuDestination.Garage, Global.menuDestination);
-    }
-
-    [Fact]
     public void Exits_ThreeStarsOnALevelWithAGachaShowItOnceThenTheMenu()
     {
         PlayerPrefs.SetInt("playedTutorial", 6);
@@ -459,14 +425,9 @@ public class RaceRestTests : GameTest
             Assert.Contains("ReviveCost: " + cost, Program.Show());
             hud.ShowRevivePanel(false);
         }
-        // 12 gems: the first offer is paid, the second is out of reach.
-        LoadRace(3);
-        Inventory.AddLightningBolts(12, "test");
-        Launch();
-        HUDController.instance.ShowRevivePanel(true);
-        Run("tap ReviveGems");
-        Assert.Equal(7, Inventory.LightningBoltCount());
-        HUDController.instance.ShowRevivePanel(true);
+        // 7 gems: the next offer (20) is out of reach.
+        Inventory.SpendLightningBolts(33, "test", "test");
+        hud.ShowRevivePanel(true);
         Assert.DoesNotContain("[ReviveGems]", Program.Show());
         Assert.DoesNotContain("ReviveHint", Program.Show());
         Assert.Contains("[Decline]", Program.Show());
@@ -505,25 +466,42 @@ public class RaceRestTests : GameTest
         Assert.Equal(0, Inventory.LightningBoltCount());
     }
 
+    /// <summary>A level 4 race run out of time without a star, the revive declined.</summary>
+    static void TimeOutAndDecline(Action beforeLaunch = null)
+    {
+        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
+        beforeLaunch?.Invoke();
+        Launch();
+        StepUntil(() => Shows("[Decline]"));
+        Run("tap Decline");
+    }
+
     [Fact]
-    public void Revive_DeclinedWithoutAStarEndsOnTheFailPanel_TheTutorialHidesItsUpgradesButton()
+    public void Revive_DeclinedWithoutAStarEndsOnTheFailPanel_ItsExitsLeadToUpgradesOrTheGarage_TheTutorialHidesUpgrades()
     {
         PlayerPrefs.SetInt("playedTutorial", 6);
         PlayerPrefs.SetInt("hasFailedBefore", 1);
-        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
-        Launch();
-        StepUntil(() => Shows("[Decline]"));
-        Run("tap Decline");
-        Assert.Contains("FailedTitle: RACE FAILED", Program.Show());
-        Assert.Contains("[Upgrades]", Program.Show());
-        Assert.DoesNotContain("ReviveTitle", Program.Show());
-        Assert.DoesNotContain("ResultsTitle", Program.Show());
+        TimeOutAndDecline();
+        string shown = Program.Show();
+        Assert.Contains("FailedTitle: RACE FAILED", shown);
+        Assert.Contains("[TryAgain]", shown);
+        Assert.Contains("[Upgrades]", shown);
+        Assert.DoesNotContain("ReviveTitle", shown);
+        Assert.DoesNotContain("ResultsTitle", shown);
+        Run("tap Upgrades\nwait 1.5");
+        Assert.Equal("MainMenu", Scene());
+        Assert.Equal(MenuDestination.Upgrade, Global.menuDestination);
+        Assert.Contains("GarageUpgrades", Program.Show().Split('\n').First(l => l.StartsWith("Screens:")));
+
+        // Without fuel for a retry, the panel leads to the garage.
+        TimeOutAndDecline(() => Inventory.SpendFuel(Inventory.FuelCount()));
+        Assert.Contains("[TryAgain] (off)", Program.Show());
+        Run("tap FuelGarage\nwait 1.5");
+        Assert.Equal("MainMenu", Scene());
+        Assert.Equal(MenuDestination.Garage, Global.menuDestination);
 
         PlayerPrefs.SetInt("playedTutorial", 0);
-        LoadRace(3, l => { l.finalRaceTime = 3; l.target1Star = 5000; });
-        Launch();
-        StepUntil(() => Shows("[Decline]"));
-        Run("tap Decline");
+        TimeOutAndDecline();
         Assert.Contains("FailedTitle: RACE FAILED", Program.Show());
         Assert.DoesNotContain("[Upgrades]", Program.Show());
     }

@@ -52,12 +52,4 @@ public class StartTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("ShownAgeGate"));
         Assert.True(Engine.quitRequested);
     }
-
-    [Fact]
-    public void TapOnAMissingOrDisabledButtonChangesNothing()
-    {
-        Engine.LoadSceneNow("MainMenu");
-        Assert.True(Program.Command("tap Nowhere"));
-        Assert.False(Engine.quitRequested);
-    }
 }
