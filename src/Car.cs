@@ -1693,9 +1693,13 @@ public class Car : MonoBehaviour
         // Set first so that neither CheckForFinish nor drift and flicker logic run again during
         // the 3 s delay.
         hasPassedFinishCheck = true;
-        HUDController.instance.ShowTimerText(false);
 
-        if (HUDController.instance.IsDriftFTUEActive())
+        if (!isAI)
+        {
+            HUDController.instance.ShowTimerText(false);
+        }
+
+        if (HUDController.instance.IsDriftFTUEActive() && !isAI)
         {
             HUDController.instance.ShowDriftFTUE(false);
         }
@@ -1710,9 +1714,13 @@ public class Car : MonoBehaviour
         if (!ranOutOfTime)
         {
             hasFinishedObjective = true;
-            HUDController.instance.PopupObjectiveCompleteEOR();
+
+            if (!isAI)
+            {
+                HUDController.instance.PopupObjectiveCompleteEOR();
+            }
         }
-        else
+        else if (!isAI)
         {
             HUDController.instance.PopupOutOfTime();
         }

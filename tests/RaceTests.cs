@@ -156,6 +156,17 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void Finish_ARivalReachingTheTargetFirstLeavesThePlayersHUD()
+    {
+        Car player = LoadRace(3, l => { l.target1Star = 100; l.target2Star = 200; l.target3Star = 400; });
+        Launch(goodRev: false);
+        StepUntil(() => Rival().hasFinishedObjective);
+        Assert.False(player.hasFinishedObjective);
+        Assert.Contains("Timer:", Program.Show());
+        Assert.DoesNotContain("OBJECTIVE COMPLETE", Program.Show());
+    }
+
+    [Fact]
     public void Finish_ResultsThenRewardsOnceThenTheSagaMapWithTheWalletRaised()
     {
         // A player past the tutorial, timed out with two stars.
