@@ -3704,8 +3704,13 @@ public class Car : MonoBehaviour
         AddBoostPadTime(3f);
         currentSpeed = 0f;
         isFinished = false;
-        chaseCam.gameObject.SetActive(true);
-        chaseCam.SetDefault();
+
+        if (chaseCam)
+        {
+            chaseCam.gameObject.SetActive(true);
+            chaseCam.SetDefault();
+        }
+
         hasPassedFinishCheck = false;
 
         if (endCam)

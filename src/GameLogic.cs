@@ -369,7 +369,8 @@ public class GameLogic : MonoBehaviour
 
     /// <summary>
     /// Continues a round that ended by a crash or by running out of time: what was hit is cleared
-    /// away, a timed race gets more time, and the player's car drives on.
+    /// away, a timed race gets more time, and the player's car drives on, with the rivals that ran
+    /// out of time with it.
     /// </summary>
     public void ContinueGame()
     {
@@ -394,6 +395,16 @@ public class GameLogic : MonoBehaviour
         {
             player.AddRaceTime(continueTime);
             HUDController.instance.ShowTimerText(true);
+
+            foreach (Car car in currentCars)
+            {
+                if (car != null && car != player && car.IsFinished() && car.GetRaceTime() <= 0f)
+                {
+                    car.AddRaceTime(continueTime);
+                    car.finalPlacing = 0;
+                    car.ContinueWithFuel();
+                }
+            }
         }
 
         player.ContinueWithFuel();

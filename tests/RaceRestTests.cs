@@ -97,10 +97,14 @@ public class RaceRestTests : GameTest
         Assert.Contains("[Decline]", shown);
         Assert.False(GameLogic.instance.IsReady());
 
+        // The rival ran out of time with the player and stopped; it drives on with it.
+        Car rival = GameLogic.instance.currentCars.First(c => c.isAI);
+        Assert.True(rival.IsFinished());
         Run("tap ReviveGems\nwait 1");
         Assert.Equal(7, Inventory.LightningBoltCount());
         Assert.True(GameLogic.instance.IsReady());
         Assert.False(player.IsFinished());
+        Assert.False(rival.IsFinished());
         Assert.InRange(player.GetRaceTime(), 8.5f, 9.5f);
         Assert.Contains("Timer: 0", Program.Show());
         Assert.DoesNotContain("[ReviveGems]", Program.Show());
