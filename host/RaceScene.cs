@@ -100,7 +100,7 @@ public static partial class Scenes
         };
         for (int i = 0; i < levelCount; i++)
             RaceKitSet("OkitSets/Level_" + i, start, levelKits[Math.Min(i, levelKits.Length - 1)], null);
-        RaceKitSet("OkitSets/Level_Endless", start, null, new[] { straight, drift, straight, driftRight });
+        RaceKitSet("OkitSets/Level_Endless", start, null, new[] { straight });
     }
 
     static void RaceKitSet(string path, ArtKit start, ArtKit[] explicitKits, ArtKit[] genericKits)

@@ -143,9 +143,6 @@ public class RaceRestTests : GameTest
     public void BossRace_IntroCameraThenShiftsOnTheMeter_ManyPerfectShiftsWin()
     {
         PlayerPrefs.SetInt("playedTutorial", 6);
-        // A fully upgraded car against the boss.
-        PlayerPrefs.SetInt("Character_McQueen_level", 3);
-        PlayerPrefs.SetInt("Character_McQueen_level_speed", 5);
         Car player = LoadRace(6);
         Assert.NotNull(GameObject.Find("PreRace_BossIntroCam(Clone)"));
         Car boss = GameLogic.instance.currentCars[1];
