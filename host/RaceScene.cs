@@ -177,9 +177,13 @@ public static partial class Scenes
         w.controlPointVectors = new Vector3[0];
     }
 
-    /// <summary>A drift stretch over most of the kit, with three tap zones along it and short gaps between them.</summary>
+    /// <summary>
+    /// A drift stretch over most of the kit, with three tap zones along it and short gaps between them; lanes can't
+    /// be changed while drifting, so the kit's waypoints take no traffic.
+    /// </summary>
     static void RaceDriftStretch(ArtKit kit, DriftState direction)
     {
+        foreach (Waypoint w in kit.GetComponentsInChildren<Waypoint>(true)) w.noObstacles = true;
         GameObject stretch = Node("DriftStretch", kit.transform);
         BoxCollider stretchBox = stretch.AddComponent<BoxCollider>();
         stretchBox.isTrigger = true;

@@ -16,8 +16,8 @@ public class ObstacleManager : MonoBehaviour
     public GameObject[] trafficPrefabs;
     [Tooltip("Traffic is placed on waypoints up to this far ahead of the player")]
     public float spawnAheadDistance = 1200f;
-    [Tooltip("No traffic is placed nearer the player than this (a traffic car starting nearer than 500 removes itself)")]
-    public float minSpawnDistance = 550f;
+    [Tooltip("No traffic is placed nearer the player than this (it starts half way back, and a traffic car starting nearer than 500 removes itself)")]
+    public float minSpawnDistance = 1000f;
     [Tooltip("Distance along the track from one traffic car to the next")]
     public float minSpacing = 150f;
     public float maxSpacing = 350f;
@@ -25,7 +25,7 @@ public class ObstacleManager : MonoBehaviour
     public float despawnBehindDistance = 150f;
 
     [Header("Near Miss")]
-    [Tooltip("Length of the zone just behind a traffic car, in its lane")]
+    [Tooltip("Length of the zone just behind a traffic car, beside its lane")]
     public float nearMissZoneLength = 10f;
     public float laneHalfWidth = 2f;
 
@@ -117,9 +117,11 @@ public class ObstacleManager : MonoBehaviour
             {
                 Waypoint lane = RandomLane(spawnCursor);
 
-                if (!lane.noObstacles && !lane.midAirNode && !lane.isSplitLane)
+                // The car is met about here, or up to a node gap before, so the node behind must
+                // take traffic too.
+                if (!lane.noObstacles && !lane.nodeBackward.noObstacles && !lane.midAirNode && !lane.isSplitLane)
                 {
-                    Spawn(lane);
+                    Spawn(lane, playerPosition);
                     distanceToNextSpawn = Random.Range(minSpacing, maxSpacing);
                 }
             }
@@ -144,11 +146,19 @@ public class ObstacleManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A traffic car starts as a child of its waypoint, which is where it takes its first node
-    /// from.
+    /// Traffic drives at half the player's speed, so a car to be met at a waypoint starts half way
+    /// back from it to the player, as a child of the waypoint there, which is where it takes its
+    /// first node from.
     /// </summary>
-    void Spawn(Waypoint node)
+    void Spawn(Waypoint node, Vector3 playerPosition)
     {
+        float half = Vector3.Distance(playerPosition, node.transform.position) / 2f;
+
+        while (Vector3.Distance(playerPosition, node.nodeBackward.transform.position) > half)
+        {
+            node = node.nodeBackward;
+        }
+
         GameObject prefab = trafficPrefabs[Random.Range(0, trafficPrefabs.Length)];
         GameObject traffic = Instantiate(prefab, node.transform);
         traffic.transform.position = node.transform.position;
@@ -186,9 +196,9 @@ public class ObstacleManager : MonoBehaviour
             float along = Vector3.Dot(offset, traffic.transform.forward);
             float side = Vector3.Dot(offset, traffic.transform.right);
 
-            // Entering the zone just behind the car: the player counts the dodge if it changed
-            // lane an instant before.
-            if (!enteredNearMissZone.Contains(traffic) && along < 0f && along > -nearMissZoneLength && Mathf.Abs(side) < laneHalfWidth)
+            // Out of the car's lane just behind it: the player counts the dodge if it changed lane
+            // an instant before.
+            if (!enteredNearMissZone.Contains(traffic) && along < 0f && along > -nearMissZoneLength && Mathf.Abs(side) >= laneHalfWidth)
             {
                 enteredNearMissZone.Add(traffic);
                 player.AddDodgedCar(traffic.transform);

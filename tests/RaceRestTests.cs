@@ -26,17 +26,18 @@ public class RaceRestTests : GameTest
     static Car TrafficAhead(Car player, float minGap = 0f)
     {
         return UnityEngine.Object.FindObjectsOfType<Car>()
-            .Where(c => c.isObstacleCar && c.transform.position.z > player.transform.position.z + minGap)
+            .Where(c => c.isObstacleCar && c.CurrentNode() != null && c.transform.position.z > player.transform.position.z + minGap)
             .OrderBy(c => c.transform.position.z).FirstOrDefault();
     }
 
-    /// <summary>Swipes the player into the lane of a traffic car well ahead and drives on until it is hit.</summary>
-    static void DriveIntoTraffic(Car player)
+    /// <summary>Swipes the player into the lane of a traffic car well ahead, which it drives into unless it swerves; returns that car.</summary>
+    static Car DriveIntoTraffic(Car player)
     {
         Car traffic = null;
         StepUntil(() => (traffic = TrafficAhead(player, 60f)) != null);
         while (player.CurrentNode().lane != traffic.CurrentNode().lane)
             Run(player.CurrentNode().lane < traffic.CurrentNode().lane ? "swipe right\nwait 0.3" : "swipe left\nwait 0.3");
+        return traffic;
     }
 
     /// <summary>The lane and distance of the nearest of what `show` names ahead, if any.</summary>
@@ -137,6 +138,23 @@ public class RaceRestTests : GameTest
         Assert.Contains("ResultsTitle: RACE COMPLETE", Program.Show());
         Assert.DoesNotContain("FailedTitle", Program.Show());
         Assert.True(player.IsFinished());
+    }
+
+    [Fact]
+    public void Traffic_IsMetOutOfDriftStretches_ASwerveOutOfItsLaneAtTheLastMomentIsADodge()
+    {
+        PlayerPrefs.SetInt("playedTutorial", 6);
+        Car player = LoadRace(7);
+        Launch();
+        for (int dodged = 1; dodged <= 4; dodged++)
+        {
+            Car traffic = DriveIntoTraffic(player);
+            StepUntil(() => traffic.transform.position.z - player.transform.position.z < 12f);
+            Assert.Equal(DriftState.None, player.CurrentDriftState());
+            Run(player.CurrentNode().lane > 1 ? "swipe left" : "swipe right");
+            StepUntil(() => player.transform.position.z > traffic.transform.position.z + 5f, 5);
+            Assert.Contains("ObjectiveCount: " + dodged, Program.Show());
+        }
     }
 
     [Fact]
