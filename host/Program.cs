@@ -113,6 +113,14 @@ public static class Program
         List<GameObject> shown = Active().ToList();
         string screens = string.Join(", ", shown.Where(g => g.GetComponent<Panel>() != null).Select(g => g.name));
         if (screens.Length > 0) sb.AppendLine("Screens: " + screens);
+        // The meters a player watches: bars (sliders), the boost button's fill and the boss's shift meter.
+        foreach (GameObject g in shown)
+        {
+            Slider bar = g.GetComponent<Slider>();
+            if (bar != null && bar.isActiveAndEnabled) sb.AppendLine("  " + g.name + ": bar " + Mathf.RoundToInt(bar.value * 100f) + "%");
+            Image fill = g.GetComponent<BoostButton>()?.fillImage ?? g.GetComponent<BossMinigame>()?.shiftMeter;
+            if (fill != null && fill.isActiveAndEnabled) sb.AppendLine("  " + fill.name + ": fill " + Mathf.RoundToInt(fill.fillAmount * 100f) + "%");
+        }
         foreach (GameObject g in shown)
         {
             Text text = g.GetComponent<Text>();

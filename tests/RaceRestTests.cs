@@ -172,6 +172,7 @@ public class RaceRestTests : GameTest
         // First time, the prompt stops time with the meter on the shift point; the tap is a perfect shift.
         Run("wait 0.6");
         Assert.Contains("BossPrompt: TAP TO SHIFT", Program.Show());
+        Assert.Contains("ShiftMeter: fill 85%", Program.Show());
         Assert.Equal(0f, Time.timeScale);
         Run("touch");
         Assert.Equal(1f, Time.timeScale);

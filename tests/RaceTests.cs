@@ -146,6 +146,7 @@ public class RaceTests : GameTest
         StepUntil(() => Program.Show().Contains("StarEarned: STAR EARNED"));
         Assert.DoesNotContain("Target1:", Program.Show());
         Assert.InRange(HUDController.instance.objectiveBar.value, 0.333f, 0.45f);
+        Assert.Contains("ObjectiveBar: bar 35%", Program.Show());
         Assert.True(HUDController.instance.nodeAnimators[0].GetBool("NodeReached"));
 
         // An untimed level shows no clock.
