@@ -95,7 +95,7 @@ public static partial class Scenes
             drifts,
             new[] { crates, straight, crates, drift, crates, driftRight },
             drifts,
-            drifts,
+            new[] { straight, straight, straight, drift },
             new[] { ramp, straight, ramp, drift, ramp, driftRight },
         };
         for (int i = 0; i < levelCount; i++)
