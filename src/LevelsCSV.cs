@@ -69,10 +69,15 @@ public static class LevelsCSV
     }
 
     /// <summary>
-    /// carIndex is the row position, the same order as Garage.cars.
+    /// carIndex is the row position, the same order as Garage.cars. The table is read here when it
+    /// has not been yet: the garage fills its stats bars from the menu's Start, before the title has read it.
     /// </summary>
     public static CarLevels GetCarLevels(int carIndex)
     {
+        if (vehicles.Count == 0)
+        {
+            ReadVehicles();
+        }
         return vehicles[carIndex];
     }
 

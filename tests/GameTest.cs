@@ -20,6 +20,7 @@ public abstract class GameTest : IDisposable
         Global.CurrentCarObject = null;
         Global.hasStartingBoost = Global.hasMagnet = Global.hasPickupMultiplier = false;
         Global.lastLevelPlayed = -1;
+        typeof(LevelsCSV).GetField("vehicles", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new System.Collections.Generic.List<CarLevels>());
         Scenes.RegisterAll();
     }
 
