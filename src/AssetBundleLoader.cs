@@ -337,9 +337,10 @@ public class AssetBundleLoader : MonoBehaviour
                 }
             }
             // Runs even after an error, with the count from an earlier listing or 0. With no
-            // tutorial packs the tutorial stage is marked done here, but listeners are only told
-            // when no connection message is showing.
-            if (totalTutorialDownloads == 0)
+            // tutorial packs the tutorial stage is marked done here, unless the listing already did
+            // or a download offer is waiting, but listeners are only told when no connection
+            // message is showing.
+            if (totalTutorialDownloads == 0 && !tutorialBundlesDownloaded && !displayDownloadConfirmationMessage)
             {
                 Debug.Log("No tutorial downloads or downloads prevented, counting tutorials as downloaded.");
                 tutorialBundlesDownloaded = true;
@@ -389,9 +390,8 @@ public class AssetBundleLoader : MonoBehaviour
                 //Check that we have the right version first
                 if (metaData != null)
                 {
-                    // Versions are compared as floats, so "1.10" reads as 1.1 and counts as lower
-                    // than "1.9".
-                    if (float.Parse(Application.version) < float.Parse((string)metaData["latestAppVersion"]))
+                    // Versions are compared part by part, so "1.10" counts as higher than "1.9".
+                    if (new Version(Application.version) < new Version((string)metaData["latestAppVersion"]))
                     {
                         displayWrongVersionMessage = true;
                         Debug.LogError("Error: please get the latest version to play!");
@@ -444,6 +444,9 @@ public class AssetBundleLoader : MonoBehaviour
 
                         totalDownloads = dataList.Count;
                         totalTutorialDownloads = tutorialData.Count;
+                        // A new listing counts its packs from the start.
+                        finishedDownloads = 0;
+                        tutorialBundlesDownloaded = false;
 
                         long totalByteSize = 0;
                         for (int i = 0; i < allData.Length; i++)
@@ -526,6 +529,7 @@ public class AssetBundleLoader : MonoBehaviour
 
         totalDownloads = fileNames.Length;
         totalTutorialDownloads = fileNames.Length;
+        finishedDownloads = 0;
         allData = new AMPBundleData[fileNames.Length];
 
         // The loop follows the URL count, but it indexes names and versions too, so all three
@@ -586,11 +590,9 @@ public class AssetBundleLoader : MonoBehaviour
             if (ALVOVIA.Platforms.SwrveManager.SwrveManager.instance)
             {
                 float timeToDownload = 0;
-                if (OtaLoadScreen.instance) //for Production
+                if (OTAPopup.instance) //for Production
                 {
-                    // Checks one instance but reads another; the result is the offer time minus
-                    // now.
-                    timeToDownload = OTAPopup.instance.timeOfferredDownload - Time.realtimeSinceStartup;
+                    timeToDownload = Time.realtimeSinceStartup - OTAPopup.instance.timeOfferredDownload;
                 }
                 ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogAction(new ALVOVIA.Platforms.SwrveManager.Analytics.ActionAnalytics(
                     "initiate", "action", (float)0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
@@ -642,9 +644,9 @@ public class AssetBundleLoader : MonoBehaviour
                 }
             }
 
-            // Read before this file's count goes up, so it trails by one. For example, with 4
-            // packs and 2 done it shows 0.5. Zero packs gives NaN, which Min keeps as NaN.
-            nonTutorialLoadProgress = (float)finishedDownloads / (float)totalDownloads;
+            // Counts this file as done. For example, with 4 packs and this the second done it
+            // shows 0.5.
+            nonTutorialLoadProgress = (float)(finishedDownloads + 1) / (float)totalDownloads;
             nonTutorialLoadProgress = Math.Min(1f, nonTutorialLoadProgress);
 
             yield return null;
@@ -759,8 +761,8 @@ public class AssetBundleLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// Unloading with true also destroys objects loaded from the bundles, but the dictionary keeps
-    /// the unloaded entries.
+    /// Unloading with true also destroys objects loaded from the bundles; the unloaded entries are
+    /// dropped from the dictionary.
     /// </summary>
     public void ClearAllFiles()
     {
@@ -769,6 +771,7 @@ public class AssetBundleLoader : MonoBehaviour
         {
             allBundles[i].Unload(true);
         }
+        downloadedBundles.Clear();
     }
 
     /// <summary>
@@ -997,8 +1000,8 @@ public class AssetBundleLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// The first null material, missing shader or unknown shader ends the whole pass. Later
-    /// materials in the array are skipped.
+    /// A null material, missing shader or unknown shader is skipped; the later materials in the
+    /// array are still reloaded.
     /// </summary>
     private void ReloadShaders(Material[] materials)
     {
@@ -1007,19 +1010,19 @@ public class AssetBundleLoader : MonoBehaviour
             Material thisMat = materials[j];
             if (!thisMat)
             {
-                return;
+                continue;
             }
 
             if (!thisMat.shader)
             {
                 Debug.LogError("Invalid shader: " + thisMat.ToString());
-                return;
+                continue;
             }
 
             if (!Shader.Find(thisMat.shader.name))
             {
                 Debug.LogError("Can't find shader: " + thisMat.shader.name);
-                return;
+                continue;
             }
 
             // Setting the shader resets the render queue, so the old value is put back.

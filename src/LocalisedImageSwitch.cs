@@ -19,11 +19,12 @@ public class LocalisedImageSwitch : MonoBehaviour
     public string defaultPath;
 
     /// <summary>
-    /// Captured before the first switch so the fallback is the texture set in the scene.
+    /// Captured before the first switch so the fallback is the texture set in the scene, also when
+    /// a language change reached this before Start.
     /// </summary>
     void Start()
     {
-        defaultTexture = imageToSwitch.texture;
+        if (defaultTexture == null) defaultTexture = imageToSwitch.texture;
         UpdateImage();
     }
 
@@ -31,6 +32,7 @@ public class LocalisedImageSwitch : MonoBehaviour
 
     public void UpdateImage()
     {
+        if (defaultTexture == null) defaultTexture = imageToSwitch.texture;
         // Unloads the previous language texture only when this class loaded it, never the default.
         if (loadedImage == true)
         {

@@ -15,9 +15,8 @@ public class LocalisedURLOpener : MonoBehaviour
     {
         bool gahh;
         float? gahh2;
-        // The default is used only when the lookup succeeds with an empty string; on failure
-        // urlToOpen keeps its previous value.
-        if (LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out gahh, out gahh2) && string.IsNullOrEmpty(urlToOpen))
+        // The default is used when the lookup fails or gives an empty string.
+        if (!LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out gahh, out gahh2) || string.IsNullOrEmpty(urlToOpen))
         {
             urlToOpen = defaultUrlToOpen;
         }

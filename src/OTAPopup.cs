@@ -269,8 +269,8 @@ public class OTAPopup : MonoBehaviour
     }
 
     /// <summary>
-    /// The hardware back key maps to the button that does not strand the player: update and
-    /// offline-tutorial confirm, the others decline.
+    /// The hardware back key maps to the button that does not strand the player: update and both
+    /// offline messages confirm, the others decline.
     /// </summary>
     public void BackButton()
     {
@@ -288,7 +288,7 @@ public class OTAPopup : MonoBehaviour
                     NegativeButton();
                     break;
                 case OTAMessage.OFFLINE:
-                    NegativeButton();
+                    AffirmativeButton();
                     break;
                 case OTAMessage.OFFLINE_TUTORIAL:
                     AffirmativeButton();

@@ -80,9 +80,6 @@ public class TextStripper : MonoBehaviour
 
 			if(current != null)
 			{
-				// This changes the Text components themselves, not only the exported copy.
-				current.text = current.text.Replace("\n", string.Empty);
-				current.text = current.text.Trim();
 				validLocTexts.Add(current);
 			}
 		}
@@ -90,7 +87,10 @@ public class TextStripper : MonoBehaviour
 		string csvString = "TEXT_SEQ, TEXT_ID, TEXT_STRING\n";
 		for(int i = 0; i < validLocTexts.Count; ++i)
 		{
-			csvString += (i + "," + validLocTexts[i].gameObject.name + "_" + validLocTexts[i].gameObject.GetInstanceID() + "," + validLocTexts[i].text + "\n");
+			// Newlines and surrounding spaces are dropped from the exported copy only, and the text
+			// is quoted so that its commas stay in one column.
+			string exportedText = validLocTexts[i].text.Replace("\n", string.Empty).Trim().Replace("\"", "\"\"");
+			csvString += (i + "," + validLocTexts[i].gameObject.name + "_" + validLocTexts[i].gameObject.GetInstanceID() + ",\"" + exportedText + "\"\n");
 		}
 
 		// ASCII encoding turns any non-ASCII character into '?'.

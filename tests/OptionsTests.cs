@@ -214,6 +214,38 @@ public class OptionsTests : GameTest
         Assert.Contains("OpenURL: https://www.example.com/help/en", log);
         Assert.Contains("OpenURL: https://www.example.com/help/fr", log);
         Assert.Contains("OpenURL: " + Scenes.HelpUrl, log);
+
+        // A line the table lacks: the default too.
+        Resources.FindObjectsOfTypeAll<LocalisedURLOpener>()[0].CSVLineNo = 9999;
+        Run("tap LanguageTab\ntap Language_French\ntap SettingsTab\ntap Help");
+        Assert.Equal("OpenURL: " + Scenes.HelpUrl, log.FindLast(l => l.StartsWith("OpenURL")));
+    }
+
+    [Fact]
+    public void TextExportQuotesEachTextAndLeavesTheTextsAsTheyAre()
+    {
+        Start();
+        Text comma = null, spaced = null;
+        Engine.Build(() =>
+        {
+            comma = new GameObject("Comma").AddComponent<Text>();
+            comma.text = "Ready, set, go";
+            spaced = new GameObject("Spaced").AddComponent<Text>();
+            spaced.text = " Two\nlines ";
+        });
+        string cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(dataPath);
+        try
+        {
+            Directory.CreateDirectory("E:");
+            Engine.Build(() => new GameObject("Stripper").AddComponent<TextStripper>());
+            Engine.Run(0.1f);
+            string[] rows = File.ReadAllLines("E:/MainMenu.csv");
+            Assert.Contains(rows, r => r.EndsWith(",\"Ready, set, go\"") && r.Contains(",Comma_"));
+            Assert.Contains(rows, r => r.EndsWith(",\"Twolines\""));
+        }
+        finally { Directory.SetCurrentDirectory(cwd); }
+        Assert.Equal(" Two\nlines ", spaced.text);
     }
 
     // ---- 4. options ----------------------------------------------------------------------------

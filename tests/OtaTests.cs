@@ -146,7 +146,7 @@ public class OtaTests : GameTest, IDisposable
         Serve();
         StartMenu();
         List<string> seen = new List<string>();
-        Loader.onTutorialAssetsLoaded += () => seen.Add("tutorial packs; levels cached: " + Cached("levels") + "; " + Program.Show().Contains("OtaLoadPercent: 0%"));
+        Loader.onTutorialAssetsLoaded += () => seen.Add("tutorial packs; levels cached: " + Cached("levels") + "; " + Program.Show().Contains("OtaLoadPercent: 3%"));
         Loader.onNonTutorialAssetsLoaded += () => seen.Add("all packs; levels cached: " + Cached("levels"));
 
         Run("tap TapToPlay");
@@ -222,6 +222,34 @@ public class OtaTests : GameTest, IDisposable
         RunUntil(() => !Loader.displayNoInternetMessage);
         Run("tap Retry\nwait 1");
         Assert.Contains("[Download]", Program.Show());
+        // The listing that finally came counts its packs afresh: the tutorial pack, then the rest.
+        Run("tap Download");
+        RunUntil(() => Loader.bundlesDownloaded);
+        Assert.True(Cached("levels"));
+    }
+
+    [Fact]
+    public void WithNoTutorialPacksTheTutorialStageIsToldOnceAndOnlyAfterTheOfferIsAccepted()
+    {
+        File.WriteAllText(Listing, File.ReadAllText(Listing).Replace("0320x0480", "1080x1920"));
+        Serve();
+        int told = 0;
+        Engine.LoadSceneNow("MainMenu");
+        Loader.onTutorialAssetsLoaded += () => told++;
+        RunUntil(() => Loader.jsonDownloaded && !Loader.bundleVersioncheckInProgress);
+        Run("wait 1");
+        Assert.Equal(0, told);
+        Run("tap TapToPlay\ntap Download");
+        RunUntil(() => Loader.bundlesDownloaded);
+        Assert.Equal(1, told);
+
+        // Under the allowance the downloads start by themselves.
+        NextRun(askAbove: 1000000);
+        told = 0;
+        Engine.LoadSceneNow("MainMenu");
+        Loader.onTutorialAssetsLoaded += () => told++;
+        RunUntil(() => Loader.bundlesDownloaded);
+        Assert.Equal(1, told);
     }
 
     [Fact]
@@ -235,6 +263,15 @@ public class OtaTests : GameTest, IDisposable
         Run("tap Update");
         Assert.Contains("OpenURL: market://details?id=com.example.racer", log);
         Assert.True(Engine.quitRequested);
+    }
+
+    [Fact]
+    public void AppVersionsAreComparedPartByPart()
+    {
+        File.WriteAllText(Listing, File.ReadAllText(Listing).Replace("\"latestAppVersion\": \"1.0\"", "\"latestAppVersion\": \"1.0.1\""));
+        Serve();
+        StartMenu();
+        Assert.True(Loader.displayWrongVersionMessage);
     }
 
     [Fact]
