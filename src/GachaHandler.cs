@@ -302,6 +302,8 @@ public class GachaHandler : MonoBehaviour
 			{
 				yield return null;
 			}
+
+			yield return null;
 		}
 
 		// Tutorial popups are turned off after each stage even when that stage was skipped for a
@@ -372,6 +374,8 @@ public class GachaHandler : MonoBehaviour
 			{
 				yield return null;
 			}
+
+			yield return null;
 		}
 
 		if (Global.CurrentLevelInfo.gachaPickupMultiplier > 0)
@@ -396,6 +400,8 @@ public class GachaHandler : MonoBehaviour
 			{
 				yield return null;
 			}
+
+			yield return null;
 		}
 
 		if (Global.CurrentLevelInfo.gachaFullBoost > 0)

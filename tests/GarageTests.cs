@@ -219,13 +219,13 @@ public class GarageTests : GameTest
         Assert.Equal(80 + box.gachaLightning, Inventory.LightningBoltCount());
 
         Assert.Contains("TapToOpenText", Program.Show());
-        bool sawCoins = false;
+        Run("wait 0.5\ntouch\nwait 2");
+        Assert.Contains("CoinRewardAmount: " + box.gachaLugnuts, Program.Show());
+        // Skipping the coins leads on to the gems, not past them.
+        Run("tap SkipStage\nwait 0.1");
+        Assert.Contains("GemRewardAmount: " + box.gachaLightning, Program.Show());
         for (int i = 0; i < 20 && Find("RewardSummary") == null; i++)
-        {
             Run(i % 2 == 0 ? "touch\nwait 0.6" : "tap SkipStage\nwait 0.6");
-            sawCoins |= Program.Show().Contains("CoinRewardAmount: " + box.gachaLugnuts);
-        }
-        Assert.True(sawCoins);
         Assert.True(Find("RewardSummary") != null);
         Run("tap CloseGacha\nwait 0.1");
         Assert.Null(Find("GachaCanvas"));
