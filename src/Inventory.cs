@@ -215,6 +215,7 @@ public static class Inventory
     public static void UseMysteryBox()
     {
         int boxes = PlayerPrefs.GetInt("MysteryBoxes", 0);
+        boxes--;
         PlayerPrefs.SetInt("MysteryBoxes", boxes);
     }
 

@@ -59,8 +59,10 @@ public class ShopPanel : MonoBehaviour
         {
             deals[i].RefreshDisplayedBundle();
         }
-        // Logged each time the shop opens. Unlike ShopDeal, this call needs SwrveManager.instance
-        // to exist.
-        ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogAction(new ALVOVIA.Platforms.SwrveManager.Analytics.ActionAnalytics("MainNavMoreCoinsButton", "action", 0, string.Empty, string.Empty, string.Empty, "store"));
+        // Logged each time the shop opens, when there is an analytics manager.
+        if (ALVOVIA.Platforms.SwrveManager.SwrveManager.instance)
+        {
+            ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogAction(new ALVOVIA.Platforms.SwrveManager.Analytics.ActionAnalytics("MainNavMoreCoinsButton", "action", 0, string.Empty, string.Empty, string.Empty, "store"));
+        }
     }
 }

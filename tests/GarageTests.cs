@@ -278,7 +278,12 @@ public class GarageTests : GameTest
     public void ShopPurchaseTheStoreLeavesUnpaidGrantsNothing()
     {
         ToGarage();
+        var log = new System.Collections.Generic.List<string>();
+        Debug.logged += log.Add;
         Run("tap Shop\nwait 0.2");
+        Debug.logged -= log.Add;
+        // Analytics are off by default: the shop opens all the same.
+        Assert.DoesNotContain(log, l => l.Contains("Exception"));
         string shop = Program.Show();
         Assert.Contains("DealPrice: " + Scenes.BundlePrice, shop);
         Assert.Contains("DealName: " + LocManager.Instance.Get(CarsIAPManager.instance.bundleToDisplay.locDocIndex), shop);
@@ -290,6 +295,14 @@ public class GarageTests : GameTest
         Assert.Equal(100, Inventory.LightningBoltCount());
         Assert.Equal(0, PlayerPrefs.GetInt("purchasesOf" + CarsIAPManager.instance.bundleToDisplay.productID));
         Assert.Null(GachaHandler.instance);
+    }
+
+    [Fact]
+    public void OpeningAMysteryBoxUsesOneUp()
+    {
+        Inventory.AddMysteryBox(2);
+        Inventory.UseMysteryBox();
+        Assert.Equal(1, PlayerPrefs.GetInt("MysteryBoxes"));
     }
 
     [Fact]
