@@ -204,16 +204,17 @@ public class MenuTests : GameTest, IDisposable
     [Fact]
     public void BoostIsBoughtWithGemsAndASecondTapRefundsIt()
     {
-        LoadPastTutorial(("currency_lightningBolts", 12));
+        LoadPastTutorial(("currency_lightningBolts", 8));
         Run("tap TapToPlay\ntap LevelButton(Clone)\ntap RaceNext");
         Assert.Equal("5", TextOf("MagnetGemCost"));
 
+        // Fewer gems than the price are left, and the refund still gives them back.
         Run("tap Magnet");
-        Assert.Equal("7", TextOf("Gems"));
+        Assert.Equal("3", TextOf("Gems"));
         Assert.True(Global.hasMagnet);
 
         Run("tap Magnet");
-        Assert.Equal("12", TextOf("Gems"));
+        Assert.Equal("8", TextOf("Gems"));
         Assert.False(Global.hasMagnet);
     }
 
