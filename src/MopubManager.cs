@@ -77,6 +77,15 @@ public class MopubManager : MonoBehaviour
 		MCAdsManager.rewardedVideoAdShouldRewardEvent += RewardedVideoAdShouldReward;
 	}
 
+	void OnDestroy()
+	{
+		MCAdsManager.rewardedVideoAdDidLoadAdEvent -= RewardedVideoDidLoadAd;
+		MCAdsManager.rewardedVideoAdDidFailToLoadEvent -= RewardedVideoAdDidFailToLoad;
+		MCAdsManager.rewardedVideoAdDidAppearEvent -= RewardedVideoAdDidAppear;
+		MCAdsManager.rewardedVideoAdDidDisappearEvent -= RewardedVideoAdDidDisappear;
+		MCAdsManager.rewardedVideoAdShouldRewardEvent -= RewardedVideoAdShouldReward;
+	}
+
 	/// <summary>
 	/// Example: 1080x1920 at 420 dpi gives 2.57 x 4.57 inches, about 5.25 diagonal, a phone. If
 	/// Screen.dpi reports 0 the result is infinite and the device counts as a tablet.

@@ -75,5 +75,6 @@ public class UIToggleManager : MonoBehaviour
         {
             toggleButtons[i].DeregisterButton();
         }
+        activeButton = null;
     }
 }

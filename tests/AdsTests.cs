@@ -75,6 +75,21 @@ public class AdsTests : GameTest
     }
 
     [Fact]
+    public void AManagerThatIsGoneGrantsNoLaterReward()
+    {
+        OpenMenu();
+        int first = 0, second = 0;
+        MopubManager.instance.WatchRewardedAd(Bonus, () => first++);
+        UnityEngine.Object.Destroy(MopubManager.instance.gameObject);
+        Run("wait 0.1");
+
+        OpenMenu();
+        MopubManager.instance.WatchRewardedAd(Bonus, () => second++);
+        Assert.Equal(1, first);
+        Assert.Equal(1, second);
+    }
+
+    [Fact]
     public void ATabletSeedsTheTabletInterstitial()
     {
         Screen.dpi = 100f;

@@ -202,6 +202,17 @@ public class MenuTests : GameTest, IDisposable
     }
 
     [Fact]
+    public void WithEveryTabDeselectedTheLastOneCanBeChosenAgain()
+    {
+        LoadPastTutorial();
+        Run("tap TapToPlay\ntap Options");
+        GameObject.Find("Tabs").GetComponent<UIToggleManager>().DeregisterAllButtons(false);
+        Assert.Null(GameObject.Find("SettingsPage"));
+        Run("tap SettingsTab");
+        Assert.NotNull(GameObject.Find("SettingsPage"));
+    }
+
+    [Fact]
     public void BoostIsBoughtWithGemsAndASecondTapRefundsIt()
     {
         LoadPastTutorial(("currency_lightningBolts", 8));
