@@ -255,6 +255,7 @@ public class CarUpgrades : MonoBehaviour
 		if (int4 >= 4)
 		{
 			this.buttonUpgradeBoost.interactable = false;
+			this.buttonUpgradeBoost.GetComponent<Animator>().SetTrigger("IsMaxed");
 			component3.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
 		}
 		else
@@ -437,8 +438,9 @@ public class CarUpgrades : MonoBehaviour
 
 	private void Update()
 	{
-		// Key 4 sets tutorial step 4, adds 100000 lugnuts and 3 blueprints for
+		// In the editor only, key 4 sets tutorial step 4, adds 100000 lugnuts and 3 blueprints for
 		// "Character_McQueen", and saves the inventory.
+#if UNITY_EDITOR
 		if (Input.GetKeyUp(KeyCode.Alpha4))
 		{
 			PlayerPrefs.SetInt("playedTutorial", 4);
@@ -446,6 +448,7 @@ public class CarUpgrades : MonoBehaviour
 			Inventory.AddBlueprints("Character_McQueen", 3, "debug");
 			Inventory.SaveInventory();
 		}
+#endif
 	}
 
 	/// <summary>

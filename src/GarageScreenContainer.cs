@@ -33,7 +33,7 @@ public class GarageScreenContainer : MonoBehaviour
 	{
 		if(unlockCarPFX != null)
 		{
-			unlockCarPFX.SetActive(true);
+			unlockCarPFX.SetActive(newState);
 		}
 	}
 

@@ -63,6 +63,8 @@ public class MenuLogic : MonoBehaviour {
     public Button garageButton;
     public Image garageButtonImage;
     Color defaultGarageColour;
+    Color defaultOptionsColour;
+    Color defaultShopColour;
 
     [Header("Garage Bottom Row")]
     public Button playButton;
@@ -110,6 +112,8 @@ public class MenuLogic : MonoBehaviour {
         defaultBuyCoinsColour = buyCoinsButton.GetComponent<Image>().color;
         playButtonDefaultColour = playButton.GetComponent<Image>().color;
         defaultGarageColour = garageButton.GetComponent<Image>().color;
+        defaultOptionsColour = optionsButton.GetComponent<Image>().color;
+        defaultShopColour = shopButton.GetComponent<Image>().color;
 
         graphicRaycaster = GetComponent<GraphicRaycaster>();
         uiCam = transform.parent.Find("Camera_UI").GetComponent<Camera>();
@@ -387,7 +391,7 @@ public class MenuLogic : MonoBehaviour {
             userResources.Add("age_gate.status", valid ? "passed" : "failed");
             SwrveComponent.Instance.SDK.UserUpdate(userResources);
 
-            if (valid)
+            if (valid && SwrveManager.instance)
             {
                 SwrveManager.instance.LogAdAction(new AdActionAnalytics("rewarded_video", "all", "qualified_user"));
             }
@@ -655,6 +659,9 @@ public class MenuLogic : MonoBehaviour {
     {
         buyCoinsButton.GetComponent<Image>().color = defaultBuyCoinsColour;
         buyFuelButton.GetComponent<Image>().color = defaultBuyFuelColour;
+        optionsButton.GetComponent<Image>().color = defaultOptionsColour;
+        shopButton.GetComponent<Image>().color = defaultShopColour;
+        garageButton.GetComponent<Image>().color = defaultGarageColour;
         optionsButton.enabled = true;
         garageButton.enabled = true;
         buyCoinsButton.enabled = true;
