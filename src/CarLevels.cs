@@ -30,10 +30,10 @@ public class CarLevels {
 			carSpeeds[i] = int.Parse(data[count++]);
 		}
 		for(int i=0; i<18; i++){
-			carAccels[i] = float.Parse(data[count++]);
+			carAccels[i] = float.Parse(data[count++], System.Globalization.CultureInfo.InvariantCulture);
 		}
 		for(int i=0; i<18; i++){
-			carBoosts[i] = float.Parse(data[count++]);
+			carBoosts[i] = float.Parse(data[count++], System.Globalization.CultureInfo.InvariantCulture);
 		}
 		for(int i=0; i<18; i++){
 			carSpeedsCost[i] = int.Parse(data[count++]);

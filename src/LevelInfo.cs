@@ -55,7 +55,7 @@ public class LevelInfo
     public LevelInfo(string[] data)
     {
 		name = data[0];
-		difficulty = float.Parse(data[1]) * 0.01f;
+		difficulty = float.Parse(data[1], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 		gameMode = (GameMode)int.Parse(data[2]);
         string mst = data[3].ToLower();
         // Matching ignores case. An unknown name leaves mileStone at the enum's zero value.

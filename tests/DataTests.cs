@@ -30,6 +30,20 @@ public class DataTests : GameTest
     }
 
     [Fact]
+    public void VehicleTableReadsItsDotDecimalsOnADeviceWithACommaLocale()
+    {
+        System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try
+        {
+            LevelsCSV.ReadVehicles();
+            Assert.Equal(0.2f, LevelsCSV.GetCarLevels(0).Accel(1, 2));
+            Assert.Equal(2.15f, LevelsCSV.GetCarLevels(0).Boost(1, 1));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
+    [Fact]
     public void WalletRefusesToSpendPastTheBalanceAndKeepsItsValuesAcrossAReload()
     {
         Inventory.LoadInventory();
