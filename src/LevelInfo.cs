@@ -148,6 +148,7 @@ public class LevelInfo
             {
                 gachaMagnets = int.Parse(data[21]);
             }
+            gachaBlueprintOwner = data[23];
             if (data[22] == "random")
             {
                 gachaBlueprints = GenerateReward(gachaZone, GachaRewardType.Blueprint);
@@ -156,7 +157,6 @@ public class LevelInfo
             {
                 gachaBlueprints = int.Parse(data[22]);
             }
-            gachaBlueprintOwner = data[23];
 
             if (data[25] == "random")
             {

@@ -44,6 +44,14 @@ public class DataTests : GameTest
     }
 
     [Fact]
+    public void ARandomBlueprintCellIsRolledForTheRowsCar()
+    {
+        LevelInfo level = new LevelInfo("Level 1,20,0,reachfinish,Tutorial_01,50,75,100,10,15,20,-1,10,20,30,1000,1500,2000,-1,100,0,0,random,Character_McQueen,1,0,0,0".Split(','));
+        Assert.Equal("Character_McQueen", level.gachaBlueprintOwner);
+        Assert.InRange(level.gachaBlueprints, 0, 3);
+    }
+
+    [Fact]
     public void WalletRefusesToSpendPastTheBalanceAndKeepsItsValuesAcrossAReload()
     {
         Inventory.LoadInventory();
