@@ -159,7 +159,7 @@ public class Waypoint : MonoBehaviour {
 		Vector3 v3 = 0.5f * ((2 * p0) - (5 * p1) + (4 * p2) - p3);
 		Vector3 v4 = 0.5f * (-p0 + (3 * p1) - (3 * p2) + p3);
 
-		return pos = v1 + (v2 * t) + (v3 * t * t) + (v4 * t * t * t);
+		return v1 + (v2 * t) + (v3 * t * t) + (v4 * t * t * t);
 	}
 
 	public Vector3 SplinePositionAtPoint(float t) {

@@ -39,8 +39,8 @@ public class WheelRotator : MonoBehaviour
 
 	public void ForceUpdate(float currentSpeed){
 		if(car != null){
-			// Rotation builds up in lastRot and is applied as one Rotate per LateUpdate, only
-			// after ForceUpdate has been called that frame.
+			// Rotation builds up in lastRot and is applied, then cleared, as one Rotate per LateUpdate,
+			// only after ForceUpdate has been called that frame.
 			lastRot += currentSpeed * Time.deltaTime * speedMultiplier;
 			doLateUpdate = true;
 		}
@@ -54,6 +54,7 @@ public class WheelRotator : MonoBehaviour
 	void LateUpdate(){
 		if(doLateUpdate){
 			trans.Rotate(rotationVector, lastRot, Space.Self);
+			lastRot = 0f;
 			if(!car.isObstacleCar){
 				if(!car.IsJumping()){
 					// Places the wheel at the supplied position shifted sideways along its own

@@ -89,6 +89,25 @@ public class RaceTests : GameTest
     }
 
     [Fact]
+    public void Driving_AtASteadySpeed_TheWheelsSpinEvenly_TheNodesDrivenOverKeepTheirPositions()
+    {
+        Car player = LoadRace(3);
+        Launch();
+        Run("wait 3");
+        WheelRotator wheel = player.GetComponentsInChildren<WheelRotator>()[0];
+        for (int i = 0; i < 5; i++)
+        {
+            Quaternion before = wheel.transform.localRotation;
+            Engine.Step();
+            Assert.Equal(player.CurrentSpeed() * Time.deltaTime * wheel.speedMultiplier, Vector3.Angle(before * Vector3.forward, wheel.transform.localRotation * Vector3.forward), 0);
+        }
+        foreach (Waypoint node in UnityEngine.Object.FindObjectsOfType<Waypoint>())
+        {
+            Assert.Equal(node.RealPosition(), node.Position());
+        }
+    }
+
+    [Fact]
     public void Driving_ACarSwervingIntoAnotherBouncesBackAndSlows()
     {
         Car player = LoadRace(3);
