@@ -406,13 +406,13 @@ public class Car : MonoBehaviour
             Global.hasStartingBoost = false;
         }
 
-        if (Global.hasPickupMultiplier)
+        if (Global.hasPickupMultiplier && !isAI && !isObstacleCar)
         {
             pickupMultiplier = true;
             Global.hasPickupMultiplier = false;
         }
 
-        if (Global.hasMagnet)
+        if (Global.hasMagnet && !isAI && !isObstacleCar)
         {
             hasMagnet = true;
             Global.hasMagnet = false;
@@ -423,7 +423,10 @@ public class Car : MonoBehaviour
             magnet.SetActive(false);
         }
 
-        Global.hasStartingBoost = false;
+        if (!isAI && !isObstacleCar)
+        {
+            Global.hasStartingBoost = false;
+        }
 
         if (isObstacleCar)
         {

@@ -402,6 +402,29 @@ public class RaceRestTests : GameTest
     }
 
     [Fact]
+    public void TrackPieces_ItemsBoughtBeforeTheRaceGoToThePlayerWhenARivalStartsFirst()
+    {
+        Global.hasMagnet = Global.hasPickupMultiplier = Global.hasStartingBoost = true;
+        LevelsCSV.ReadVehicles();
+        LevelsCSV.ReadLevels("Level_0", true);
+        AdDataCSV.ReadData();
+        Global.CurrentLevelInfo = LevelsCSV.GetLevelInfo(3);
+        Inventory.LoadInventory();
+        Engine.LoadSceneNow(Global.CurrentLevelInfo.enviromentName);
+        StepUntil(() => GameLogic.instance != null && GameLogic.instance.currentCars.Count == 2);
+        Car player = Car.currentPlayer;
+        player.gameObject.SetActive(false);
+        Engine.Step();
+        player.gameObject.SetActive(true);
+        Run("wait 0.5");
+
+        Car rival = GameLogic.instance.currentCars.First(c => c.isAI);
+        Assert.True(player.HasMagnet() && player.pickupMultiplier);
+        Assert.Equal(GameLogic.instance.maxBoosts, player.currentBoost);
+        Assert.False(rival.HasMagnet() || rival.pickupMultiplier);
+    }
+
+    [Fact]
     public void TrackPieces_ACrateSmashedAfterADownSwipeCounts_OneMetWithoutSlowsTheCarAndDoesNot()
     {
         Car player = LoadRace(5, l => { l.target1Star = 1; l.target2Star = 2; l.target3Star = 3; });
