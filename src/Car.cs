@@ -285,7 +285,7 @@ public class Car : MonoBehaviour
 
         if (burnoutDustPFX)
         {
-            dustPFX.gameObject.SetActive(false);
+            burnoutDustPFX.SetActive(false);
         }
 
         ShowTrails(false);
@@ -3650,10 +3650,9 @@ public class Car : MonoBehaviour
                     {
                         carAnimator.SetTrigger("DriftRight");
                     }
-
-                    currentDriftState = DriftState.DriftingRight;
                 }
 
+                currentDriftState = DriftState.DriftingRight;
                 isDrifting = true;
             }
 
@@ -3724,6 +3723,7 @@ public class Car : MonoBehaviour
         if (repsawnAhead)
         {
             Debug.Log("Respawning after a jump");
+            repsawnAhead = false;
             isJumping = false;
             // A respawn after a jump skips ahead one node and resets the lerp, so the car restarts
             // on the road instead of in the gap.

@@ -39,8 +39,9 @@ public class DriftZone : MonoBehaviour {
             zoneMaterial.SetColor("_TintColor", failColor);
         }
 
-        // Each tap starts a fresh restore coroutine; earlier ones still running can reset the tint
-        // before this one's five seconds are up.
+        // Each tap starts a fresh restore coroutine in place of any earlier one still running, so
+        // the tint stays its full five seconds.
+        StopAllCoroutines();
         StartCoroutine(WaitToRestore());
     }
 

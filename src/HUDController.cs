@@ -40,7 +40,7 @@ public class HUDController : MonoBehaviour
     public Text pauseobjText;
     public Button pauseReturnToGarage;
     private float pauseTimer = 3.0f;
-    private float pauseLastTime = 3.0f; //use to only update text when needed
+    private float pauseLastTime = 4.0f; //use to only update text when needed; above 3 until the countdown's first frame
     private bool resumingPlay = false;
     
     [Header("End of Race")]
@@ -158,7 +158,7 @@ public class HUDController : MonoBehaviour
     public float timeBetweenJumpAndMidAirLeftRightFTUEs = 0.5f;
 
     System.TimeSpan convertedTime;
-    private int timer_oldSeconds = 0;
+    private int timer_oldSeconds = -1;
     private int timer_oldMinutes = 0;
 
     private string strSeconds;
@@ -419,10 +419,9 @@ public class HUDController : MonoBehaviour
 
         if (timerValueUpdated == true)
         {
-            // The mm:ss form needs strictly more than 60 while minutes were cached from exactly
-            // 60, so at 60.0 the text shows "00" from seconds alone. Negative values leave the
+            // The mm:ss form starts at 60, where minutes are cached from. Negative values leave the
             // previous text in place.
-            if (newTimer > 60.0f)
+            if (newTimer >= 60.0f)
             {
                 timerText.text = strMinutes + strTimeDivider + strSeconds;
             }
@@ -856,9 +855,9 @@ public class HUDController : MonoBehaviour
         pauseCountdown.rectTransform.localScale = new Vector2(2f - alpha, 2f - alpha);
 
         // The first countdown beep is keyed off the text still being "3", which the reset block
-        // below restores. Because this check runs on every frame while the text reads "3", the
-        // sound is requested more than once during that first second.
-        if (pauseCountdown.text == "3")
+        // below restores, on the countdown's first frame only, before the digit check below
+        // brings pauseLastTime down to 3.
+        if (pauseCountdown.text == "3" && pauseLastTime > 3)
             AudioManager.Instance.PlaySfx("SFX/UI/Race/Countdown");
 
         // CeilToInt makes the shown digit 3 while more than 2 seconds remain, then 2, then 1. Only
@@ -885,7 +884,7 @@ public class HUDController : MonoBehaviour
 
             resumingPlay = false;
             pauseTimer = 3.0f;
-            pauseLastTime = pauseTimer;
+            pauseLastTime = pauseTimer + 1;
             pauseButton.interactable = true;
 
             // Gestures are cleared before unpausing so that a swipe begun during the pause is not
