@@ -18,13 +18,8 @@ public class LocalisedImageSwitch : MonoBehaviour
     private bool loadedImage = false;
     public string defaultPath;
 
-    /// <summary>
-    /// Captured before the first switch so the fallback is the texture set in the scene, also when
-    /// a language change reached this before Start.
-    /// </summary>
     void Start()
     {
-        if (defaultTexture == null) defaultTexture = imageToSwitch.texture;
         UpdateImage();
     }
 
@@ -32,6 +27,8 @@ public class LocalisedImageSwitch : MonoBehaviour
 
     public void UpdateImage()
     {
+        // Captured on the first switch, from Start or from a language change that came before it,
+        // so the fallback is the texture set in the scene.
         if (defaultTexture == null) defaultTexture = imageToSwitch.texture;
         // Unloads the previous language texture only when this class loaded it, never the default.
         if (loadedImage == true)

@@ -26,9 +26,10 @@ public abstract class GameTest : IDisposable
 
     /// <summary>
     /// Loads a level's race scene as the menu leaves it (tables read, level chosen, no car picked, so the first
-    /// car of the table races); tune changes the level's row first, to keep races short.
+    /// car of the table races); tune changes the level's row first, to keep races short, and loaded runs
+    /// once the scene is built, before its first half second.
     /// </summary>
-    protected static Car LoadRace(int levelIndex, Action<LevelInfo> tune = null)
+    protected static Car LoadRace(int levelIndex, Action<LevelInfo> tune = null, Action loaded = null)
     {
         UnityEngine.Random.InitState(7);
         LevelsCSV.ReadVehicles();
@@ -40,6 +41,7 @@ public abstract class GameTest : IDisposable
         Global.CurrentCarObject = null;
         Inventory.LoadInventory();
         Engine.LoadSceneNow(info.enviromentName);
+        loaded?.Invoke();
         Run("wait 0.5");
         return Car.currentPlayer;
     }

@@ -405,18 +405,13 @@ public class RaceRestTests : GameTest
     public void TrackPieces_ItemsBoughtBeforeTheRaceGoToThePlayerWhenARivalStartsFirst()
     {
         Global.hasMagnet = Global.hasPickupMultiplier = Global.hasStartingBoost = true;
-        LevelsCSV.ReadVehicles();
-        LevelsCSV.ReadLevels("Level_0", true);
-        AdDataCSV.ReadData();
-        Global.CurrentLevelInfo = LevelsCSV.GetLevelInfo(3);
-        Inventory.LoadInventory();
-        Engine.LoadSceneNow(Global.CurrentLevelInfo.enviromentName);
-        StepUntil(() => GameLogic.instance != null && GameLogic.instance.currentCars.Count == 2);
-        Car player = Car.currentPlayer;
-        player.gameObject.SetActive(false);
-        Engine.Step();
-        player.gameObject.SetActive(true);
-        Run("wait 0.5");
+        Car player = LoadRace(3, loaded: () =>
+        {
+            StepUntil(() => GameLogic.instance != null && GameLogic.instance.currentCars.Count == 2);
+            Car.currentPlayer.gameObject.SetActive(false);
+            Engine.Step();
+            Car.currentPlayer.gameObject.SetActive(true);
+        });
 
         Car rival = GameLogic.instance.currentCars.First(c => c.isAI);
         Assert.True(player.HasMagnet() && player.pickupMultiplier);
