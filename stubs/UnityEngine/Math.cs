@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     [Serializable]
-    public partial struct Vector2
+    public struct Vector2
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
@@ -28,7 +28,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public partial struct Vector3
+    public struct Vector3
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
@@ -67,6 +67,7 @@ namespace UnityEngine
             return m <= maxDelta || m == 0f ? target : current + d / m * maxDelta;
         }
         public static Vector3 Normalize(Vector3 v) { return v.normalized; }
+        public void Normalize() { this = normalized; }
         public static float Angle(Vector3 from, Vector3 to)
         {
             float d = Mathf.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
@@ -76,7 +77,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public partial struct Quaternion
+    public struct Quaternion
     {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
@@ -170,7 +171,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public partial struct Color
+    public struct Color
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
@@ -197,7 +198,7 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public partial struct Rect
+    public struct Rect
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
@@ -209,7 +210,7 @@ namespace UnityEngine
         public bool Contains(Vector2 p) { return p.x >= x && p.x < xMax && p.y >= y && p.y < yMax; }
     }
 
-    public static partial class Mathf
+    public static class Mathf
     {
         public const float PI = (float)Math.PI;
         public const float Deg2Rad = PI / 180f;
@@ -267,7 +268,7 @@ namespace UnityEngine
         }
     }
 
-    public static partial class Random
+    public static class Random
     {
         static System.Random generator = new System.Random();
         public static void InitState(int seed) { generator = new System.Random(seed); }
@@ -286,9 +287,11 @@ namespace UnityEngine
     }
 
     [Serializable]
-    public partial class AnimationCurve
+    public class AnimationCurve
     {
         public Keyframe[] keys;
+        // The engine's empty curve; a prefab's curve is copied through it when the prefab is instantiated.
+        public AnimationCurve() : this(new Keyframe[0]) { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys ?? new Keyframe[0]; }
         public int length { get { return keys.Length; } }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1)

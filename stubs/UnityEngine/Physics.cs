@@ -43,14 +43,14 @@ namespace UnityEngine
         public Transform transform { get { return collider.transform; } }
     }
 
-    public partial class Collider : Component
+    public class Collider : Component
     {
         public bool enabled = true;
         public bool isTrigger;
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
-    public partial class BoxCollider : Collider
+    public class BoxCollider : Collider
     {
         public Vector3 center;
         public Vector3 size = Vector3.one;
@@ -60,7 +60,7 @@ namespace UnityEngine
         }
     }
 
-    public partial class Rigidbody : Component
+    public class Rigidbody : Component
     {
         public bool isKinematic;
         public bool useGravity = true;

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public partial class Transform : Component, IEnumerable
+    public class Transform : Component, IEnumerable
     {
         internal Transform parentRef;
         internal readonly List<Transform> children = new List<Transform>();
@@ -110,15 +110,25 @@ namespace UnityEngine
             else rotation = q * rotation;
         }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
         public void LookAt(Transform target) { LookAt(target.position); }
         public void LookAt(Vector3 worldPosition)
         {
             Vector3 d = worldPosition - position;
             if (d != Vector3.zero) rotation = Quaternion.LookRotation(d);
         }
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 d = worldPosition - position;
+            if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp);
+        }
     }
 
-    public partial class RectTransform : Transform
+    public class RectTransform : Transform
     {
         public Vector2 anchoredPosition;
         public Vector2 sizeDelta;
