@@ -361,9 +361,7 @@ public class AssetBundleLoader : MonoBehaviour
 
     string GetAssetBundleInfoCallURL()
     {
-        string url = string.Empty;
-        url = string.Format("{0}/amps/api/listassets/{1}?deviceModel={2}", ampsServer, ampsAppId, deviceModel);
-        return url;
+        return string.Format("{0}/amps/api/listassets/{1}?deviceModel={2}", ampsServer, ampsAppId, deviceModel);
     }
 
 
@@ -595,7 +593,7 @@ public class AssetBundleLoader : MonoBehaviour
                     timeToDownload = Time.realtimeSinceStartup - OTAPopup.instance.timeOfferredDownload;
                 }
                 ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogAction(new ALVOVIA.Platforms.SwrveManager.Analytics.ActionAnalytics(
-                    "initiate", "action", (float)0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
+                    "initiate", "action", 0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
             }
         }
 
@@ -624,7 +622,7 @@ public class AssetBundleLoader : MonoBehaviour
                         {
                             float timeToDownload = Time.realtimeSinceStartup - startDownloadTime;
                             ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogAction(new ALVOVIA.Platforms.SwrveManager.Analytics.ActionAnalytics(
-                                "fail", "action", (float)0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
+                                "fail", "action", 0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
                         }
                     }
                     StartCoroutine(DelayedDownloadFile(filename, versionNumber, url, forceDownload, downloadAttempts + 1));
@@ -640,13 +638,13 @@ public class AssetBundleLoader : MonoBehaviour
                 {
                     float timeToDownload = Time.realtimeSinceStartup - startDownloadTime;
                     ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogAction(new ALVOVIA.Platforms.SwrveManager.Analytics.ActionAnalytics(
-                        "complete", "action", (float)0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
+                        "complete", "action", 0, filename, string.Empty, string.Empty, "dlc", ((int)timeToDownload).ToString()));
                 }
             }
 
             // Counts this file as done. For example, with 4 packs and this the second done it
             // shows 0.5.
-            nonTutorialLoadProgress = (float)(finishedDownloads + 1) / (float)totalDownloads;
+            nonTutorialLoadProgress = (float)(finishedDownloads + 1) / totalDownloads;
             nonTutorialLoadProgress = Math.Min(1f, nonTutorialLoadProgress);
 
             yield return null;
@@ -756,8 +754,7 @@ public class AssetBundleLoader : MonoBehaviour
                 versionNumber += c;
             }
         }
-        int result = int.Parse(versionNumber);
-        return result;
+        return int.Parse(versionNumber);
     }
 
     /// <summary>
@@ -838,28 +835,28 @@ public class AssetBundleLoader : MonoBehaviour
         }
 
         string[] expandedFilePath = assetPath.Split('/', '\\');
-        object obj;
+        object asset;
         bool isFromResources;
         if (forceResources)
         {
-            obj = Resources.Load(assetPath);
+            asset = Resources.Load(assetPath);
             isFromResources = true;
         }
         else
         {
             // Bundles are searched by the last path part only, so files with the same name in
             // different folders clash.
-            obj = downloadedBundles[bundleName].LoadAsset(expandedFilePath[expandedFilePath.Length - 1]);
+            asset = downloadedBundles[bundleName].LoadAsset(expandedFilePath[expandedFilePath.Length - 1]);
             isFromResources = false;
-            if (obj == null)
+            if (asset == null)
             {
                 // An asset missing from the bundle falls back to Resources under the full path.
-                obj = Resources.Load(assetPath);
+                asset = Resources.Load(assetPath);
                 isFromResources = true;
             }
         }
 
-        if (obj == null)
+        if (asset == null)
         {
             Debug.LogError("File '" + bundleName + "': '" + assetPath + "' not found in resources or bundle!");
             return null;
@@ -874,14 +871,14 @@ public class AssetBundleLoader : MonoBehaviour
             }
             if (!savedObjects[bundleName].ContainsKey(assetPath))
             {
-                savedObjects[bundleName].Add(assetPath, new SavedObject(obj, isFromResources));
+                savedObjects[bundleName].Add(assetPath, new SavedObject(asset, isFromResources));
             }
             else
             {
-                savedObjects[bundleName][assetPath] = new SavedObject(obj, isFromResources);
+                savedObjects[bundleName][assetPath] = new SavedObject(asset, isFromResources);
             }
         }
-        return obj;
+        return asset;
     }
 
     /// <summary>
