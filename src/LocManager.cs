@@ -103,7 +103,7 @@ public class LocManager : MonoBehaviour
     {
         Instance = this;
         // Import all text
-        int categoryCount = (int)System.Enum.GetValues(typeof(Categories)).Length;
+        int categoryCount = System.Enum.GetValues(typeof(Categories)).Length;
         for (int i = 0; i < categoryCount; i++)
         {
             Categories category = (Categories)i;
@@ -119,42 +119,42 @@ public class LocManager : MonoBehaviour
     /// </summary>
     void GetDeviceLanguage()
     {
-        int language = 0;
+        int language = (int)Languages.English;
 
         switch (Application.systemLanguage)
         {
             default:
-                language = 0;
+                language = (int)Languages.English;
                 break;
             case SystemLanguage.Portuguese:
-                language = 1;
+                language = (int)Languages.BrazilianPortuguese;
                 break; ;
             case SystemLanguage.ChineseSimplified:
-                language = 0;
+                language = (int)Languages.English;
                 break;
             case SystemLanguage.ChineseTraditional:
-                language = 0;
+                language = (int)Languages.English;
                 break;
             case SystemLanguage.French:
-                language = 4;
+                language = (int)Languages.French;
                 break;
             case SystemLanguage.German:
-                language = 5;
+                language = (int)Languages.Germany;
                 break;
             case SystemLanguage.Italian:
-                language = 6;
+                language = (int)Languages.Italian;
                 break;
             case SystemLanguage.Japanese:
-                language = 0;
+                language = (int)Languages.English;
                 break;
             case SystemLanguage.Korean:
-                language = 0;
+                language = (int)Languages.English;
                 break;
             case SystemLanguage.Russian:
-                language = 9;
+                language = (int)Languages.Russian;
                 break;
             case SystemLanguage.Spanish:
-                language = 10;
+                language = (int)Languages.Spanish;
                 break;
         }
         PlayerPrefs.SetInt(PlayerPrefsKey, language);
@@ -244,7 +244,7 @@ public class LocManager : MonoBehaviour
         // by zero.
         var strings = this.categoriesText[csvLineNo - 1];
         // Ratio of English to current length, for example 10 over 20 characters gives 0.5.
-        return (float)strings.Get(Languages.English).Length / (float)strings.Get(CurrentLanguage).Length;
+        return (float)strings.Get(Languages.English).Length / strings.Get(CurrentLanguage).Length;
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ public class LocNotifier : MonoBehaviour
     {
         // Assumes the enum values run contiguously from zero, as the wrap uses the value count.
         int language = (int)LocManager.Instance.CurrentLanguage + (increase ? 1 : -1);
-        int languageCount = (int)System.Enum.GetValues(typeof(LocManager.Languages)).Length;
+        int languageCount = System.Enum.GetValues(typeof(LocManager.Languages)).Length;
         if (language >= languageCount)
         {
             language = 0;
