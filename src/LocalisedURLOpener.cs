@@ -13,10 +13,10 @@ public class LocalisedURLOpener : MonoBehaviour
     }
     public void RefreshText()
     {
-        bool gahh;
-        float? gahh2;
+        bool useExtraSupportFont;
+        float? overrideFontSizePercentage;
         // The default is used when the lookup fails or gives an empty string.
-        if (!LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out gahh, out gahh2) || string.IsNullOrEmpty(urlToOpen))
+        if (!LocManager.Instance.Get(Category, CSVLineNo, out urlToOpen, out useExtraSupportFont, out overrideFontSizePercentage) || string.IsNullOrEmpty(urlToOpen))
         {
             urlToOpen = defaultUrlToOpen;
         }

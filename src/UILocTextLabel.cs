@@ -43,7 +43,7 @@ public class UILocTextLabel : UILabelBase
         // once by DoNotEvalScale.
         if (DoNotEvalText && !hasBeenResized)
         {
-            if (LocManager.Instance.CurrentLanguage > 0)
+            if (LocManager.Instance.CurrentLanguage > LocManager.Languages.English)
             {
                 if (LabelText.alignment == TextAnchor.LowerLeft || LabelText.alignment == TextAnchor.MiddleLeft || LabelText.alignment == TextAnchor.UpperLeft)
                 {
@@ -71,9 +71,9 @@ public class UILocTextLabel : UILabelBase
 
 
         string output;
-        bool gahh;
-        float? gahh2;
-        if (LocManager.Instance.Get(this.Category, CSVLineNo, out output, out gahh, out gahh2))
+        bool useExtraSupportFont;
+        float? overrideFontSizePercentage;
+        if (LocManager.Instance.Get(this.Category, CSVLineNo, out output, out useExtraSupportFont, out overrideFontSizePercentage))
         {
             if (string.IsNullOrEmpty(output))
             {
