@@ -433,23 +433,23 @@ public class MenuLogic : MonoBehaviour {
         }
 
         // * First try to get the value from Swrve
-        bool swrveValid2 = true;
+        bool swrveRefillTimeValid = true;
         int newFuelRefillTime = -1;
         if (!SwrveManager.instance)
         {
-            swrveValid2 = false;
+            swrveRefillTimeValid = false;
         }
         else
         {
             newFuelRefillTime = SwrveManager.instance.SwrveResourceManager.GetResourceAttribute("Fuel", "minutesBetweenRefills", -1);
             if (newFuelRefillTime == -1)
             {
-                swrveValid2 = false;
+                swrveRefillTimeValid = false;
             }
         }
 
         // Set the value from Swrve, otherwise have to use the price max from OTA update
-        if (swrveValid2)
+        if (swrveRefillTimeValid)
         {
             Inventory.minutesBetweenFuelFills = newFuelRefillTime;
         }
@@ -623,20 +623,20 @@ public class MenuLogic : MonoBehaviour {
 
     void FTUEDisableTopBarExceptGarage(float colourReduction)
     {
-        Image image = optionsButton.GetComponent<Image>();
-        image.color = new Color(image.color.r - colourReduction, image.color.g - colourReduction, image.color.b - colourReduction, image.color.a);
+        Image optionsImage = optionsButton.GetComponent<Image>();
+        optionsImage.color = new Color(optionsImage.color.r - colourReduction, optionsImage.color.g - colourReduction, optionsImage.color.b - colourReduction, optionsImage.color.a);
         optionsButton.enabled = false;
 
-        Image image2 = shopButton.GetComponent<Image>();
-        image2.color = new Color(image2.color.r - colourReduction, image2.color.g - colourReduction, image2.color.b - colourReduction, image2.color.a);
+        Image shopImage = shopButton.GetComponent<Image>();
+        shopImage.color = new Color(shopImage.color.r - colourReduction, shopImage.color.g - colourReduction, shopImage.color.b - colourReduction, shopImage.color.a);
         shopButton.enabled = false;
 
-        Image image3 = buyCoinsButton.GetComponent<Image>();
-        image3.color = new Color(image3.color.r - colourReduction, image3.color.g - colourReduction, image3.color.b - colourReduction, image3.color.a);
+        Image coinsImage = buyCoinsButton.GetComponent<Image>();
+        coinsImage.color = new Color(coinsImage.color.r - colourReduction, coinsImage.color.g - colourReduction, coinsImage.color.b - colourReduction, coinsImage.color.a);
         buyCoinsButton.enabled = false;
 
-        Image image4 = buyFuelButton.GetComponent<Image>();
-        image4.color = new Color(image4.color.r - colourReduction, image4.color.g - colourReduction, image4.color.b - colourReduction, image4.color.a);
+        Image fuelImage = buyFuelButton.GetComponent<Image>();
+        fuelImage.color = new Color(fuelImage.color.r - colourReduction, fuelImage.color.g - colourReduction, fuelImage.color.b - colourReduction, fuelImage.color.a);
         buyFuelButton.enabled = false;
     }
 
@@ -679,19 +679,19 @@ public class MenuLogic : MonoBehaviour {
         MenuFTUEContainer.instance.switchToGarageFTUEHand.SetActive(false);
         MenuFTUEContainer.instance.upgradesFTUEHand.SetActive(true);
         MenuFTUEContainer.instance.upgradesFTUEHandAnimator.SetBool("shouldLoop", true);
-        Image image = garageButton.GetComponent<Image>();
-        image.color = new Color(image.color.r - ftueUnpressableButtonDarkenAmount,
-             image.color.g - ftueUnpressableButtonDarkenAmount,
-             image.color.b - ftueUnpressableButtonDarkenAmount);
+        Image garageImage = garageButton.GetComponent<Image>();
+        garageImage.color = new Color(garageImage.color.r - ftueUnpressableButtonDarkenAmount,
+             garageImage.color.g - ftueUnpressableButtonDarkenAmount,
+             garageImage.color.b - ftueUnpressableButtonDarkenAmount);
         garageButton.enabled = false;
         leftArrow.SetActive(false);
         rightArrow.SetActive(false);
         playButton.interactable = false;
         playButton.enabled = false;
-        Image image2 = playButton.GetComponent<Image>();
-        image2.color = new Color(image2.color.r - ftueUnpressableButtonDarkenAmount,
-             image2.color.g - ftueUnpressableButtonDarkenAmount,
-             image2.color.b - ftueUnpressableButtonDarkenAmount);
+        Image playImage = playButton.GetComponent<Image>();
+        playImage.color = new Color(playImage.color.r - ftueUnpressableButtonDarkenAmount,
+             playImage.color.g - ftueUnpressableButtonDarkenAmount,
+             playImage.color.b - ftueUnpressableButtonDarkenAmount);
 
         if (SwrveManager.instance)
         {
