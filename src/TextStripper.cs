@@ -24,15 +24,15 @@ public class TextStripper : MonoBehaviour
 				current = null;
 				continue;
 			}
-			int value;
-			if(int.TryParse(current.text, out value))
+			int parsedInt;
+			if(int.TryParse(current.text, out parsedInt))
 			{
 				current = null;
 				continue;
 			}
 
-			float value2;
-			if(float.TryParse(current.text, out value2))
+			float parsedFloat;
+			if(float.TryParse(current.text, out parsedFloat))
 			{
 				current = null;
 				continue;
@@ -96,9 +96,9 @@ public class TextStripper : MonoBehaviour
 		// ASCII encoding turns any non-ASCII character into '?'.
 		byte[] csvData = System.Text.Encoding.ASCII.GetBytes(csvString);
 		// An existing file with the same scene name is overwritten.
-		FileStream f = File.Create("E:/" + SceneManager.GetActiveScene().name + ".csv");
-		f.Write(csvData, 0, csvData.Length);
-		f.Close();
+		FileStream csvFile = File.Create("E:/" + SceneManager.GetActiveScene().name + ".csv");
+		csvFile.Write(csvData, 0, csvData.Length);
+		csvFile.Close();
 
 		Debug.Log("Finished parsing texts.. total = " + validLocTexts.Count);
 	}
