@@ -56,8 +56,8 @@ public class SagaNodesManager : MonoBehaviour
         #region FTUE Stuff
         // Tutorial step 2 points at level two and jumps the map to the bottom; step 3 darkens all
         // levels but the third, once per instance.
-        int level = PlayerPrefs.GetInt("playedTutorial", 0);
-        if (level == 2) {
+        int tutorialStep = PlayerPrefs.GetInt("playedTutorial", 0);
+        if (tutorialStep == 2) {
             MenuFTUEContainer.instance.playButtonFTUEHand.SetActive(false);
             PanelManager.Instance.EnableScreen(PanelID.FTUE);
             MenuFTUEContainer.instance.levelTwoPlayFTUEHand.SetActive(true);
@@ -68,7 +68,7 @@ public class SagaNodesManager : MonoBehaviour
                 ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogFunnelAction(new ALVOVIA.Platforms.SwrveManager.Analytics.FunnelStepsAnalytics("FTUE", 19, "tapped_play"));
                 ALVOVIA.Platforms.SwrveManager.SwrveManager.instance.LogTimingAction(new ALVOVIA.Platforms.SwrveManager.Analytics.TimingAnalytics(SwrveInitialiser.instance.GetTimePlayed(), "FTUE_tutorial", 19, "tapped_play"));
             }
-        } else if (level == 3 && !hasDoneFTUEDarken) {
+        } else if (tutorialStep == 3 && !hasDoneFTUEDarken) {
             hasDoneFTUEDarken = true;
             FTUEDarkenAllButOneLevel(2, MenuLogic.instance.ftueUnpressableButtonDarkenAmount, false);
         }
@@ -93,15 +93,15 @@ public class SagaNodesManager : MonoBehaviour
             } else if(!hasUnlocked) {
                 hasUnlocked = true;
                 // Assumes button 0 is unlocked; a locked first button would index -1 and throw.
-                LevelButton lvlBtn2 = missionButtons[i - 1].GetComponent<LevelButton>();
-                if (lvlBtn2.starGateType == LevelButton.StarGateType.None)
+                LevelButton previousLevelButton = missionButtons[i - 1].GetComponent<LevelButton>();
+                if (previousLevelButton.starGateType == LevelButton.StarGateType.None)
                 {
-                    lvlBtn2.PlayUnlockParticlesDelayed();
+                    previousLevelButton.PlayUnlockParticlesDelayed();
                 }
             }
         }
         // For example, the last unlocked button at index 10 gives 0.09 before the curve maps it.
-        float yPos = (float)playerPos * 0.01f;
+        float yPos = playerPos * 0.01f;
         yPos = curveToFollow.Evaluate(yPos);
         scrollRectToSnap.verticalNormalizedPosition = yPos;
     }
@@ -212,14 +212,14 @@ public class SagaNodesManager : MonoBehaviour
     {
         float topPos = maxY;
         float bottomPos = bottomFTUEScrollPos;
-        float i = 0;
+        float elapsed = 0;
 
-        while (i < TIME_TO_SCROLL_TO_BOTTOM)
+        while (elapsed < TIME_TO_SCROLL_TO_BOTTOM)
         {
-            float yPos = Mathf.Lerp(topPos, bottomPos, ftueScrollPosition.Evaluate(i / TIME_TO_SCROLL_TO_BOTTOM));
+            float yPos = Mathf.Lerp(topPos, bottomPos, ftueScrollPosition.Evaluate(elapsed / TIME_TO_SCROLL_TO_BOTTOM));
             transform.parent.parent.localPosition = new Vector3(transform.parent.parent.localPosition.x, yPos, transform.parent.parent.localPosition.z);
             yield return null;
-            i += Time.deltaTime;
+            elapsed += Time.deltaTime;
         }
         // The tutorial screen and the stars step appear only after the scroll has finished.
         PanelManager.Instance.EnableScreen(PanelID.FTUE);
