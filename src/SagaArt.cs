@@ -28,8 +28,8 @@ public class SagaArt : MonoBehaviour
 	{
 		// Portrait ratio, e.g. 2436x1125 gives about 2.17, which is above 1.8 and counts as super
 		// wide.
-		float superWide = (float)Screen.height / (float)Screen.width;
-		isSuperWide = superWide > 1.8f;
+		float aspectRatio = (float)Screen.height / Screen.width;
+		isSuperWide = aspectRatio > 1.8f;
 		MenuLogic.instance.uiCam.orthographic = false;
 	}
 
