@@ -94,8 +94,7 @@ public class MopubManager : MonoBehaviour
 	{
 		float screenWidth = Screen.width / Screen.dpi;
 		float screenHeight = Screen.height / Screen.dpi;
-		float diagonalInches = Mathf.Sqrt (Mathf.Pow (screenWidth, 2) + Mathf.Pow (screenHeight, 2));
-		return diagonalInches;
+		return Mathf.Sqrt (Mathf.Pow (screenWidth, 2) + Mathf.Pow (screenHeight, 2));
 	}
 
 	void OnApplicationPause(bool pause)
