@@ -57,9 +57,9 @@ public class LevelInfo
 		name = data[0];
 		difficulty = float.Parse(data[1], System.Globalization.CultureInfo.InvariantCulture) * 0.01f;
 		gameMode = (GameMode)int.Parse(data[2]);
-        string mst = data[3].ToLower();
+        string mileStoneName = data[3].ToLower();
         // Matching ignores case. An unknown name leaves mileStone at the enum's zero value.
-        switch (mst)
+        switch (mileStoneName)
         {
             case "reachfinish":
                 mileStone = MileStone.ReachFinish;
