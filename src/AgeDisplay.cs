@@ -3,7 +3,7 @@ using UnityEngine.UI;
 
 public class AgeDisplay : MonoBehaviour 
 {
-	Text text;
+	Text ageText;
 	public Slider slider;
 
 	/// <summary>
@@ -13,7 +13,7 @@ public class AgeDisplay : MonoBehaviour
 
 	void Start () 
 	{
-		text = GetComponent<Text>();
+		ageText = GetComponent<Text>();
 	}
 
 	void Update () 
@@ -23,7 +23,7 @@ public class AgeDisplay : MonoBehaviour
 		{
 			age = (int)slider.value;
 			PlayerPrefs.SetInt("userAge", age);
-			text.text = age.ToString();
+			ageText.text = age.ToString();
 		}
 	}
 }
