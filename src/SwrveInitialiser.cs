@@ -81,14 +81,14 @@ public class SwrveInitialiser : MonoBehaviour
     {
         // Get unique ID from PlayerPrefs if it exists.
         string pprefsKey = "ID";
-        System.Random myFlags = new System.Random();
+        System.Random random = new System.Random();
         DateTime ltUnitEpoch = new DateTime(1970, 1, 1, 8, 0, 0, DateTimeKind.Utc);
         double secondsSinceUnitEpoch = (DateTime.UtcNow - ltUnitEpoch).TotalSeconds;
 
         string deviceid = Application.systemLanguage + "-" + Application.platform + "-" +
             string.Format("{0:X}", Convert.ToInt32(secondsSinceUnitEpoch)) + "-" +
                           string.Format("{0:X}", Convert.ToInt32(Time.realtimeSinceStartup*1000000f)) + "-" +
-                              string.Format("{0:X}", myFlags.Next(1000000000));
+                              string.Format("{0:X}", random.Next(1000000000));
         Debug.Log("Generated Unique ID: " + deviceid);
 
         // A stored ID always wins, so the player ID stays the same across launches until
