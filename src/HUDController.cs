@@ -560,7 +560,7 @@ public class HUDController : MonoBehaviour
         // score of 0 or more is already at or past it.
         if (newScore < Global.CurrentLevelInfo.target1Star)
         {
-            objectiveBar.value = Mathf.Lerp(0.0f, 0.33f, (float)newScore / (float)Global.CurrentLevelInfo.target1Star);
+            objectiveBar.value = Mathf.Lerp(0.0f, 0.33f, (float)newScore / Global.CurrentLevelInfo.target1Star);
         }
         else if (newScore >= Global.CurrentLevelInfo.target1Star
             && newScore < Global.CurrentLevelInfo.target2Star)
@@ -598,7 +598,7 @@ public class HUDController : MonoBehaviour
             }
 
             objectiveBar.value = Mathf.Lerp(0.333f, 0.666f,
-                ((float)newScore - (float)Global.CurrentLevelInfo.target1Star) / ((float)Global.CurrentLevelInfo.target2Star - (float)Global.CurrentLevelInfo.target1Star));
+                ((float)newScore - Global.CurrentLevelInfo.target1Star) / ((float)Global.CurrentLevelInfo.target2Star - Global.CurrentLevelInfo.target1Star));
 
         }
         else if (newScore >= Global.CurrentLevelInfo.target2Star)
@@ -641,7 +641,7 @@ public class HUDController : MonoBehaviour
 
             // Past target3Star the Lerp clamps t to 1, so the bar stops at full.
             objectiveBar.value = Mathf.Lerp(0.666f, 1f,
-                ((float)newScore - (float)Global.CurrentLevelInfo.target2Star) / ((float)Global.CurrentLevelInfo.target3Star - (float)Global.CurrentLevelInfo.target2Star));
+                ((float)newScore - Global.CurrentLevelInfo.target2Star) / ((float)Global.CurrentLevelInfo.target3Star - Global.CurrentLevelInfo.target2Star));
 
         }
     }
