@@ -862,12 +862,12 @@ public class HUDController : MonoBehaviour
 
         // CeilToInt makes the shown digit 3 while more than 2 seconds remain, then 2, then 1. Only
         // changes to 2 and 1 play the beep here.
-        int checker = Mathf.CeilToInt(pauseTimer);
-        if (pauseLastTime != checker)
+        int countdownDigit = Mathf.CeilToInt(pauseTimer);
+        if (pauseLastTime != countdownDigit)
         {
-            pauseCountdown.text = checker.ToString();
-            pauseLastTime = checker;
-            if (checker == 2 || checker == 1)
+            pauseCountdown.text = countdownDigit.ToString();
+            pauseLastTime = countdownDigit;
+            if (countdownDigit == 2 || countdownDigit == 1)
                 AudioManager.Instance.PlaySfx("SFX/UI/Race/Countdown");
         }
 
@@ -1438,8 +1438,7 @@ public class HUDController : MonoBehaviour
     /// </summary>
     IEnumerator LoadScene(string sceneName, float delay)
     {
-        UnityEngine.Object prefab = Resources.Load("UI/LoadingScreen");
-        GameObject loadingScreen = Instantiate(prefab) as GameObject;
+        GameObject loadingScreen = Instantiate(Resources.Load("UI/LoadingScreen")) as GameObject;
 
         GameLogic.instance.EndMusic();
 
