@@ -29,16 +29,15 @@ public class RevivePanel : MonoBehaviour {
         instance = this;
         // Revive costs come from a comma-separated asset, for example "5,10,20", with empty
         // entries skipped.
-        var designTextFileUrl = AssetBundleLoader.Instance.LoadTutorialAsset("design", "OtherDesignOTA/ReviveCosts", false);
-        var file1 = designTextFileUrl as TextAsset;
-        string[] str = file1.text.Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries);
-        reviveCosts = new int[str.Length];
-        for (int i = 0; i < str.Length; i++) {
-            reviveCosts[i] = int.Parse(str[i]);
+        var reviveCostsAsset = AssetBundleLoader.Instance.LoadTutorialAsset("design", "OtherDesignOTA/ReviveCosts", false) as TextAsset;
+        string[] costEntries = reviveCostsAsset.text.Split(new char[] {','}, System.StringSplitOptions.RemoveEmptyEntries);
+        reviveCosts = new int[costEntries.Length];
+        for (int i = 0; i < costEntries.Length; i++) {
+            reviveCosts[i] = int.Parse(costEntries[i]);
         }
         // On level index 0 every revive is free and the fail button is hidden.
         if (Global.CurrentLevelInfo.levelIndex == 0) {
-            for (int i = 0; i < str.Length; i++) {
+            for (int i = 0; i < costEntries.Length; i++) {
                 reviveCosts[i] = 0;
             }
             failButton.gameObject.SetActive(false);
