@@ -6,8 +6,7 @@ public class DebugAddStar : MonoBehaviour
 	public void AddStar()
 	{
 		Inventory.AddStars(1);
-		StarCountText[] array = UnityEngine.Object.FindObjectsOfType<StarCountText>();
-		foreach (StarCountText starCountText in array)
+		foreach (StarCountText starCountText in UnityEngine.Object.FindObjectsOfType<StarCountText>())
 		{
 			// Re-runs Start on every StarCountText so the displayed counts pick up the new star.
 			starCountText.Invoke("Start", 0f);
