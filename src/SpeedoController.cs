@@ -78,11 +78,11 @@ public class SpeedoController : MonoBehaviour
         {
             if (!isMetric)
             {
-                txtSpeed.text = GetMPS().ToString();
+                txtSpeed.text = GetMPH().ToString();
             }
             else
             {
-                txtSpeed.text = GetKMS().ToString();
+                txtSpeed.text = GetKMH().ToString();
             }
             refreshTimer = 0f;
         }
@@ -96,7 +96,7 @@ public class SpeedoController : MonoBehaviour
     /// <summary>
     /// Converts m/s to km/h by multiplying by 3.6, truncated. For example, 10 m/s shows 36.
     /// </summary>
-    int GetKMS()
+    int GetKMH()
     {
         return (int)(Car.currentPlayer.CurrentSpeed() * 3600 / 1000);
     }
@@ -104,7 +104,7 @@ public class SpeedoController : MonoBehaviour
     /// <summary>
     /// 1 mph is 0.44704 m/s, so 10 m/s shows 22.
     /// </summary>
-    int GetMPS()
+    int GetMPH()
     {
         return (int)(Car.currentPlayer.CurrentSpeed() / 0.44704f);
     }
