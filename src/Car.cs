@@ -1654,21 +1654,21 @@ public class Car : MonoBehaviour
                     // The gap in seconds is distance divided by the boss's speed. It is scaled by
                     // 10 into tenths and compared against the star targets. For example, 0.35 s
                     // gives 3.
-                    float milisecondGap = differenceInDistance / bossSpeed;
+                    float secondsGap = differenceInDistance / bossSpeed;
 
-                    int warnings = (int)(milisecondGap * 10f);
+                    int tenthsGap = (int)(secondsGap * 10f);
 
-                    Debug.LogError("Beat the boss by " + milisecondGap + " in place " + finalPlacing + " earning " + starsEarned + " stars");
+                    Debug.LogError("Beat the boss by " + secondsGap + " in place " + finalPlacing + " earning " + starsEarned + " stars");
 
-                    if (warnings >= Global.CurrentLevelInfo.target3Star)
+                    if (tenthsGap >= Global.CurrentLevelInfo.target3Star)
                     {
                         starsEarned = 3;
                     }
-                    else if (warnings >= Global.CurrentLevelInfo.target2Star && warnings < Global.CurrentLevelInfo.target3Star)
+                    else if (tenthsGap >= Global.CurrentLevelInfo.target2Star && tenthsGap < Global.CurrentLevelInfo.target3Star)
                     {
                         starsEarned = 2;
                     }
-                    else if (warnings >= Global.CurrentLevelInfo.target1Star && warnings < Global.CurrentLevelInfo.target2Star)
+                    else if (tenthsGap >= Global.CurrentLevelInfo.target1Star && tenthsGap < Global.CurrentLevelInfo.target2Star)
                     {
                         starsEarned = 1;
                     }
