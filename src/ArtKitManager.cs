@@ -71,7 +71,7 @@ public class ArtKitManager : MonoBehaviour
 		fullPool = new ArtKit[poolSize];
 		for(int i=0; i<fullPool.Length; i++)
 		{
-			GameObject newKit = (GameObject)Instantiate(NewKit());
+			GameObject newKit = Instantiate(NewKit());
 			AssetBundleLoader.Instance.ReloadShaders(newKit);
 			fullPool[i] = newKit.GetComponent<ArtKit>();
 			fullPool[i].SetIndex(i);

@@ -416,7 +416,7 @@ public class Car : MonoBehaviour
         {
             hasMagnet = true;
             Global.hasMagnet = false;
-            magnet = UnityEngine.Object.Instantiate(Resources.Load("PFX/Prefabs/PFX_MagnetEffect") as GameObject) as GameObject;
+            magnet = UnityEngine.Object.Instantiate(Resources.Load("PFX/Prefabs/PFX_MagnetEffect") as GameObject);
             magnet.transform.parent = transform;
             magnet.transform.position = transform.position;
             magnet.transform.rotation = transform.rotation;
@@ -517,13 +517,13 @@ public class Car : MonoBehaviour
 
         if (Global.CurrentLevelInfo.gameMode == GameMode.RegularRace || Global.CurrentLevelInfo.gameMode == GameMode.Endless)
         {
-            preCam = GameObject.Instantiate(Resources.Load("PreRace_CamAnim1") as GameObject) as GameObject;
+            preCam = GameObject.Instantiate(Resources.Load("PreRace_CamAnim1") as GameObject);
         }
         else
         {
             if (Global.CurrentLevelInfo.gameMode == GameMode.BossRace)
             {
-                preCam = GameObject.Instantiate(Resources.Load("PreRace_BossIntroCam") as GameObject) as GameObject;
+                preCam = GameObject.Instantiate(Resources.Load("PreRace_BossIntroCam") as GameObject);
             }
         }
         preCam.SetActive(false);
