@@ -366,11 +366,11 @@ public class Car : MonoBehaviour
             LoadDriftTapPFX();
         }
 
-        GameObject aiHelperPrefab = GameObject.Instantiate(Resources.Load<GameObject>("AI Helper"));
+        GameObject aiHelperObject = GameObject.Instantiate(Resources.Load<GameObject>("AI Helper"));
 
-        aiHelper = aiHelperPrefab.GetComponent<AIHelper>();
-        aiHelperPrefab.transform.parent = transform;
-        aiHelperPrefab.transform.localPosition = new Vector3(0f, 0.5f, -4.75f);
+        aiHelper = aiHelperObject.GetComponent<AIHelper>();
+        aiHelperObject.transform.parent = transform;
+        aiHelperObject.transform.localPosition = new Vector3(0f, 0.5f, -4.75f);
         aiHelper.useLocalProbability = true;
         aiHelper.probability = 0.9f;
 
@@ -1844,7 +1844,6 @@ public class Car : MonoBehaviour
                     EventManager.Instance.PostEvent("SFX/Engine/Lightning", EventAction.StopSound, currentPlayer.gameObject);
                     EventManager.Instance.PostEvent("SFX/DriftEnd", gameObject);
                     AudioManager.Instance.EORSnapshot();
-                    int currentLevelIndex = Global.CurrentLevelInfo.levelIndex;
                     Debug.Log("Getting finishedLevel_" + Global.CurrentLevelInfo.levelIndex + " " + PlayerPrefs.GetInt("finishedLevel_" + Global.CurrentLevelInfo.levelIndex));
                     // -1 means the level was never finished. Only the improvement over the stored
                     // stars is added to the inventory.
