@@ -538,7 +538,7 @@ public class AssetBundleLoader : MonoBehaviour
             StartCoroutine(DownloadFile(fileNames[i], versionNumber, fileURLs[i], false, true));
 
             AMPBundleData thisBundle = new AMPBundleData();
-            thisBundle.assetVersion = fileVersions[i]; ;
+            thisBundle.assetVersion = fileVersions[i];
             thisBundle.fileName = fileNames[i];
             thisBundle.fileSize = 0; //we don't use this- don't bother retrieving it
             thisBundle.screenSize = "offline";

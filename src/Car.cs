@@ -1196,7 +1196,7 @@ public class Car : MonoBehaviour
             {
                 if (Global.CurrentLevelInfo.gameMode != GameMode.BossRace && !Global.CurrentLevelInfo.untimed)
                 {
-                    HUDController.instance.SetTimer(raceTime, raceTime < 10 ? true : false);
+                    HUDController.instance.SetTimer(raceTime, raceTime < 10);
                 }
             }
         }

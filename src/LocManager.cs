@@ -128,7 +128,7 @@ public class LocManager : MonoBehaviour
                 break;
             case SystemLanguage.Portuguese:
                 language = (int)Languages.BrazilianPortuguese;
-                break; ;
+                break;
             case SystemLanguage.ChineseSimplified:
                 language = (int)Languages.English;
                 break;
@@ -173,7 +173,7 @@ public class LocManager : MonoBehaviour
         TextAsset csvFile = AssetBundleLoader.Instance.LoadTutorialAsset("design", csvPath, false) as TextAsset;
         if (csvFile == null)
         {
-            throw new UnityException(String.Format("Could not open CSV file Resources/{0}", csvPath)); ;
+            throw new UnityException(String.Format("Could not open CSV file Resources/{0}", csvPath));
         }
 
         // Normalises Windows line endings so a trailing '\r' is never left on the last column.

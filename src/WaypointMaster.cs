@@ -114,6 +114,6 @@ public class WaypointMaster : MonoBehaviour {
 				closestNode = i;
 			}
 		}
-		return wayPoints[closestNode]; ;
+		return wayPoints[closestNode];
 	}
 }
