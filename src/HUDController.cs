@@ -1513,7 +1513,7 @@ public class HUDController : MonoBehaviour
             Car car = Car.currentPlayer;
             string score = ((int)(instance.objectiveBar.value * 20) * 5).ToString();
 
-            SwrveManager.instance.LogAction(new ActionAnalytics("quit", "action", info.levelIndex, (score).ToString(), info.mileStone.ToString(), car.name + "|lvl_" + car.starLevel + "|score_" + car.scoreRating, info.enviromentName, "speed_" + car.level_speed + "|accel_" + car.level_accel + "|ability_" + car.level_boost));
+            SwrveManager.instance.LogAction(new ActionAnalytics("quit", "action", info.levelIndex, score, info.mileStone.ToString(), car.name + "|lvl_" + car.starLevel + "|score_" + car.scoreRating, info.enviromentName, "speed_" + car.level_speed + "|accel_" + car.level_accel + "|ability_" + car.level_boost));
         }
     }
 

@@ -209,8 +209,6 @@ public class LevelInfo
         gachaBlueprints = blueprints;
     }
 
-    private static Dictionary<string, int> hj;
-
     /// <summary>
     /// Rerolls all six amounts independently. The blueprint roll reads gachaBlueprintOwner, so set
     /// the owner first.
