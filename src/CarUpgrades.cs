@@ -47,14 +47,12 @@ public class CarUpgrades : MonoBehaviour
 	private string currentCarName;
 
 	/// <summary>
-	/// Each stat maxes out at 4 upgrades; the code compares against the literal 4 rather than this
-	/// constant.
+	/// Each stat maxes out at 4 upgrades.
 	/// </summary>
 	public const int numberOfUpgrades = 4;
 
 	/// <summary>
-	/// Blueprints consumed per star level-up; the literal 3 is used in CanLevelUp, LevelUp and the
-	/// blueprint display.
+	/// Blueprints consumed per star level-up.
 	/// </summary>
 	public const int numberOfBlueprintsRequiredForLevelUp = 3;
 
@@ -136,13 +134,13 @@ public class CarUpgrades : MonoBehaviour
 		}
 		// playedTutorial 1 means the speed-upgrade tutorial step and 4 means the level-up step;
 		// any other value plays the normal entry voice line.
-		int @int = PlayerPrefs.GetInt("playedTutorial", 0);
-		if (@int == 1)
+		int tutorialStep = PlayerPrefs.GetInt("playedTutorial", 0);
+		if (tutorialStep == 1)
 		{
 			this.OnUpgradeMenuOpenedFTUE(MenuLogic.instance.ftueUnpressableButtonDarkenAmount);
 			AudioManager.Instance.PlayVO("DX/FTUE/Garage/UpgradeStatsPrompt");
 		}
-		else if (@int == 4)
+		else if (tutorialStep == 4)
 		{
 			this.CheckForLevelUpFTUE();
 		}
@@ -159,10 +157,10 @@ public class CarUpgrades : MonoBehaviour
 	/// </summary>
 	private void UpdateBlueprintIcons()
 	{
-		string text = Garage.instance.cars[Garage.instance.CurrentCarIndex()].carPrefabName;
+		string carName = Garage.instance.cars[Garage.instance.CurrentCarIndex()].carPrefabName;
 		for (int i = 0; i < this.bpSprites.Length; i++)
 		{
-			if (text == this.bpSprites[i].carName)
+			if (carName == this.bpSprites[i].carName)
 			{
 				for (int j = 0; j < this.bpIcons.Length; j++)
 				{
@@ -179,31 +177,31 @@ public class CarUpgrades : MonoBehaviour
 	/// </summary>
 	private void UpdateButtons()
 	{
-		bool flag = PlayerPrefs.GetInt("playedTutorial", 0) == 1;
-		int @int = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-		int int2 = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
-		int int3 = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
-		int int4 = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
-		Text component = this.buttonUpgradeSpeed.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
+		bool inSpeedTutorial = PlayerPrefs.GetInt("playedTutorial", 0) == 1;
+		int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+		int speedLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
+		int accelLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
+		int boostLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
+		Text speedCostText = this.buttonUpgradeSpeed.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
 		// The cost shown is for the next level, so a car at speed 2 shows SpeedCost(star, 3).
-		component.text = this.currentCarLevels.SpeedCost(@int, int2 + 1).ToString();
+		speedCostText.text = this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1).ToString();
 		Debug.Log(string.Concat(new object[]
 		{
 			"Checkign for inventory lugnuts ",
 			Inventory.LugnutCount(),
 			" and button should be live ",
-			Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(@int, int2 + 1)
+			Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1)
 		}));
-		if (int2 >= 4)
+		if (speedLevel >= CarUpgrades.numberOfUpgrades)
 		{
 			this.buttonUpgradeSpeed.GetComponent<Animator>().SetTrigger("IsMaxed");
 			this.buttonUpgradeSpeed.interactable = false;
-			component.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
+			speedCostText.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
 		}
-		else if (!flag)
+		else if (!inSpeedTutorial)
 		{
-			this.buttonUpgradeSpeed.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(@int, int2 + 1));
-			if (Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(@int, int2 + 1))
+			this.buttonUpgradeSpeed.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1));
+			if (Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1))
 			{
 				this.buttonUpgradeSpeed.GetComponent<Animator>().SetTrigger("IsActive");
 			}
@@ -217,17 +215,17 @@ public class CarUpgrades : MonoBehaviour
 			this.buttonUpgradeSpeed.interactable = true;
 			this.buttonUpgradeSpeed.GetComponent<Animator>().SetTrigger("IsActive");
 		}
-		Text component2 = this.buttonUpgradeAccel.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
-		component2.text = this.currentCarLevels.AccelCost(@int, int3 + 1).ToString();
-		if (int3 >= 4)
+		Text accelCostText = this.buttonUpgradeAccel.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
+		accelCostText.text = this.currentCarLevels.AccelCost(starLevel, accelLevel + 1).ToString();
+		if (accelLevel >= CarUpgrades.numberOfUpgrades)
 		{
 			this.buttonUpgradeAccel.interactable = false;
-			component2.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
+			accelCostText.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
 			this.buttonUpgradeAccel.GetComponent<Animator>().SetTrigger("IsMaxed");
 		}
 		else
 		{
-			this.buttonUpgradeAccel.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.AccelCost(@int, int3 + 1));
+			this.buttonUpgradeAccel.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.AccelCost(starLevel, accelLevel + 1));
 			if (this.buttonUpgradeAccel.interactable)
 			{
 				this.buttonUpgradeAccel.GetComponent<Animator>().SetTrigger("IsActive");
@@ -239,28 +237,28 @@ public class CarUpgrades : MonoBehaviour
 		}
 		// In tutorial step 1 this disables accel and boost, but the boost block below sets boost
 		// interactable again from the balance.
-		if (flag)
+		if (inSpeedTutorial)
 		{
 			this.buttonUpgradeAccel.interactable = false;
 			this.buttonUpgradeAccel.GetComponent<Animator>().SetTrigger("IsInactive");
 			this.buttonUpgradeBoost.interactable = false;
 			this.buttonUpgradeBoost.GetComponent<Animator>().SetTrigger("IsInactive");
 		}
-		Text component3 = this.buttonUpgradeBoost.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
-		component3.text = this.currentCarLevels.BoostCost(@int, int4 + 1).ToString();
-		if (!flag)
+		Text boostCostText = this.buttonUpgradeBoost.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
+		boostCostText.text = this.currentCarLevels.BoostCost(starLevel, boostLevel + 1).ToString();
+		if (!inSpeedTutorial)
 		{
-			this.buttonUpgradeBoost.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.BoostCost(@int, int4 + 1));
+			this.buttonUpgradeBoost.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.BoostCost(starLevel, boostLevel + 1));
 		}
-		if (int4 >= 4)
+		if (boostLevel >= CarUpgrades.numberOfUpgrades)
 		{
 			this.buttonUpgradeBoost.interactable = false;
 			this.buttonUpgradeBoost.GetComponent<Animator>().SetTrigger("IsMaxed");
-			component3.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
+			boostCostText.text = LocManager.Instance.Get(LocManager.Categories.Menu, 23);
 		}
 		else
 		{
-			this.buttonUpgradeBoost.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.BoostCost(@int, int4 + 1));
+			this.buttonUpgradeBoost.interactable = (Inventory.LugnutCount() >= this.currentCarLevels.BoostCost(starLevel, boostLevel + 1));
 			if (this.buttonUpgradeBoost.interactable)
 			{
 				this.buttonUpgradeBoost.GetComponent<Animator>().SetTrigger("IsActive");
@@ -272,10 +270,10 @@ public class CarUpgrades : MonoBehaviour
 		}
 		// The count is capped at 3, so extra blueprints show as 3 and never light more than three
 		// icons.
-		int num = Mathf.Clamp(Inventory.BlueprintCount(this.currentCarName), 0, 3);
+		int blueprintsShown = Mathf.Clamp(Inventory.BlueprintCount(this.currentCarName), 0, CarUpgrades.numberOfBlueprintsRequiredForLevelUp);
 		if (this.textBlueprintCountA)
 		{
-			this.textBlueprintCountA.text = num.ToString();
+			this.textBlueprintCountA.text = blueprintsShown.ToString();
 		}
 		if (this.textBlueprintCountB)
 		{
@@ -283,11 +281,11 @@ public class CarUpgrades : MonoBehaviour
 		}
 		for (int i = 0; i < this.bpIconsToEnable.Length; i++)
 		{
-			this.bpIconsToEnable[i].SetActive(i < num);
+			this.bpIconsToEnable[i].SetActive(i < blueprintsShown);
 		}
 		if (this.buttonLevelUp)
 		{
-			if (CarUpgrades.CanLevelUp(@int, int2, int3, int4, Inventory.BlueprintCount(this.currentCarName)))
+			if (CarUpgrades.CanLevelUp(starLevel, speedLevel, accelLevel, boostLevel, Inventory.BlueprintCount(this.currentCarName)))
 			{
 				this.buttonLevelUp.interactable = true;
 			}
@@ -303,26 +301,26 @@ public class CarUpgrades : MonoBehaviour
 
 	private void UpdatePanels()
 	{
-		int @int = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-		int int2 = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
-		int int3 = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
-		int int4 = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
+		int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+		int speedLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
+		int accelLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
+		int boostLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
 		// Bars fill in quarters, e.g. speed level 3 gives 0.75.
-		this.bar_speed.fillAmount = (float)int2 / 4f;
-		this.bar_accel.fillAmount = (float)int3 / 4f;
-		this.bar_boost.fillAmount = (float)int4 / 4f;
+		this.bar_speed.fillAmount = speedLevel / 4f;
+		this.bar_accel.fillAmount = accelLevel / 4f;
+		this.bar_boost.fillAmount = boostLevel / 4f;
 		// Speed is multiplied by 2.23694 and truncated, e.g. 40 becomes 89 (89.4776 cut to an
 		// int).
-		this.textTopSpeed.text = ((int)((float)this.currentCarLevels.Speed(@int, int2) * 2.23694f)).ToString();
-		this.textTopAccel.text = this.currentCarLevels.Accel(@int, int3).ToString();
-		this.textTopBoost.text = this.currentCarLevels.Boost(@int, int4).ToString();
+		this.textTopSpeed.text = ((int)(this.currentCarLevels.Speed(starLevel, speedLevel) * 2.23694f)).ToString();
+		this.textTopAccel.text = this.currentCarLevels.Accel(starLevel, accelLevel).ToString();
+		this.textTopBoost.text = this.currentCarLevels.Boost(starLevel, boostLevel).ToString();
 		if (this.textCarName)
 		{
 			this.textCarName.text = Garage.instance.cars[Garage.instance.CurrentCarIndex()].carVisibleName;
 		}
 		for (int i = 0; i < this.levelStars.Length; i++)
 		{
-			this.levelStars[i].SetActive(i < @int);
+			this.levelStars[i].SetActive(i < starLevel);
 		}
 	}
 
@@ -332,7 +330,7 @@ public class CarUpgrades : MonoBehaviour
 	/// </summary>
 	public static bool CanLevelUp(int starLevel, int speedLevel, int accelLevel, int boostLevel, int blueprintCount)
 	{
-		return starLevel < 3 && speedLevel >= 4 && accelLevel >= 4 && boostLevel >= 4 && blueprintCount >= 3;
+		return starLevel < 3 && speedLevel >= CarUpgrades.numberOfUpgrades && accelLevel >= CarUpgrades.numberOfUpgrades && boostLevel >= CarUpgrades.numberOfUpgrades && blueprintCount >= CarUpgrades.numberOfBlueprintsRequiredForLevelUp;
 	}
 
 	/// <summary>
@@ -349,12 +347,12 @@ public class CarUpgrades : MonoBehaviour
 			AudioManager.Instance.PlayVO("DX/Garage/UpgradeStats/ConfirmUpgrade");
 		}
 		GarageScreenContainer.instance.ShowUpgradeFX_Speed();
-		int @int = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-		int num = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
-		Debug.Log("Upgrading speed to level " + (num + 1));
+		int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+		int speedLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
+		Debug.Log("Upgrading speed to level " + (speedLevel + 1));
 		// The cost is read before the level is incremented, so the charge is for the level being
 		// bought.
-		int num2 = this.currentCarLevels.SpeedCost(@int, num + 1);
+		int cost = this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1);
 		if (SwrveManager.instance)
 		{
 			int i;
@@ -363,12 +361,12 @@ public class CarUpgrades : MonoBehaviour
 			for (i = 0; PlayerPrefs.GetInt("finishedLevel_" + i.ToString(), -1) > 0; i++)
 			{
 			}
-			SwrveManager.instance.LogSwrvePurchase("upgrade_speed", num2, 1, "Coins");
-			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("upgrade_speed", (float)num2, 1, "Coins", "durable", PlayerPrefs.GetInt("lastPlayedLevelIndex", 0), this.currentCarName, @int.ToString(), (i - 1).ToString()));
+			SwrveManager.instance.LogSwrvePurchase("upgrade_speed", cost, 1, "Coins");
+			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("upgrade_speed", cost, 1, "Coins", "durable", PlayerPrefs.GetInt("lastPlayedLevelIndex", 0), this.currentCarName, starLevel.ToString(), (i - 1).ToString()));
 		}
-		Inventory.SpendLugnuts(num2, "upgrade_speed", "upgrade");
+		Inventory.SpendLugnuts(cost, "upgrade_speed", "upgrade");
 		// Saves the new level before the UI refresh so UpdateButtons and UpdatePanels read it.
-		PlayerPrefs.SetInt(this.currentCarName + "_level_speed", num + 1);
+		PlayerPrefs.SetInt(this.currentCarName + "_level_speed", speedLevel + 1);
 		PlayerPrefs.Save();
 		this.UpdateDials(DialType.Speed);
 		this.UpdateButtons();
@@ -382,9 +380,9 @@ public class CarUpgrades : MonoBehaviour
 
 	public void UpgradeAcceleration()
 	{
-		int @int = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-		int num = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
-		int num2 = this.currentCarLevels.AccelCost(@int, num + 1);
+		int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+		int accelLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
+		int cost = this.currentCarLevels.AccelCost(starLevel, accelLevel + 1);
 		GarageScreenContainer.instance.ShowUpgradeFX_Accel();
 		if (SwrveManager.instance)
 		{
@@ -392,11 +390,11 @@ public class CarUpgrades : MonoBehaviour
 			for (i = 0; PlayerPrefs.GetInt("finishedLevel_" + i.ToString(), -1) > 0; i++)
 			{
 			}
-			SwrveManager.instance.LogSwrvePurchase("upgrade_accel", num2, 1, "Coins");
-			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("upgrade_accel", (float)num2, 1, "Coins", "durable", PlayerPrefs.GetInt("lastPlayedLevelIndex", 0), this.currentCarName, @int.ToString(), (i - 1).ToString()));
+			SwrveManager.instance.LogSwrvePurchase("upgrade_accel", cost, 1, "Coins");
+			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("upgrade_accel", cost, 1, "Coins", "durable", PlayerPrefs.GetInt("lastPlayedLevelIndex", 0), this.currentCarName, starLevel.ToString(), (i - 1).ToString()));
 		}
-		Inventory.SpendLugnuts(num2, "upgrade_accel", "upgrade");
-		PlayerPrefs.SetInt(this.currentCarName + "_level_accel", num + 1);
+		Inventory.SpendLugnuts(cost, "upgrade_accel", "upgrade");
+		PlayerPrefs.SetInt(this.currentCarName + "_level_accel", accelLevel + 1);
 		PlayerPrefs.Save();
 		this.UpdateButtons();
 		this.UpdatePanels();
@@ -410,9 +408,9 @@ public class CarUpgrades : MonoBehaviour
 
 	public void UpgradeBoost()
 	{
-		int @int = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-		int num = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
-		int num2 = this.currentCarLevels.BoostCost(@int, num + 1);
+		int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+		int boostLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
+		int cost = this.currentCarLevels.BoostCost(starLevel, boostLevel + 1);
 		GarageScreenContainer.instance.ShowUpgradeFX_Ability();
 		if (SwrveManager.instance)
 		{
@@ -420,11 +418,11 @@ public class CarUpgrades : MonoBehaviour
 			for (i = 0; PlayerPrefs.GetInt("finishedLevel_" + i.ToString(), -1) > 0; i++)
 			{
 			}
-			SwrveManager.instance.LogSwrvePurchase("upgrade_ability", num2, 1, "Coins");
-			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("upgrade_ability", (float)num2, 1, "Coins", "durable", PlayerPrefs.GetInt("lastPlayedLevelIndex", 0), this.currentCarName, @int.ToString(), (i - 1).ToString()));
+			SwrveManager.instance.LogSwrvePurchase("upgrade_ability", cost, 1, "Coins");
+			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("upgrade_ability", cost, 1, "Coins", "durable", PlayerPrefs.GetInt("lastPlayedLevelIndex", 0), this.currentCarName, starLevel.ToString(), (i - 1).ToString()));
 		}
-		Inventory.SpendLugnuts(num2, "upgrade_ability", "upgrade");
-		PlayerPrefs.SetInt(this.currentCarName + "_level_boost", num + 1);
+		Inventory.SpendLugnuts(cost, "upgrade_ability", "upgrade");
+		PlayerPrefs.SetInt(this.currentCarName + "_level_boost", boostLevel + 1);
 		PlayerPrefs.Save();
 		this.UpdateButtons();
 		this.UpdatePanels();
@@ -457,17 +455,17 @@ public class CarUpgrades : MonoBehaviour
 	/// </summary>
 	public void LevelUp()
 	{
-		Inventory.SpendBlueprints(this.currentCarName, 3);
-		int num = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-		num++;
+		Inventory.SpendBlueprints(this.currentCarName, CarUpgrades.numberOfBlueprintsRequiredForLevelUp);
+		int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+		starLevel++;
 		if (SwrveManager.instance)
 		{
 			SwrveManager.instance.LogSwrvePurchase("level_up", 3, 1, "blue_print");
 			// The purchase is logged with the new star level, read from Global.CurrentLevelInfo
 			// rather than lastPlayedLevelIndex.
-			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("level_up", 3f, 1, "blue_print", "durable", Global.CurrentLevelInfo.levelIndex, this.currentCarName, num.ToString()));
+			SwrveManager.instance.LogPurchaseAction(new PurchaseAnalytics("level_up", 3f, 1, "blue_print", "durable", Global.CurrentLevelInfo.levelIndex, this.currentCarName, starLevel.ToString()));
 		}
-		PlayerPrefs.SetInt(this.currentCarName + "_level", num);
+		PlayerPrefs.SetInt(this.currentCarName + "_level", starLevel);
 		PlayerPrefs.SetInt(this.currentCarName + "_level_speed", 0);
 		PlayerPrefs.SetInt(this.currentCarName + "_level_accel", 0);
 		PlayerPrefs.SetInt(this.currentCarName + "_level_boost", 0);
@@ -492,11 +490,11 @@ public class CarUpgrades : MonoBehaviour
 	{
 		if (PlayerPrefs.GetInt("playedTutorial", 0) == 4)
 		{
-			int @int = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
-			int int2 = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
-			int int3 = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
-			int int4 = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
-			if (CarUpgrades.CanLevelUp(@int, int2, int3, int4, Inventory.BlueprintCount(this.currentCarName)))
+			int starLevel = PlayerPrefs.GetInt(this.currentCarName + "_level", 1);
+			int speedLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_speed", 0);
+			int accelLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_accel", 0);
+			int boostLevel = PlayerPrefs.GetInt(this.currentCarName + "_level_boost", 0);
+			if (CarUpgrades.CanLevelUp(starLevel, speedLevel, accelLevel, boostLevel, Inventory.BlueprintCount(this.currentCarName)))
 			{
 				this.DisplayLevelUpFTUE();
 			}
@@ -555,10 +553,10 @@ public class CarUpgrades : MonoBehaviour
 		if (this.skinsButton != null)
 		{
 			this.skinsButton.interactable = false;
-			Image component = this.skinsButton.GetComponent<Image>();
+			Image skinsButtonImage = this.skinsButton.GetComponent<Image>();
 			// Darkens the colour once per call, so repeated calls keep darkening it. Alpha is
 			// reset to 1 by the three-argument Color.
-			component.color = new Color(component.color.r - darkenAmount, component.color.g - darkenAmount, component.color.b - darkenAmount);
+			skinsButtonImage.color = new Color(skinsButtonImage.color.r - darkenAmount, skinsButtonImage.color.g - darkenAmount, skinsButtonImage.color.b - darkenAmount);
 		}
 		this.buttonUpgradeAccel.interactable = false;
 		this.buttonUpgradeBoost.interactable = false;
