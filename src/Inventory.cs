@@ -346,9 +346,7 @@ public static class Inventory
     public static int TimeUntilNextFuel()
     {
         DateTime fuelTime = DateTime.Parse(PlayerPrefs.GetString("lastFuelTime"));
-        int t = ((int)DateTime.UtcNow.Subtract(fuelTime).TotalSeconds - (60 * minutesBetweenFuelFills)) * -1;
-
-        return t;
+        return ((int)DateTime.UtcNow.Subtract(fuelTime).TotalSeconds - (60 * minutesBetweenFuelFills)) * -1;
     }
 
 	/// <summary>
