@@ -24,8 +24,8 @@ public class CharacterArtSwap : MonoBehaviour
 		{
 			return;
 		}
-		Image component = base.GetComponent<Image>();
-		string b = string.Empty;
+		Image image = base.GetComponent<Image>();
+		string carName = string.Empty;
 		// Without a player car this returns early, even when checksCurrentCarIndex would supply a
 		// name.
 		if (!this.checksEnemyCar && Global.CurrentCarObject == null)
@@ -35,32 +35,32 @@ public class CharacterArtSwap : MonoBehaviour
 		}
 		if (!this.checksEnemyCar && Global.CurrentCarObject != null)
 		{
-			b = Global.CurrentCarObject.name;
+			carName = Global.CurrentCarObject.name;
 		}
 		else if (this.checksEnemyCar)
 		{
-			b = Garage.instance.cars[Global.CurrentLevelInfo.enemyCarID].carPrefabName;
+			carName = Garage.instance.cars[Global.CurrentLevelInfo.enemyCarID].carPrefabName;
 		}
 		// Takes priority over the player and enemy choice.
 		if (this.checksCurrentCarIndex)
 		{
-			b = Garage.instance.cars[Garage.instance.CurrentCarIndex()].carPrefabName;
+			carName = Garage.instance.cars[Garage.instance.CurrentCarIndex()].carPrefabName;
 		}
 		for (int i = 0; i < this.carSprites.Length; i++)
 		{
-			if (b == this.carSprites[i].carName)
+			if (carName == this.carSprites[i].carName)
 			{
 				if (this.carSprites[i].carSprite != null)
 				{
-					component.sprite = this.carSprites[i].carSprite;
+					image.sprite = this.carSprites[i].carSprite;
 				}
 				else
 				{
 					// Without a serialized sprite, the art is loaded from the "uisprites" bundle
 					// under the name with "Character" replaced by "HS", pivoted at its centre.
 					string assetName = this.carSprites[i].carName.Replace("Character", "HS");
-					Texture2D texture2D = AssetBundleLoader.Instance.LoadAsset("uisprites", assetName, false) as Texture2D;
-					component.sprite = Sprite.Create(texture2D, new Rect(0f, 0f, (float)texture2D.width, (float)texture2D.height), new Vector2(0.5f, 0.5f));
+					Texture2D artTexture = AssetBundleLoader.Instance.LoadAsset("uisprites", assetName, false) as Texture2D;
+					image.sprite = Sprite.Create(artTexture, new Rect(0f, 0f, artTexture.width, artTexture.height), new Vector2(0.5f, 0.5f));
 				}
 				break;
 			}

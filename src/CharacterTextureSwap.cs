@@ -21,8 +21,8 @@ public class CharacterTextureSwap : MonoBehaviour
 		{
 			return;
 		}
-		RawImage component = base.GetComponent<RawImage>();
-		string b = string.Empty;
+		RawImage rawImage = base.GetComponent<RawImage>();
+		string carName = string.Empty;
 		if (!this.checksEnemyCar && Global.CurrentCarObject == null)
 		{
 			Debug.LogWarning("No car selected");
@@ -30,17 +30,17 @@ public class CharacterTextureSwap : MonoBehaviour
 		}
 		if (!this.checksEnemyCar && Global.CurrentCarObject != null)
 		{
-			b = Global.CurrentCarObject.name;
+			carName = Global.CurrentCarObject.name;
 		}
 		else if (this.checksEnemyCar)
 		{
-			b = Garage.instance.cars[Global.CurrentLevelInfo.enemyCarID].carPrefabName;
+			carName = Garage.instance.cars[Global.CurrentLevelInfo.enemyCarID].carPrefabName;
 		}
 		for (int i = 0; i < this.carSprites.Length; i++)
 		{
-			if (b == this.carSprites[i].carName)
+			if (carName == this.carSprites[i].carName)
 			{
-				component.texture = this.carSprites[i].texture;
+				rawImage.texture = this.carSprites[i].texture;
 				break;
 			}
 		}
