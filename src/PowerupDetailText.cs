@@ -30,7 +30,7 @@ public class PowerupDetailText : MonoBehaviour {
         } else {
             carName = Garage.instance.cars[Garage.instance.CurrentCarIndex()].carPrefabName;
         }
-        Text text = GetComponent<Text>();
+        Text descriptionText = GetComponent<Text>();
         int headerId = 0;
         int descriptionId = 0;
         // An unlisted name leaves both ids at 0, so category entry 0 is shown.
@@ -76,7 +76,7 @@ public class PowerupDetailText : MonoBehaviour {
                 descriptionId = 70;
                 break;
         }
-        text.text = LocManager.Instance.Get(LocManager.Categories.Menu, descriptionId).ToUpper();
+        descriptionText.text = LocManager.Instance.Get(LocManager.Categories.Menu, descriptionId).ToUpper();
         if (headerText) {
             headerText.text = LocManager.Instance.Get(LocManager.Categories.Menu, headerId).ToUpper();
         }

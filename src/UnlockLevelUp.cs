@@ -92,7 +92,7 @@ public class UnlockLevelUp : MonoBehaviour
         GarageScreenContainer.instance.levelUpParticles.SetActive(false);
         CarUpgrades.instance.OnLevelUpFTUE();
         MenuLogic.instance.upgradesButton.onClick.Invoke();
-        Panel p = PanelManager.Instance.panels[(int)PanelID.Garage];
-        p.Transition(p.defaultOffTransition);
+        Panel garagePanel = PanelManager.Instance.panels[(int)PanelID.Garage];
+        garagePanel.Transition(garagePanel.defaultOffTransition);
     }
 }
