@@ -185,13 +185,7 @@ public class CarUpgrades : MonoBehaviour
 		Text speedCostText = this.buttonUpgradeSpeed.transform.Find("UpgradeButtonLayout/UpgradeCostLayout/Txt_UpgradeCost").GetComponent<Text>();
 		// The cost shown is for the next level, so a car at speed 2 shows SpeedCost(star, 3).
 		speedCostText.text = this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1).ToString();
-		Debug.Log(string.Concat(new object[]
-		{
-			"Checkign for inventory lugnuts ",
-			Inventory.LugnutCount(),
-			" and button should be live ",
-			Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1)
-		}));
+		Debug.Log("Checkign for inventory lugnuts " + Inventory.LugnutCount() + " and button should be live " + (Inventory.LugnutCount() >= this.currentCarLevels.SpeedCost(starLevel, speedLevel + 1)));
 		if (speedLevel >= CarUpgrades.numberOfUpgrades)
 		{
 			this.buttonUpgradeSpeed.GetComponent<Animator>().SetTrigger("IsMaxed");
